@@ -1,0 +1,6 @@
+using Microsoft.AspNetCore.SignalR;
+
+namespace Backend.Hubs;
+public class JmeterChartHub : Hub
+{
+}

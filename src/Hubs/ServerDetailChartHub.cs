@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.SignalR;
+
+
+namespace Backend.Hubs;
+public class ServerDetailChartHub : Hub
+{
+}

@@ -1,0 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Backend.Services
+{
+    /// <summary>
+    /// Same single-prompt contract as the other AI services.
+    /// </summary>
+    public interface IOllamaService
+    {
+        Task<string> AnalyzeAsync(string systemPrompt, CancellationToken cancellationToken = default);
+    }
+}
