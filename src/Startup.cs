@@ -36,8 +36,7 @@ using System.Text;
 
 using Asp.Versioning.ApiExplorer;
 using Backend.Helpers.Integration;
-using Backend.Repositories.Interfaces;
-using Backend.Services.Interfaces;
+using Backend.Models.Common;
 using Microsoft.AspNetCore.ConcurrencyLimiter;
 using Microsoft.AspNetCore.ResponseCompression;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
@@ -81,7 +80,7 @@ namespace Backend
 
             services.AddCors(opt => { opt.AddDefaultPolicy(policy => { policy.AllowAnyOrigin().AllowAnyHeader().AllowAnyMethod(); }); });
             services.AddMemoryCache();
-            services.AddControllers();
+            services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 
             //controller 클래스 소스에서 IHtttpClientFactory를 사용할 수 있게 한다
             services.AddHttpContextAccessor();
@@ -317,7 +316,7 @@ namespace Backend
 
             #region "Validation check"
 
-            _ = Task.Run(() => ValidateSchema(connectionStringSection));
+            Task.Run(() => ValidateSchema(connectionStringSection)).Wait();
 
             #endregion
 
@@ -334,6 +333,7 @@ namespace Backend
             Task.Run(() => UpdateServiceTestHistorySummaryJob(_scheduler, connectionStringSection));
             Task.Run(() => UpdateOperationalReadinessTestHistorySummaryJob(_scheduler, connectionStringSection));
             Task.Run(() => SendAlertJob(_scheduler, connectionStringSection));
+            Task.Run(() => UpdateAgentCpuUsageJob(_scheduler, connectionStringSection));
 
 
             #endregion
@@ -549,7 +549,8 @@ namespace Backend
                 //Scheduler 작업 Servicd 의존성 시점을 해결하기 위해 Service 등록
                 //https://stackoverflow.com/questions/69870787/how-to-register-ijob-in-dependency-injection-container-for-quartz-net
                 ServiceCollection services = new ServiceCollection();
-                _ = services.AddScoped<ServiceTestJob>()
+                _ = services.AddHttpClient().AddScoped<ServiceTestJob>()
+                    .AddScoped<ScenarioTestJob>()
                     .AddScoped<PerfTestJob>()
                     .AddScoped<ReleaseAgentJob>()
                     .AddScoped<UpdateMonitoringStatisticsJob>()

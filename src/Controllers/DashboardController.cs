@@ -1,6 +1,5 @@
 using AutoMapper;
 using Asp.Versioning;
-using Backend.Extensions;
 using Backend.Helpers;
 using Backend.Helpers.Wrappers;
 using Backend.Helpers.Filters;

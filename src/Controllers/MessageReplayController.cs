@@ -5,6 +5,7 @@ using Backend.Helpers.Exceptions;
 using Backend.Helpers.Filters;
 using Backend.Helpers.Wrappers;
 using Backend.Models;
+using Backend.Models.Common;
 using Backend.Models.MessageReplayDTO;
 using Backend.Models.RestBuilderDTO;
 using Backend.Services;

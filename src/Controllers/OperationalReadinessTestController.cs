@@ -368,7 +368,7 @@ public class OperationalReadinessTestController : ControllerBase
 
         var route = Request.Path.Value;
         var validFilter = new PaginationFilter(paginationFilter.PageNumber, paginationFilter.PageSize);
-        var models = await _operationalReadinessTestService.GetOperationalReadinessTestHistoryAsync(validFilter, id);
+        var models = await _operationalReadinessTestService.GetOperationalReadinessTestHistorySummaryAsync(validFilter, id);
         int totalRecords = await _operationalReadinessTestService.GetOperationalReadinessTestHistoryCountAsync(id);
 
         var pagedReponse = PaginationHelper.CreatePagedReponse<OperationalReadinessTestHistory>(models, validFilter, totalRecords, uriService, route);

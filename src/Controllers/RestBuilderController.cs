@@ -3,6 +3,7 @@ using AutoMapper;
 using Backend.Helpers;
 using Backend.Helpers.Exceptions;
 using Backend.Models;
+using Backend.Models.Common;
 using Backend.Models.RestBuilderDTO;
 using Backend.Models.ServiceDTO;
 using Backend.Models.TestDTO;

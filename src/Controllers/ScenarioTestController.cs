@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using AutoMapper;
 using Backend.Models.ScenarioTestDTO;
-using Backend.Models.CodeDTO;
 using Backend.Models.TuningDTO;
 using Backend.Models.ServiceTestDTO;
 using Backend.Services;
@@ -778,7 +777,7 @@ namespace Backend.Controllers
                 throw new BadRequestException(string.Format("프로젝트 정보를 입력 한 후 다시 시도하시기 바랍니다."));
             }
             HttpContext.Items["projectName"] = projectName;
-            var script = await _scenarioTestService.GetTestScriptDataAsync(id, "SELENIUM");
+            await _scenarioTestService.GetTestScriptDataAsync(id, "SELENIUM");
 
             string contents = _fileService.ConvertFileToStringList(id, testCase);
             return Ok(contents);

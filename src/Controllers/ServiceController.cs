@@ -8,7 +8,7 @@ using Backend.Models;
 using Backend.Services;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using static Backend.Models.ServiceDTO;
+using ServiceDTO = Backend.Models.ServiceDTO;
 
 namespace Backend.Controllers
 {

@@ -18,6 +18,7 @@ using Microsoft.AspNetCore.SignalR;
 using Quartz;
 using Swashbuckle.AspNetCore.Annotations;
 using Asp.Versioning;
+using Host = Backend.Models.SystemDTO.Host;
 
 namespace Backend.Controllers
 {

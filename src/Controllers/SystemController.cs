@@ -580,7 +580,7 @@ namespace Backend.Controllers
             var orgList = await _influxDBService.GetOrgAsync();
             if (orgList != null)
             {
-                foreach (Org org in orgList.orgs)
+                foreach (Models.InfluxdDBDTO.Org org in orgList.orgs)
                 {
                     if (org.name == "testmanager")
                     {

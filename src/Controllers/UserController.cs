@@ -10,7 +10,6 @@ using Backend.Helpers.Wrappers;
 using Backend.Models;
 using Backend.Models.UserDTO;
 using Backend.Services;
-using Backend.Services.Implementation;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.IdentityModel.Tokens;

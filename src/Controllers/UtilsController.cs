@@ -16,6 +16,8 @@ using System;
 using System.IO;
 using System.Linq;
 using static Backend.Helpers.Util;
+using MessageReplayDTO = Backend.Models.MessageReplayDTO;
+using ReportDTO = Backend.Models.ReportDTO;
 
 namespace Backend.Controllers;
 

@@ -1,4 +1,3 @@
-using Backend.Common.Interface;
 using Backend.Helpers.Exceptions;
 using Backend.Models.SystemDTO;
 using Microsoft.AspNetCore.Http;

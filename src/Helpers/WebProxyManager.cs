@@ -12,10 +12,8 @@ using Titanium.Web.Proxy;
 using Titanium.Web.Proxy.EventArguments;
 using Titanium.Web.Proxy.Http;
 using Titanium.Web.Proxy.Models;
-using static Backend.Models.MessageReplayDTO;
+using Backend.Models.MessageReplayDTO;
 using static Backend.Models.MessageReplayDTO.EditMessageReplay;
-using static Backend.Models.ScriptGenerationDTO;
-using static Backend.Models.ScriptGenerationDTO.CreateScriptData;
 
 namespace Backend.Helpers
 {

@@ -2,8 +2,9 @@ using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
 using Backend.Helpers;
-using static Backend.Models.RestBuilderDTO;
-using static Backend.Models.SystemDTO;
+using Backend.Models.RestBuilderDTO;
+using Backend.Models.SystemDTO;
+using QueryString = Backend.Models.SystemDTO.QueryString;
 
 namespace Backend.Models
 {
@@ -96,6 +97,12 @@ namespace Backend.Models
 		/// The average time is a string that starts at "0".
 		/// </summary>
 		public string AvgTime { get; set; } = "0";
+		public string QeuryStringParameters { get; set; }
+		public string HeaderParameters { get; set; }
+		public string FormDataKey { get; set; }
+		public string FormDataType { get; set; }
+		public string FormDataValue { get; set; }
+		public string BeautifyString { get; set; }
 	}
 
 	/// <summary>

@@ -78,6 +78,31 @@ namespace Backend.Models
 		public string Comment { get; set; }
 		public string History { get; set; }
 		/// <summary>
+		/// Column-named values of one apirun_scenario_test result row, bound as parameters by
+		/// Save. A null ACTION_ID stores NULL in action_id.
+		/// </summary>
+		public string TEST_POSITION { get; set; }
+		public string TEST_TYPE { get; set; }
+		public string FEATURE { get; set; }
+		public string SCENARIO { get; set; }
+		public string HW_UPDATER { get; set; }
+		public string SW_UPDATER { get; set; }
+		public string ACTION_ID { get; set; }
+		public string RESULT { get; set; }
+		public string TEST_STATE { get; set; }
+		public string EXE_LEVEL1 { get; set; }
+		public string EXE_LEVEL2 { get; set; }
+		public string EXE_LEVEL3 { get; set; }
+		public string EXE_LEVEL4 { get; set; }
+		public string EXE_LEVEL5 { get; set; }
+		public string EXE_LEVEL6 { get; set; }
+		public string ATTACHMENT_ID { get; set; }
+		public string WRITER { get; set; }
+		public string UPDATER { get; set; }
+		public string DESCRIPTION { get; set; }
+		public string INEFFECTIVE_EVAL_RESULT { get; set; }
+		public string TESTCASE_ID { get; set; }
+		/// <summary>
 		/// SuppressFinalize keeps a derived class with a finalizer from running it after an
 		/// explicit Dispose.
 		/// </summary>

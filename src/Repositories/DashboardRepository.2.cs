@@ -10,16 +10,6 @@ namespace Backend.Repositories
     public partial class DashboardRepository : IDashboardRepository
     {
         /// <summary>
-        /// Doubles backslashes, then single quotes, so the value can sit inside a single-quoted SQL
-        /// literal. Backslashes go first so the backslash-free quote escape is not doubled again.
-        /// Null in gives null out.
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            return value?.Replace("\\", "\\\\").Replace("'", "''");
-        }
-
-        /// <summary>
         /// One row per (type, business area) with pass, fail, exclusion and not-run counts, plus
         /// pass and execution rates. Empty or null jobId and buildNo drop that filter, so both
         /// empty summarises every service test row.

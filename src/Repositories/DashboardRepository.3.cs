@@ -1,22 +1,15 @@
-using Backend.BaseClass;
 using Backend.Helpers;
 using Backend.Helpers.Filters;
 using Backend.Models.DashboardDTO;
-using Backend.Models.ScenarioFuncDTO;
 using Backend.Models.ScenarioTestDTO;
-using Backend.Models.SetupDTO;
-using Backend.Models.TestListDTO;
 using Backend.Models.UserDTO;
 using Backend.Services;
-using Backend.Services.Interface;
-using Backend.Services.Interface.BizTestCaseInterface;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
-using static Backend.Helpers.CustomEnum;
 using static Backend.Helpers.Util;
 
 namespace Backend.Repositories;

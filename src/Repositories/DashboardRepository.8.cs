@@ -524,16 +524,6 @@ namespace Backend.Repositories
             }
         }
 
-        /// <summary>
-        /// SQL 문자열 리터럴용 이스케이프
-        /// </summary>
-        private static string? EscapeSqlLiteral(string? value)
-        {
-            // Backslashes are doubled first, and only then are single quotes doubled, so a value
-            // such as O'Neil becomes O''Neil and still reads as one literal. A null value comes
-            // back as null, which the concatenations then insert as empty text.
-            return value?.Replace("\\", "\\\\").Replace("'", "''");
-        }
 
     }
 }

@@ -1,10 +1,5 @@
 using Backend.Helpers;
-using Backend.Models.APIDTO;
-using Backend.Models.BizSpectraDTO;
 using Backend.Models.DashboardDTO;
-using Backend.Models.EnvironmentDTO;
-using Backend.Models.RegressionDTO;
-using Backend.Models.ScenarioDTO;
 using Backend.Models.ServiceDTO;
 using Backend.Models.TuningDTO;
 using Microsoft.Extensions.Caching.Memory;

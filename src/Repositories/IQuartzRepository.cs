@@ -2,6 +2,7 @@ using System.Data;
 using Backend.Models;
 using Backend.Models.RestBuilderDTO;
 using Backend.Models.SystemDTO;
+using QueryString = Backend.Models.SystemDTO.QueryString;
 using static Backend.Repositories.IQuartzRepository;
 
 namespace Backend.Repositories;

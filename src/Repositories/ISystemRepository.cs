@@ -2,12 +2,11 @@ using Backend.Helpers;
 using Backend.Helpers.Filters;
 using Backend.Helpers.Integration;
 using Backend.Models;
-using Backend.Models.HostDTO;
 using Backend.Models.SubTestDTO;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using Backend.Models.UserDTO;
 using System.Threading.Tasks;
-using Backend.Helpers.StatisticFactory;
 using Microsoft.Extensions.Configuration;
 
 namespace Backend.Repositories

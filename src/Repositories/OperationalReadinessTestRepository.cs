@@ -1,6 +1,6 @@
 using Backend.Helpers;
 using Backend.Helpers.Filters;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models;
 using Backend.Models.DefectDTO;
 using Backend.Models.OperationalReadinessTestDTO;
@@ -1735,6 +1735,492 @@ namespace Backend.Repositories
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Runs one SELECT with bound parameters on the shared connection and closes it again.
+        /// </summary>
+        private async Task<DataTable> SelectAsync(string statement, Dictionary<string, object> parameters)
+        {
+            DataTable dt = new DataTable();
+
+            await _dbContext.OpenConnection();
+
+            try
+            {
+                using (MySqlCommand command = _dbContext.Connection.CreateCommand())
+                {
+                    command.CommandText = statement;
+
+                    foreach (var parameter in parameters)
+                    {
+                        command.Parameters.AddWithValue(parameter.Key, parameter.Value);
+                    }
+
+                    using (MySqlDataAdapter adapter = new MySqlDataAdapter(command))
+                    {
+                        await adapter.FillAsync(dt);
+                    }
+                }
+            }
+            finally
+            {
+                await _dbContext.CloseConnection();
+            }
+
+            return dt;
+        }
+
+        /// <summary>
+        /// Starts a new cycle for a test type by copying the latest cycle's cases as not run and
+        /// opening a default defect row for each copy, in one transaction, as AddAsync does for a
+        /// single case. If the test type has no rows, nothing is copied and true is still returned.
+        /// </summary>
+        async Task<bool> IOperationalReadinessTestRepository.AddCycleAsync(string testType)
+        {
+            _logger.LogInformation("AddCycleAsync : Started");
+
+            await _dbContext.OpenConnection();
+
+            using (MySqlCommand command = _dbContext.Connection.CreateCommand())
+            {
+                using (MySqlTransaction transaction = await _dbContext.Connection.BeginTransactionAsync())
+                {
+                    command.Connection = _dbContext.Connection;
+                    command.Transaction = transaction;
+
+                    try
+                    {
+                        try
+                        {
+                            // Tester, exec date and result are cleared, and both statuses start as
+                            // 미수행. A null cycle counts as 0, so it becomes cycle 1.
+                            command.CommandText = "INSERT INTO APIRUN_OPERATIONAL_READINESS_TEST( type, hostname, hosttype, testscenario, ts_description, testtype, testcase, description, planneddate, tester, teststep, expectedresult, automation, cycle, ts_status, status, execdate, testresult, CREATED_DATE) " +
+                                "SELECT type, hostname, hosttype, testscenario, ts_description, testtype, testcase, description, planneddate, NULL, teststep, expectedresult, automation, IFNULL(cycle,0)+1, @NoRun, @NoRun, NULL, NULL, @CreatedDate " +
+                                "FROM APIRUN_OPERATIONAL_READINESS_TEST WHERE cycle = (SELECT MAX(cycle) FROM APIRUN_OPERATIONAL_READINESS_TEST WHERE testtype = @TestType) AND testtype = @TestType";
+
+                            command.Parameters.AddWithValue("@NoRun", TestStatus.미수행.ToString());
+                            command.Parameters.AddWithValue("@CreatedDate", string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));
+                            command.Parameters.AddWithValue("@TestType", testType ?? string.Empty);
+
+                            _logger.LogInformation("AddCycleAsync statement : " + command.CommandText);
+
+                            await command.ExecuteNonQueryAsync();
+
+                            // Runs after the copy, so MAX(cycle) now finds the new cycle.
+                            command.CommandText = "INSERT INTO APIRUN_DEFECT (OPERATIONAL_READINESS_TEST_ID, deftype, testtype, tuntype, updatetype, closetype, detailtype, status, CREATED_DATE ) " +
+                                "SELECT OPERATIONAL_READINESS_TEST_ID, 'NA', @TestType, 'N', 'N', 'N', 'NA', @Registered, @CreatedDate " +
+                                "FROM APIRUN_OPERATIONAL_READINESS_TEST WHERE cycle = (SELECT MAX(cycle) FROM APIRUN_OPERATIONAL_READINESS_TEST WHERE testtype = @TestType) AND testtype = @TestType";
+
+                            command.Parameters.AddWithValue("@Registered", DefectStatus.등록됨.ToString());
+
+                            _logger.LogInformation("AddCycleAsync defectinfo statement : " + command.CommandText);
+
+                            await command.ExecuteNonQueryAsync();
+
+                            await transaction.CommitAsync();
+
+                            _logger.LogInformation("AddCycleAsync : Ended");
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError("AddCycleAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+
+                            await transaction.RollbackAsync();
+
+                            throw;
+                        }
+                    }
+                    finally
+                    {
+                        await _dbContext.CloseConnection();
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Deletes every case of one cycle of one test type in a single transaction.
+        /// </summary>
+        async Task<bool> IOperationalReadinessTestRepository.DeleteCycleAsync(string testType, string cycle)
+        {
+            _logger.LogInformation("DeleteCycleAsync : Started");
+
+            await _dbContext.OpenConnection();
+
+            using (MySqlCommand command = _dbContext.Connection.CreateCommand())
+            {
+                using (MySqlTransaction transaction = await _dbContext.Connection.BeginTransactionAsync())
+                {
+                    command.Connection = _dbContext.Connection;
+                    command.Transaction = transaction;
+
+                    try
+                    {
+                        try
+                        {
+                            command.CommandText = "DELETE FROM APIRUN_OPERATIONAL_READINESS_TEST WHERE cycle = @Cycle AND testtype = @TestType";
+                            command.Parameters.AddWithValue("@Cycle", cycle);
+                            command.Parameters.AddWithValue("@TestType", testType);
+
+                            _logger.LogInformation("DeleteCycleAsync statement : " + command.CommandText);
+
+                            await command.ExecuteNonQueryAsync();
+
+                            await transaction.CommitAsync();
+
+                            _logger.LogInformation("DeleteCycleAsync : Ended");
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError("DeleteCycleAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+
+                            await transaction.RollbackAsync();
+
+                            throw;
+                        }
+                    }
+                    finally
+                    {
+                        await _dbContext.CloseConnection();
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// WHERE conditions shared by the all-test list and its count. "All" and empty values mean
+        /// no filter; the comma-separated test cases become one bound parameter each.
+        /// </summary>
+        private static string ListForAllTestFilter(Dictionary<string, object> parameters, string type, string? hostName, string? tester, string? testScenario, string? testCase, string? automation)
+        {
+            string statement = " AND A.automation = @Automation";
+            parameters.Add("@Automation", automation ?? string.Empty);
+
+            if (!string.IsNullOrEmpty(type) && type != "All")
+            {
+                statement += " AND A.type = @Type";
+                parameters.Add("@Type", type);
+            }
+            if (!string.IsNullOrEmpty(hostName) && hostName != "All")
+            {
+                statement += " AND A.hostname = @HostName";
+                parameters.Add("@HostName", hostName);
+            }
+            if (!string.IsNullOrEmpty(tester) && tester != "All")
+            {
+                statement += " AND A.tester = @Tester";
+                parameters.Add("@Tester", tester);
+            }
+            if (!string.IsNullOrEmpty(testScenario) && testScenario != "All")
+            {
+                statement += " AND A.testscenario = @TestScenario";
+                parameters.Add("@TestScenario", testScenario);
+            }
+            if (!string.IsNullOrEmpty(testCase))
+            {
+                string[] testCases = testCase.Split(',');
+                List<string> names = new List<string>();
+                for (int i = 0; i < testCases.Length; i++)
+                {
+                    names.Add("@TestCase" + i);
+                    parameters.Add("@TestCase" + i, testCases[i]);
+                }
+                statement += " AND A.testcase IN (" + string.Join(",", names) + ")";
+            }
+
+            return statement;
+        }
+
+        /// <summary>
+        /// Tests with their run aggregates from APIRUN_PERF_DATA (joined on the test id, as the
+        /// history count is). For automated tests the status comes from the runs and is 미수행 when
+        /// there is none; otherwise the stored status is used.
+        /// </summary>
+        private async Task<List<OperationalReadinessTestList>> GetListForAllTestAsync(PaginationFilter? filter, string type, string? hostName, string? tester, string? testScenario, string? testCase, string? automation)
+        {
+            _logger.LogInformation("GetListForAllTestAsync : Started");
+
+            List<OperationalReadinessTestList> modelList = new List<OperationalReadinessTestList>();
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+            try
+            {
+                string status = automation == "Y" ? "IFNULL(B.status,@NoRun)" : "A.status";
+                parameters.Add("@NoRun", TestStatus.미수행.ToString());
+
+                string statement = "SELECT R1.* FROM ( SELECT A.OPERATIONAL_READINESS_TEST_ID As id,A.type As type,A.hostname As hostname,A.hosttype As hosttype,A.testscenario As testscenario,A.testtype As testtype,A.cycle As cycle,A.testcase As testcase,A.description As description," +
+                                   $"MAX(B.execdate) As execdate,{status} As status,IFNULL(SUM(B.cnt),0) cnt,ROUND(AVG(B.avgtime),0) As avgtime " +
+                                   "FROM APIRUN_OPERATIONAL_READINESS_TEST A LEFT JOIN APIRUN_PERF_DATA B ON A.OPERATIONAL_READINESS_TEST_ID = B.OPERATIONAL_READINESS_TEST_ID WHERE 1=1" +
+                                   ListForAllTestFilter(parameters, type, hostName, tester, testScenario, testCase, automation) +
+                                   " GROUP BY A.type,A.hostname,A.hosttype,A.testscenario,A.testtype,A.cycle,A.testcase,A.description,A.OPERATIONAL_READINESS_TEST_ID" +
+                                   " ORDER BY A.type) R1";
+
+                if (filter != null)
+                {
+                    statement += " LIMIT @Limit OFFSET @Offset";
+                    parameters.Add("@Limit", filter.PageSize);
+                    parameters.Add("@Offset", (filter.PageNumber - 1) * filter.PageSize);
+                }
+
+                _logger.LogInformation("GetListForAllTestAsync statement : {statement}", statement);
+
+                using (DataTable dt = await SelectAsync(statement, parameters))
+                {
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        OperationalReadinessTestList model = new OperationalReadinessTestList();
+
+                        model.Id = row["id"].ToString();
+                        model.Type = row["type"].ToString();
+                        model.HostName = row["hostname"].ToString();
+                        model.HostType = row["hosttype"].ToString();
+                        model.TestScenario = row["testscenario"].ToString();
+                        model.TestType = row["testtype"].ToString();
+                        model.Cycle = row["cycle"].ToString();
+                        model.TestCase = row["testcase"].ToString();
+                        model.Description = row["description"].ToString();
+                        model.ExecDate = row["execdate"].ToString();
+                        model.Status = row["status"].ToString();
+                        model.Cnt = row["cnt"].ToString();
+                        model.AvgTime = row["avgtime"].ToString();
+
+                        modelList.Add(model);
+                    }
+                }
+
+                _logger.LogInformation("GetListForAllTestAsync : Ended");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("GetListForAllTestAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+                throw;
+            }
+
+            return modelList;
+        }
+
+        /// <summary>
+        /// One page of the all-test list; PageNumber is 1-based.
+        /// </summary>
+        async Task<List<OperationalReadinessTestList>> IOperationalReadinessTestRepository.GetListForAllTestAsync(PaginationFilter filter, string type, string? hostName, string? tester, string? testScenario, string? testCase, string? automation)
+        {
+            return await GetListForAllTestAsync(filter, type, hostName, tester, testScenario, testCase, automation);
+        }
+
+        /// <summary>
+        /// The whole all-test list in one call.
+        /// </summary>
+        async Task<List<OperationalReadinessTestList>> IOperationalReadinessTestRepository.GetListForAllTestAsync(string type, string? hostName, string? tester, string? testScenario, string? testCase, string? automation)
+        {
+            return await GetListForAllTestAsync(null, type, hostName, tester, testScenario, testCase, automation);
+        }
+
+        /// <summary>
+        /// Number of tests the all-test list returns for the same filters.
+        /// </summary>
+        async Task<int> IOperationalReadinessTestRepository.GetListForAllTestCountAsync(string type, string? hostName, string? tester, string? testScenario, string? testCase, string? automation)
+        {
+            _logger.LogInformation("GetListForAllTestCountAsync : Started");
+
+            int count = 0;
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+            try
+            {
+                string statement = "SELECT COUNT(*) AS cnt FROM APIRUN_OPERATIONAL_READINESS_TEST A WHERE 1=1" +
+                                   ListForAllTestFilter(parameters, type, hostName, tester, testScenario, testCase, automation);
+
+                _logger.LogInformation("GetListForAllTestCountAsync statement : {statement}", statement);
+
+                using (DataTable dt = await SelectAsync(statement, parameters))
+                {
+                    count = Convert.ToInt32(dt.Rows[0]["cnt"]);
+                }
+
+                _logger.LogInformation("GetListForAllTestCountAsync : Ended");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("GetListForAllTestCountAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+                throw;
+            }
+
+            return count;
+        }
+
+        /// <summary>
+        /// One page of the test's runs, newest first, with the same filter as
+        /// GetOperationalReadinessTestHistoryCountAsync so the total agrees with the rows.
+        /// </summary>
+        async Task<List<OperationalReadinessTestHistory>> IOperationalReadinessTestRepository.GetOperationalReadinessTestHistorySummaryAsync(PaginationFilter filter, string id)
+        {
+            _logger.LogInformation("GetOperationalReadinessTestHistorySummaryAsync : Started");
+
+            List<OperationalReadinessTestHistory> list = new List<OperationalReadinessTestHistory>();
+
+            try
+            {
+                string statement = "SELECT * FROM( SELECT B.type AS type, B.hostname AS hostname, B.tester AS tester, A.svcid AS step, A.execdate AS execdate, A.status AS status, A.avgtime AS avgtime, A.comment AS testresult" +
+                                   " FROM APIRUN_PERF_DATA A" +
+                                   " INNER JOIN APIRUN_OPERATIONAL_READINESS_TEST B ON A.OPERATIONAL_READINESS_TEST_ID = B.OPERATIONAL_READINESS_TEST_ID" +
+                                   " WHERE B.OPERATIONAL_READINESS_TEST_ID = @Id" +
+                                   " AND A.status <> 'INIT'" +
+                                   " ORDER BY A.execdate DESC) R1 LIMIT @Limit OFFSET @Offset";
+
+                Dictionary<string, object> parameters = new Dictionary<string, object>
+                {
+                    { "@Id", id },
+                    { "@Limit", filter.PageSize },
+                    { "@Offset", (filter.PageNumber - 1) * filter.PageSize }
+                };
+
+                _logger.LogInformation("GetOperationalReadinessTestHistorySummaryAsync statement : " + statement);
+
+                using (DataTable dt = await SelectAsync(statement, parameters))
+                {
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        OperationalReadinessTestHistory model = new OperationalReadinessTestHistory();
+
+                        // As in the scenario history, the grouping column and the tester are
+                        // reported as Team and Developer; for these tests the grouping column is
+                        // the host name.
+                        model.Type = row["type"].ToString();
+                        model.Team = row["hostname"].ToString();
+                        model.Developer = row["tester"].ToString();
+                        model.Step = row["step"].ToString();
+                        model.ExecDate = row["execdate"].ToString();
+                        model.Status = row["status"].ToString();
+                        model.AvgTime = row["avgtime"].ToString();
+                        model.TestResult = Util.DecodeMessageFromBase64(row["testresult"].ToString());
+
+                        list.Add(model);
+                    }
+                }
+
+                _logger.LogInformation("GetOperationalReadinessTestHistorySummaryAsync : Ended");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("GetOperationalReadinessTestHistorySummaryAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+                throw;
+            }
+
+            return list;
+        }
+
+        /// <summary>
+        /// Runs per day and status between the two dates (inclusive, compared as text). The day is
+        /// labelled MM-DD.
+        /// </summary>
+        async Task<List<OperationalReadinessTestTrend>> IOperationalReadinessTestRepository.GetTestHistoryTrendAsync(string id, string startDate, string endDate)
+        {
+            _logger.LogInformation("GetTestHistoryTrendAsync : Started");
+
+            List<OperationalReadinessTestTrend> modelList = new List<OperationalReadinessTestTrend>();
+
+            try
+            {
+                string statement = "SELECT SUBSTR(A.execdate,6,5) AS execdate, A.status AS status, COUNT(*) AS cnt" +
+                                   " FROM APIRUN_PERF_DATA A" +
+                                   " INNER JOIN APIRUN_OPERATIONAL_READINESS_TEST B ON A.OPERATIONAL_READINESS_TEST_ID = B.OPERATIONAL_READINESS_TEST_ID" +
+                                   " WHERE B.OPERATIONAL_READINESS_TEST_ID = @Id" +
+                                   " AND A.execdate BETWEEN @StartDate AND @EndDate" +
+                                   " AND A.status <> 'INIT'" +
+                                   " GROUP BY SUBSTR(A.execdate,1,10), A.status" +
+                                   " ORDER BY SUBSTR(A.execdate,1,10)";
+
+                Dictionary<string, object> parameters = new Dictionary<string, object>
+                {
+                    { "@Id", id },
+                    { "@StartDate", startDate ?? string.Empty },
+                    { "@EndDate", endDate ?? string.Empty }
+                };
+
+                _logger.LogInformation("GetTestHistoryTrendAsync statement : {statement}", statement);
+
+                using (DataTable dt = await SelectAsync(statement, parameters))
+                {
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        OperationalReadinessTestTrend model = new OperationalReadinessTestTrend();
+
+                        model.ExecDate = row["execdate"].ToString();
+                        model.Status = row["status"].ToString();
+                        model.Count = row["cnt"].ToString();
+
+                        modelList.Add(model);
+                    }
+                }
+
+                _logger.LogInformation("GetTestHistoryTrendAsync : Ended");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("GetTestHistoryTrendAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+                throw;
+            }
+
+            return modelList;
+        }
+
+        /// <summary>
+        /// Share of each status among the test's runs between the two dates, in whole percent.
+        /// </summary>
+        async Task<List<OperationalReadinessTestTrend>> IOperationalReadinessTestRepository.GetTestHistoryRatioAsync(string id, string startDate, string endDate)
+        {
+            _logger.LogInformation("GetTestHistoryRatioAsync : Started");
+
+            List<OperationalReadinessTestTrend> modelList = new List<OperationalReadinessTestTrend>();
+
+            try
+            {
+                string runs = " FROM APIRUN_PERF_DATA A" +
+                              " INNER JOIN APIRUN_OPERATIONAL_READINESS_TEST B ON A.OPERATIONAL_READINESS_TEST_ID = B.OPERATIONAL_READINESS_TEST_ID" +
+                              " WHERE B.OPERATIONAL_READINESS_TEST_ID = @Id" +
+                              " AND A.execdate BETWEEN @StartDate AND @EndDate" +
+                              " AND A.status <> 'INIT'";
+
+                string statement = "SELECT A.status, ROUND(A.cnt / B.cnt * 100, 0) AS cnt" +
+                                   " FROM (SELECT A.status AS status, COUNT(*) AS cnt" + runs + " GROUP BY A.status) A," +
+                                   " (SELECT COUNT(*) AS cnt" + runs + ") B";
+
+                Dictionary<string, object> parameters = new Dictionary<string, object>
+                {
+                    { "@Id", id },
+                    { "@StartDate", startDate ?? string.Empty },
+                    { "@EndDate", endDate ?? string.Empty }
+                };
+
+                _logger.LogInformation("GetTestHistoryRatioAsync statement : {statement}", statement);
+
+                using (DataTable dt = await SelectAsync(statement, parameters))
+                {
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        OperationalReadinessTestTrend model = new OperationalReadinessTestTrend();
+
+                        model.Status = row["status"].ToString();
+                        model.Count = row["cnt"].ToString();
+
+                        modelList.Add(model);
+                    }
+                }
+
+                _logger.LogInformation("GetTestHistoryRatioAsync : Ended");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("GetTestHistoryRatioAsync Error : " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message + "\r\n" + ex.StackTrace));
+                throw;
+            }
+
+            return modelList;
         }
     }
 }

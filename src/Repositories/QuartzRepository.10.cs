@@ -1,5 +1,4 @@
 using AutoMapper;
-using Backend.Helpers.NLog;
 using Backend.Helpers.Quartz;
 using Backend.Helpers;
 using Backend.Models;
@@ -7,15 +6,11 @@ using System;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Mail;
-using static Backend.Helpers.Swagger;
 using static Backend.Helpers.Util;
-using static Backend.Models.SystemDTO;
-using Metadata = Backend.Models.SystemDTO.Metadata;
+using Backend.Models.SystemDTO;
 using System.Threading.Tasks;
-using Backend.Helpers.MySqlDb;
 using MySql.Data.MySqlClient;
 using System.Data.Common;
-using static Backend.Helpers.Quartz.EmailForQuartz;
 
 namespace Backend.Repositories
 {

@@ -1,4 +1,3 @@
-using Backend.Common;
 using Backend.Helpers;
 using Backend.Helpers.Quartz;
 using Backend.Models.SystemDTO;

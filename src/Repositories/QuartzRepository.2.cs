@@ -1,20 +1,14 @@
 using Backend.Helpers;
-using Backend.Helpers.Clients.NginxLogClient;
 using Backend.Helpers.Exceptions;
 using Backend.Helpers.Quartz;
-using Backend.Helpers.Quartz.Jobs;
-using Backend.Helpers.Spark;
 using Backend.Models;
-using Backend.Models.SparkModel;
 using Backend.Models.SystemDTO;
 using Backend.Models.SubTestDTO;
 
 
-using Backend.Statistics;
 using MySql.Data.MySqlClient;
 using Quartz;
 using Quartz.Impl;
-using Quartz.Impl.Matchers;
 using System;
 using System.Collections.Generic;
 using System.Data;

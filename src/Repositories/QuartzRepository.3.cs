@@ -1,6 +1,7 @@
 using Backend.Helpers;
 using Backend.Helpers.Quartz;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using System.Data;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;

@@ -1,12 +1,10 @@
 using AutoMapper;
 using Backend.Helpers;
-using Backend.Helpers.Comm;
 using Backend.Helpers.Quartz;
 using Backend.Models;
-using Backend.Models.Batch;
-using Backend.Models.QuartzDTO;
 using Backend.Models.RestBuilderDTO;
 using Backend.Models.SystemDTO;
+using QueryString = Backend.Models.SystemDTO.QueryString;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Net;

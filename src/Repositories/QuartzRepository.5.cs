@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Backend.Models;
 using Backend.Helpers.Quartz;
 using Backend.Models.SystemDTO;
+using RestBuilderDTO = Backend.Models.RestBuilderDTO;
 
 namespace Backend.Repositories
 {

@@ -1,5 +1,5 @@
 using Backend.Helpers.Quartz;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using MySql.Data.MySqlClient;
 using System.Data.Common;
 using System.Text;

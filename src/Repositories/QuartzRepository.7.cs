@@ -10,17 +10,12 @@ using System.Runtime;
 using System.Text;
 using System.Threading.Tasks;
 using Backend.Helpers;
-using Backend.Helpers.Initializers;
 using Backend.Helpers.Integration;
-using Backend.Helpers.Models;
 using Backend.Helpers.Quartz;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models;
-using Backend.Models.MapperModel;
 using Backend.Models.SystemDTO;
-using QuartzModel;
 using static System.Net.WebRequestMethods;
-using Backend.Helpers.NLog;
 using MySql.Data.MySqlClient;
 using NLog;
 

@@ -18,6 +18,9 @@ namespace Backend.Repositories
 {
     public partial class QuartzRepository : IQuartzRepository
     {
+        public Task<bool> SaveHostUsageAsync(string connectionString, string webRootPath, string startDate, string endDate, string hostType, string ipAddr, string port, string alias, string userName, string password, string dbUserName, string dbPassword, string dbName, string keyFile, string servicePort, string serviceList)
+            => SaveHostUsageAsync(hostType, alias, ipAddr, port, serviceList, servicePort, userName, password, keyFile, dbUserName, dbPassword, dbName, connectionString, null, null, null, null, startDate, endDate, null);
+
         public async Task<bool> SaveHostUsageAsync(string hostType, string alias, string ipAddr, string port, string serviceList, string servicePort, string userName, string password, string keyFile, string dbUserName, string dbPassword, string dbName, string connectionString, string datafileDir, string recoveryDir, string diskCount, string byPassYn, string startDate, string endDate, string timeZoneYn)
         {
             bool result = true;
@@ -852,17 +855,17 @@ namespace Backend.Repositories
                 else if (hostType == "Windows")
                 {
                     var windowsAgent = new WindowsAgent();
-                    var agentResponse = Task.Run(() => windowsAgent.GetCpuUtilization(alias, ipAddr)).Result;
+                    var agentResponse = Task.Run(() => windowsAgent.GetCpuUtilizationAsync(ipAddr)).Result;
                     if (string.IsNullOrEmpty(agentResponse))
                         throw new BizException("서버 연결도중에 오류가 발생했습니다. 에이전트가 수행중인지 확인하시기 바랍니다.");
 
-                    var cpuUtil = Task.Run(() => windowsAgent.GetCpuUtilization(alias, ipAddr)).Result;
-                    var loadAvg = Task.Run(() => windowsAgent.GetLoadAverage(alias, ipAddr)).Result;
-                    var cpuDetail = Task.Run(() => windowsAgent.GetCpuDetail(alias, ipAddr)).Result;
-                    var memUtil = Task.Run(() => windowsAgent.GetMemoryUtilization(alias, ipAddr)).Result;
-                    var diskDevName = Task.Run(() => windowsAgent.GetDiskDeviceName(alias, ipAddr)).Result;
-                    var diskUtil = Task.Run(() => windowsAgent.GetDiskError(alias, ipAddr)).Result;
-                    var diskFreeSize = Task.Run(() => windowsAgent.GetDiskUsage(alias, ipAddr)).Result;
+                    var cpuUtil = Task.Run(() => windowsAgent.GetCpuUtilizationAsync(ipAddr)).Result;
+                    var loadAvg = Task.Run(() => windowsAgent.GetLoadAverageAsync(ipAddr)).Result;
+                    var cpuDetail = Task.Run(() => windowsAgent.GetCpuDetailAsync(ipAddr)).Result;
+                    var memUtil = Task.Run(() => windowsAgent.GetMemoryUtilizationAsync(ipAddr)).Result;
+                    var diskDevName = Task.Run(() => windowsAgent.GetDiskDeviceNameAsync(ipAddr)).Result;
+                    var diskUtil = Task.Run(() => windowsAgent.GetDiskUtilizationAsync(ipAddr)).Result;
+                    var diskFreeSize = Task.Run(() => windowsAgent.GetDiskUsageAsync(ipAddr)).Result;
 
                     string apacheStatus = string.Empty;
                     string nginxStatus = string.Empty;
@@ -888,7 +891,7 @@ namespace Backend.Repositories
                                     apacheConnTotal = new List<string>();
 
                                 /* Apache Status 얻기 */
-                                var serverStatusResult = Task.Run(() => windowsAgent.GetApacheStatus(servicePort, alias, ipAddr)).Result;
+                                var serverStatusResult = Task.Run(() => windowsAgent.GetApacheStatus(ipAddr + ":" + servicePort)).Result;
                                 if (!serverStatusResult.Contains("ReqPerSec"))
                                 {
                                     _logger.Error("Apache 서버 현황 정보가 없습니다.");
@@ -961,7 +964,7 @@ namespace Backend.Repositories
                                 nginxWaiting = new List<string>();
 
                                 /* active connection 읽어오기 */
-                                var serverStatusResult = Task.Run(() => windowsAgent.GetNginxStatus(servicePort, alias, ipAddr)).Result;
+                                var serverStatusResult = Task.Run(() => windowsAgent.GetNginxStatus(ipAddr + ":" + servicePort)).Result;
                                 if (!serverStatusResult.Contains("Active connections"))
                                 {
                                     _logger.Error("Nginx 서버 현황 정보가 없습니다.");
@@ -1214,10 +1217,10 @@ namespace Backend.Repositories
                         }
                     }
 
-                    var networkDeviceName = Task.Run(() => windowsAgent.GetNetworkDeviceName(alias, ipAddr)).Result;
+                    var networkDeviceName = Task.Run(() => windowsAgent.GetNetworkDeviceNameAsync(ipAddr)).Result;
                     _logger.Debug($"SaveHostUsage networkDeviceName : {networkDeviceName}");
 
-                    var networkUtil = Task.Run(() => windowsAgent.GetNetworkUtilization(networkDeviceName)).Result;
+                    var networkUtil = Task.Run(() => windowsAgent.GetNetworkUtilizationAsync(ipAddr, networkDeviceName)).Result;
                     _logger.Debug($"SaveHostUsage networkUsage : {networkUtil}");
 
                     using (var dbConnector = new MySqlDbConnectForQuartz(connectionString))

@@ -15,15 +15,6 @@ namespace Backend.Repositories
     public partial class ScenarioTestRepository : IScenarioTestRepository
     {
         /// <summary>
-        /// Null passes through as null, which concatenates as an empty string, so a null filter
-        /// value compares against ''.
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            return value == null ? null : MySqlHelper.EscapeString(value);
-        }
-
-        /// <summary>
         /// Paged list of scenario tests with run aggregates; PageNumber is 1-based, so PageNumber 3
         /// with PageSize 20 gives LIMIT 20 OFFSET 40.
         /// </summary>

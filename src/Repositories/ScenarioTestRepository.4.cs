@@ -1,7 +1,7 @@
 using System;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models;
 using Microsoft.Extensions.Logging;
 using MySql.Data.MySqlClient;

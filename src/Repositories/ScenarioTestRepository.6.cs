@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Backend.Interfaces;
 using Backend.Models;
 using Microsoft.Extensions.Logging;
 using MySql.Data.MySqlClient;

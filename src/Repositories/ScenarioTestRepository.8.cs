@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using MySql.Data.MySqlClient;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
-using Backend.Models.Entities;
 using Microsoft.Extensions.Logging;
 using Microsoft.AspNetCore.Mvc.Filters;
 using System.Data.Common;
@@ -144,7 +143,7 @@ namespace Backend.Repositories
         /// When a row with that name already exists for the scenario nothing is written and the
         /// method still returns true. The insert sets only CREATED_DATE, not UPDATED_DATE.
         /// </summary>
-        public async Task<bool> SaveAttachmentFromLocalFileAsync(string id, string creator, string fileName)
+        public async Task<bool> SaveAttachmentAsync(string id, string creator, string fileName)
         {
             _logger.LogInformation("SaveAttachmentAsync : Started");
             int n = 0;

@@ -4,11 +4,7 @@ using MySql.Data.MySqlClient;
 
 namespace Backend.Repositories;
 
-public partial class ScenarioTestRepository(
-    DBContext _dbContext,
-    IConfiguration _configuration,
-    ILogger<ScenarioTestRepository> _logger
-    ) : IScenarioTestRepository
+public partial class ScenarioTestRepository : IScenarioTestRepository
 {
     /// <summary>
     /// Updates one test step, recomputes the scenario status from all its steps, and writes it to

@@ -17,6 +17,7 @@ using Quartz;
 using Newtonsoft.Json;
 using System;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 
 namespace Backend.Repositories;
 public partial class SystemRepository : ISystemRepository

@@ -13,14 +13,12 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
 using Backend.Helpers;
-using Backend.Helpers.Models;
-using Backend.Helpers.DatabaseConnector;
 using Backend.Helpers.Integration;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using Backend.Helpers.Quartz;
-using MySqlX.XDevAPI.Exceptions;
 using Backend.Helpers.Exceptions;
+using SystemDTO = Backend.Models.SystemDTO;
 
 
 namespace Backend.Repositories

@@ -1,13 +1,8 @@
 using Backend.Helpers;
-using Backend.Helpers.Constants;
 using Backend.Helpers.Integration;
 using Backend.Helpers.Quartz;
-using Backend.Interfaces.Helpers;
 using Backend.Models;
-using Backend.Models.DBContextModels;
-using Backend.Models.Precondition;
 using Backend.Models.SystemDTO;
-using COMOM.Helpers;
 using Microsoft.Extensions.Caching.Memory;
 using Newtonsoft.Json;
 using Quartz;

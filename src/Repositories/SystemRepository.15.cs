@@ -1,16 +1,12 @@
 using Backend.Helpers;
-using Backend.Helpers.Aws;
 using Microsoft.Extensions.Caching.Memory;
 using System.Data;
 using System.Text;
 using Backend.Helpers.Integration;
-using Backend.Helpers.MsTeam;
-using Backend.Helpers.M365;
 using Backend.Models.SystemDTO;
 using Backend.Helpers.Quartz;
 using Backend.Helpers.Exceptions;
 using System.Diagnostics;
-using Backend.Controllers.Apirun;
 using System.Data.Common;
 using System.Globalization;
 

@@ -3,8 +3,8 @@ using Backend.Helpers;
 using Backend.Helpers.Exceptions;
 using Backend.Models.SubTestDTO;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using Backend.Models.UserDTO;
-using Backend.Models.WebSocketModel;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 

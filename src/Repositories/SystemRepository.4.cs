@@ -4,6 +4,7 @@ using Backend.Helpers.Exceptions;
 using Backend.Helpers.Integration;
 using Backend.Models;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using MySql.Data.MySqlClient;
 using System.Data;
 using System.Runtime.InteropServices;

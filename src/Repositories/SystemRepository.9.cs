@@ -1,5 +1,6 @@
 using Backend.Helpers;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using Microsoft.AspNetCore.Mvc;
 using MySql.Data.MySqlClient;
 using System.Data;
@@ -141,7 +142,7 @@ namespace Backend.Repositories
         /// settings and inserts one alert per host that produced a message. For any other entity
         /// type it inserts a single NORMAL alert whose text depends on the defect workflow status.
         /// </summary>
-        public async Task<bool> SaveAlertAsync(string receiver, string entityType, string entityKey, string status, string alertLevel)
+        public async Task<bool> SaveAlertAsync(string receiver, string alertLevel, string entityType, string entityKey, string status)
         {
             _logger.LogDebug("SaveAlertAsync : Started");
 

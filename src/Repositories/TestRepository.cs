@@ -5,7 +5,7 @@ using MySql.Data.MySqlClient;
 using Backend.Models;
 using Backend.Models.TestDTO;
 using Backend.Helpers;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models.DefectDTO;
 using Backend.Helpers.Filters;
 using System.Collections;

@@ -383,7 +383,7 @@ namespace Backend.Repositories
             // The plaintext is replaced by its hash before the statement is built. From here on,
             // user.Password holds the hash, which is what the insert stores and what the log line
             // masks.
-            user.Password = BCrypt.Net.BCrypt.HashPassword(user.Password, BCrypt.Net.SaltRevision.Revision2B);
+            user.Password = BCrypt.Net.BCrypt.HashPassword(user.Password, BCrypt.Net.BCrypt.GenerateSalt(10, 'b'));
             int maxId = 0;
 
             await _dbContext.OpenConnection();
@@ -638,7 +638,7 @@ namespace Backend.Repositories
 
             try
             {
-                string encPassword = BCrypt.Net.BCrypt.HashPassword(newPassword, BCrypt.Net.SaltRevision.Revision2B);
+                string encPassword = BCrypt.Net.BCrypt.HashPassword(newPassword, BCrypt.Net.BCrypt.GenerateSalt(10, 'b'));
                 string statement = "UPDATE APIRUN_USER SET PASSWORD = '" + Esc(encPassword) + "' WHERE EMAIL = '" + Esc(eMail) + "'";
                 // The hash is masked before logging, as in AddAsync.
                 _logger.LogInformation("UpdatePasswordByEmailAsync statment: " + statement.Replace(encPassword, "****"));
@@ -728,7 +728,7 @@ namespace Backend.Repositories
                 double quotient = Math.Truncate(Convert.ToDouble(dt.Rows.Count / 1000));
                 // The hash is computed once and reused for every row in this import, so all
                 // imported rows share one salt.
-                string password = BCrypt.Net.BCrypt.HashPassword("1234", BCrypt.Net.SaltRevision.Revision2B);
+                string password = BCrypt.Net.BCrypt.HashPassword("1234", BCrypt.Net.BCrypt.GenerateSalt(10, 'b'));
                 // DB Insert를 위한 반복횟수 만큼 반복
                 for (int i = 0; i <= quotient; i++)
                 {

@@ -27,9 +27,9 @@ namespace Backend.Services
         /// </summary>
         private readonly MultiMetricEwmaDetector _ewmaDetector = new(
             alpha: 0.2f, 
-            sigmaMultiplier: 3.0f,
-            triggerN: 2,
-            metricThresholds: new()
+            k: 3.0f,
+            minConsecutive: 2,
+            metricMinThresholds: new()
 {
             { "CPU", 70f },     // CPU 70% 이상
             { "RT", 500f }      // RT 500ms 이상
@@ -232,6 +232,11 @@ namespace Backend.Services
             }
 
             return sb.ToString();
+        }
+
+        private static List<WhatApApmUsageSummary> TakeLastItems(List<WhatApApmUsageSummary> items, int count)
+        {
+            return items.Skip(Math.Max(0, items.Count - count)).ToList();
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
 using Backend.Helpers.Exceptions;
 using Backend.Helpers.Filters;
 using Backend.Helpers.Integration;
-using Backend.Helpers.SignalR;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models;
 using Backend.Models.DefectDTO;
 using Backend.Models.SystemDTO;

@@ -4,7 +4,6 @@ using Backend.Models.SystemDTO;
 using MailKit.Net.Smtp;
 using MimeKit;
 using MimeKit.Text;
-using Backend.Helpers.SignalR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

@@ -4,6 +4,7 @@ using Backend.Helpers.Exceptions;
 using Backend.Helpers.Integration;
 using Backend.Models;
 using Backend.Models.SystemDTO;
+using QueryString = Backend.Models.SystemDTO.QueryString;
 using Backend.Repositories;
 using Newtonsoft.Json;
 using OfficeOpenXml;

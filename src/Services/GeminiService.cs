@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Mscc.GenerativeAI;
 using Mscc.GenerativeAI.Web;
 using Qdrant.Client;
-using Backend.AI.Plugins;
 using System.Text.Json;
 using Backend.Models.ExceptionAnalyzerDTO;
 

@@ -20,7 +20,7 @@ namespace Backend.Services
         Task<bool> UploadScenarioTestCaseTemplateAsync(MemoryStream stream);
         Task<bool> UploadUserMgmtTemplateAsync(MemoryStream stream);
         Task<bool> UploadPostManJsonFileAsync(string projectName, string fileName);
-        (string, byte[], string) FetchFiles(string subDirectory);
+        (string contentType, byte[] arry, string fileName) FetchFiles(string subDirectory);
         Task<bool> SaveFileAsync(IFormFile formFile, string subDirectory);
         Task<bool> SaveFileToProjectAsync(IFormFile formFile, string id, string testCase, string tester);
         Task<bool> SaveCsvFileToProjectAsync(IFormFile csvFile, string testCase);

@@ -30,7 +30,7 @@ namespace Backend.Services
         /// <summary>
         /// Host credentials, database credentials and a key file travel as plain string arguments.
         /// </summary>
-        Task<bool> SaveHostUsageAsync(string connectionString, string webRootPath, string startDate, string endDate, string hostType, string ipAddr, string port, string alias, string userName, string password, string dbUserName, string dbPassword, string dbName, string keyFile, string servicePort, string serviceList);
+        Task<bool> SaveHostUsageAsync(string connectionString, string webRootPath, string startDate, string endDate, string hostType, string host, string port, string alias, string userName, string password, string dbUserName, string dbPassword, string dbName, string keyFile, string servicePort, string serviceList);
         Task<bool> SendAlertAsync(string connectionString);
         Task<byte[]> GenerateReportAsync(string connectionString, string webRootPath, SearchCriteria searchCriteria);
         /// <summary>

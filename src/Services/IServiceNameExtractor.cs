@@ -1,4 +1,3 @@
-using Backend.Helpers.Constants;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace Backend.Services

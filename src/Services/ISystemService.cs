@@ -3,8 +3,8 @@ using Backend.Models;
 using Backend.Models.JiraDTO;
 using Backend.Models.SubTestDTO;
 using Backend.Models.SystemDTO;
+using Host = Backend.Models.SystemDTO.Host;
 using Backend.Models.UserDTO;
-using Backend.Models.TemplateDTO;
 
 namespace Backend.Services
 {

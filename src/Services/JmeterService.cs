@@ -12,7 +12,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using static Backend.Models.JmeterDTO;
+using Backend.Models.JmeterDTO;
+using DashboardDTO = Backend.Models.DashboardDTO;
+using InfluxdDBDTO = Backend.Models.InfluxdDBDTO;
+using SubTestDTO = Backend.Models.SubTestDTO;
 
 namespace Backend.Services
 {

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Backend.Models.MetricTrendDTO;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.SemanticKernel;
+using ProjectList = Backend.Models.SystemDTO.ProjectList;
 
 namespace Backend.Services
 {

@@ -1,8 +1,8 @@
 using Backend.Helpers.Filters;
 using Backend.Models;
 using Backend.Repositories;
-using static Backend.Models.DefectDTO;
-using static Backend.Models.OperationalReadinessTestDTO;
+using Backend.Models.DefectDTO;
+using Backend.Models.OperationalReadinessTestDTO;
 namespace Backend.Services
 {
     /// <summary>

@@ -1,8 +1,5 @@
 using Backend.Helpers.Quartz;
-using Backend.Helpers.Util;
-using Backend.Model.Entity;
-using Backend.Model.ViewModel;
-using Backend.Repository;
+using static Backend.Helpers.Util;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using NLog.LayoutRenderers;
@@ -15,9 +12,6 @@ using System.Reflection.Metadata.Ecma335;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Transactions;
-using static Backend.Model.Entity.ExcelContents;
-using static Backend.Model.Entity.Plan;
-using static Backend.Model.Entity.Report;
 using DbConnect = Backend.Helpers.Quartz.MySqlDbConnectForQuartz;
 
 namespace Backend.Services

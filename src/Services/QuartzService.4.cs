@@ -1,9 +1,6 @@
 using Backend.Helpers.Quartz;
-using Backend.Helpers.Redis;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using Backend.Models.SystemDTO;
-using Backend.Services.LogService;
-using Backend.SignalRHub;
 using MailKit.Net.Smtp;
 using MailKit.Security;
 using Microsoft.AspNetCore.SignalR;
@@ -12,7 +9,6 @@ using MimeKit;
 using NLog;
 using Quartz;
 using Quartz.Impl;
-using Quartz.Logging;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,10 +1,6 @@
-using Backend.Constants;
-using Backend.Entities;
 using Backend.Helpers;
 using Backend.Helpers.Quartz;
-using Backend.Interfaces;
 using Backend.Models;
-using Backend.DTO.Common;
 using Quartz.Util;
 using static Backend.Helpers.Util;
 using NLog;
@@ -15,16 +11,6 @@ namespace Backend.Services
 {
     public partial class QuartzService : IQuartzService
     {
-        /// <summary>
-        /// Backslashes are doubled and single quotes doubled so the value stays inside its quoted
-        /// SQL literal, e.g. O'Brien becomes O''Brien and a\b becomes a\\b. A null input returns
-        /// null.
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            return value?.Replace("\\", "\\\\").Replace("'", "''");
-        }
-
         private async Task<System.Data.DataSet> GetDefectDashboardSummary(string connectionString, string cycle, string testType)
         {
 

@@ -4,6 +4,7 @@ using Backend.Helpers.Quartz;
 using Backend.Models;
 using Backend.Models.RestBuilderDTO;
 using Backend.Models.SystemDTO;
+using Cookie = System.Net.Cookie;
 using Backend.Repositories;
 using NLog;
 using System;

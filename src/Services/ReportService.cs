@@ -3,6 +3,7 @@ using Backend.Helpers;
 using Backend.Models;
 using Backend.Models.SystemDTO;
 using Microsoft.Reporting.NETCore;
+using ReportDTO = Backend.Models.ReportDTO;
 
 
 namespace Backend.Services

@@ -3,6 +3,11 @@ using Backend.Helpers.Exceptions;
 using Backend.Helpers.Integration;
 using Backend.Models;
 using Backend.Repositories;
+using Quartz;
+using JiraDTO = Backend.Models.JiraDTO;
+using SubTestDTO = Backend.Models.SubTestDTO;
+using SystemDTO = Backend.Models.SystemDTO;
+using UserDTO = Backend.Models.UserDTO;
 
 namespace Backend.Services
 {

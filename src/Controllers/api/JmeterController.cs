@@ -1,9 +1,8 @@
 using Backend.Helpers;
 using Backend.Helpers.HttpBase;
-using Backend.Helpers.Response;
 using Backend.Repositories;
-using Backend.ViewModels;
-using Backend.ViewModels.JmeterViewModel;
+using SubTestViewModels = Backend.Models.SubTestDTO;
+using JmeterViewModels = Backend.Models.JmeterDTO;
 using Microsoft.AspNetCore.Mvc;
 using System.Diagnostics;
 using System.Threading.Channels;
@@ -178,7 +177,7 @@ namespace Backend.Controllers.api
             var connectionString = _configuration.GetConnectionString("DefaultConnection");
             return await Task.Run(() =>
             {
-                var viewModelList = _jmeterRepository.GetRealTimeAgentList(connectionString).Select(x => new SubTestViewModels.LoadGeneratorViewModel()
+                var viewModelList = _jmeterRepository.GetRealTimeAgentList(connectionString).Select(x => new SubTestViewModels.LoadGenerator()
                 {
                     HostName = x.HostName,
                     IpAddr = x.IpAddr,
@@ -231,7 +230,7 @@ namespace Backend.Controllers.api
             try
             {
                 var executionTime = await _jmeterRepository.GetStartEndTimeforTestResultAsync(execDate);
-                var list = new TestTimeViewModel();
+                var list = new JmeterViewModels.TestExecutionTime();
 
                 list.StartTime = executionTime.StartTime;
                 list.RampUpTime = executionTime.RampUpTime;

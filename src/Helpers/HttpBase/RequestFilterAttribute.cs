@@ -8,7 +8,6 @@ using Backend.Repositories;
 using Microsoft.Extensions.Primitives;
 using System.Reflection.Metadata;
 using Microsoft.AspNetCore.Mvc.ActionConstraints;
-using Backend.Helpers.HttpBase.Types.Attributes;
 
 
 

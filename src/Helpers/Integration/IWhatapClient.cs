@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Backend.Models.SystemDTO;
 
 namespace Backend.Helpers.Integration
 {

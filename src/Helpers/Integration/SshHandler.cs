@@ -1,5 +1,6 @@
 using System.Text;
 using Renci.SshNet;
+using ConnectionInfo = Renci.SshNet.ConnectionInfo;
 using NLog;
 using Backend.Models.SystemDTO;
 using Backend.Helpers.Exceptions;

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Backend.Helpers.Exceptions;
 using System.Security.Cryptography;
-using Backend.Helpers.Services;
+using Backend.Models.SystemDTO;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 using System.Dynamic;

@@ -1,4 +1,3 @@
-using Backend.Util;
 using System.Text.Json;
 
 namespace Backend.Helpers.MetricTrend

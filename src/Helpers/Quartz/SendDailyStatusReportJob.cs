@@ -6,6 +6,7 @@ using Backend.Repositories;
 using Quartz;
 using Backend.Services;
 using NLog;
+using ReportDTO = Backend.Models.ReportDTO;
 
 namespace Backend.Helpers.Quartz
 {

@@ -153,4 +153,62 @@ namespace Backend.Helpers.Quartz
         public string CurSize { get; set; }
         public string Xacts { get; set; }
     }
+
+    /// <summary>
+    /// Redo log switch counts of one day (Hourly), one column per hour of the day.
+    /// </summary>
+    public class TiberoRedoLogList
+    {
+        public string Hourly { get; set; }
+        public string H00 { get; set; }
+        public string H01 { get; set; }
+        public string H02 { get; set; }
+        public string H03 { get; set; }
+        public string H04 { get; set; }
+        public string H05 { get; set; }
+        public string H06 { get; set; }
+        public string H07 { get; set; }
+        public string H08 { get; set; }
+        public string H09 { get; set; }
+        public string H10 { get; set; }
+        public string H11 { get; set; }
+        public string H12 { get; set; }
+        public string H13 { get; set; }
+        public string H14 { get; set; }
+        public string H15 { get; set; }
+        public string H16 { get; set; }
+        public string H17 { get; set; }
+        public string H18 { get; set; }
+        public string H19 { get; set; }
+        public string H20 { get; set; }
+        public string H21 { get; set; }
+        public string H22 { get; set; }
+        public string H23 { get; set; }
+    }
+
+    /// <summary>
+    /// One table or view of ALL_TAB_COMMENTS with its comment.
+    /// </summary>
+    public class TiberoTableList
+    {
+        public string Owner { get; set; }
+        public string TableName { get; set; }
+        public string TableType { get; set; }
+        public string Comments { get; set; }
+    }
+
+    /// <summary>
+    /// One column of ALL_TAB_COLUMNS; every field is kept as text.
+    /// </summary>
+    public class TiberoTableSchema
+    {
+        public string Owner { get; set; }
+        public string TableName { get; set; }
+        public string ColumnName { get; set; }
+        public string DataType { get; set; }
+        public string DataLength { get; set; }
+        public string Nullable { get; set; }
+        public string ColumnId { get; set; }
+        public string DataDefault { get; set; }
+    }
 }

@@ -1,4 +1,4 @@
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;

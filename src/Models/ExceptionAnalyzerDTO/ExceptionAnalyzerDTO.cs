@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace Backend.Models.ExceptionAnalyzerDTO
 {
@@ -380,5 +381,96 @@ namespace Backend.Models.ExceptionAnalyzerDTO
         /// 발생 횟수
         /// </summary>
         public int Count { get; set; }
+    }
+
+    /// <summary>
+    /// 코드 수정 제안 모델
+    /// </summary>
+    public class CodeFix
+    {
+        public string FilePath { get; set; }
+        public string OriginalCode { get; set; } = string.Empty;
+        public string FixedCode { get; set; } = string.Empty;
+        public string Explanation { get; set; } = string.Empty;
+        public Priority Priority { get; set; }
+        /// <summary>
+        /// Line diff of OriginalCode against FixedCode.
+        /// </summary>
+        public string DiffView { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// 유사 사례 모델 (no field is filled by the analyzer yet)
+    /// </summary>
+    public class SimilarCase
+    {
+    }
+
+    /// <summary>
+    /// 스택 프레임 모델. FilePath is null and LineNumber 0 when the trace line names no file.
+    /// </summary>
+    public class StackFrame
+    {
+        public string ClassName { get; set; } = string.Empty;
+        public string MethodName { get; set; } = string.Empty;
+        public string? FilePath { get; set; }
+        public int LineNumber { get; set; }
+        /// <summary>
+        /// "csharp" or "java", after the trace syntax that matched.
+        /// </summary>
+        public string Language { get; set; } = string.Empty;
+        public bool IsUserCode { get; set; }
+    }
+
+    /// <summary>
+    /// GitHub 코드 검색 결과 항목 (search/code API item)
+    /// </summary>
+    public class GitHubSearchItem
+    {
+        [JsonPropertyName("path")]
+        public string Path { get; set; } = string.Empty;
+
+        [JsonPropertyName("repository")]
+        public GitHubRepository Repository { get; set; } = new GitHubRepository();
+
+        [JsonPropertyName("html_url")]
+        public string HtmlUrl { get; set; } = string.Empty;
+
+        [JsonPropertyName("score")]
+        public double Score { get; set; }
+    }
+
+    /// <summary>
+    /// 코드 검색 결과 모델. Content is the file text cut to a short preview.
+    /// </summary>
+    public class SearchResult
+    {
+        public string FilePath { get; set; } = string.Empty;
+        public string Repository { get; set; } = string.Empty;
+        public string Url { get; set; } = string.Empty;
+        public double Score { get; set; }
+        public string Content { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// 코드 블록 모델. StartLine and EndLine are 1-based; TargetLine is the line asked for.
+    /// </summary>
+    public class CodeBlock
+    {
+        public string FilePath { get; set; } = string.Empty;
+        public int StartLine { get; set; }
+        public int EndLine { get; set; }
+        public int TargetLine { get; set; }
+        public string Code { get; set; } = string.Empty;
+        public string ClassName { get; set; } = string.Empty;
+        public string MethodName { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// Git 파일 내용 응답 모델 (contents API); Content is Base64 encoded.
+    /// </summary>
+    public class GitFileContent
+    {
+        public string Content { get; set; } = string.Empty;
     }
 }

@@ -17,6 +17,14 @@ namespace Backend.Models.InfluxdDBDTO
         {
         }
     }
+    public class Org
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public Org()
+        {
+        }
+    }
     public class OrgList
     {
         public OrgLinks links { get; set; }

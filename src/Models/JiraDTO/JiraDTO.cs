@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Backend.Models.JiraDTO
 {
     /// <summary>
@@ -26,6 +28,25 @@ namespace Backend.Models.JiraDTO
         public string type { get; set; }
         public FieldProject project { get; set; }
         public Scope()
+        {
+        }
+    }
+    /// <summary>
+    /// One field definition as listed by the issue tracker's field API; lower-case names match
+    /// its JSON keys.
+    /// </summary>
+    public class FieldDetail
+    {
+        public string id { get; set; }
+        public string key { get; set; }
+        public string name { get; set; }
+        public bool custom { get; set; }
+        public bool orderable { get; set; }
+        public bool navigable { get; set; }
+        public bool searchable { get; set; }
+        public List<string> clauseNames { get; set; }
+        public Scope scope { get; set; }
+        public FieldDetail()
         {
         }
     }

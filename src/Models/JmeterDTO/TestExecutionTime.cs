@@ -56,6 +56,23 @@ namespace Backend.Models.JmeterDTO
         public string ExecDate { get; set; }
     }
 
+    /// <summary>
+    /// One summary row per label of a JMeter run; all figures are kept as text.
+    /// </summary>
+    public class TestResultSummary
+    {
+        public string Label { get; set; }
+        public string Executed { get; set; }
+        public string Passed { get; set; }
+        public string Failed { get; set; }
+        public string Average { get; set; }
+        public string Min { get; set; }
+        public string Max { get; set; }
+        public string Tps { get; set; }
+        public string User { get; set; }
+        public string ExecDate { get; set; }
+    }
+
     public class TestRTHistogram
     {
         public string AvgTime { get; set; }

@@ -1,5 +1,5 @@
 using System;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 
 namespace Backend.Models.MessageReplayDTO
 {

@@ -144,6 +144,45 @@ namespace Backend.Models.MetricTrendDTO
     }
 
 
+    /// <summary>
+    /// Figures of one metric (or one server of it) as sent to the language model, under the
+    /// snake_case keys the prompt names.
+    /// </summary>
+    public class LlmMetricOverview
+    {
+        [System.Text.Json.Serialization.JsonPropertyName("mean")]
+        public double Mean { get; set; }
+
+        [System.Text.Json.Serialization.JsonPropertyName("max")]
+        public double Max { get; set; }
+
+        [System.Text.Json.Serialization.JsonPropertyName("min")]
+        public double Min { get; set; }
+
+        [System.Text.Json.Serialization.JsonPropertyName("missing_rate")]
+        public string MissingRate { get; set; }
+
+        [System.Text.Json.Serialization.JsonPropertyName("weekly_averages")]
+        public double[] WeeklyAverages { get; set; } = Array.Empty<double>();
+
+        [System.Text.Json.Serialization.JsonPropertyName("sampled_series")]
+        public double[] SampledSeries { get; set; } = Array.Empty<double>();
+    }
+
+
+    /// <summary>
+    /// One project of the language model payload, its metrics keyed by metric name.
+    /// </summary>
+    public class LlmProjectNode
+    {
+        [System.Text.Json.Serialization.JsonPropertyName("project_name")]
+        public string ProjectName { get; set; }
+
+        [System.Text.Json.Serialization.JsonPropertyName("metrics")]
+        public Dictionary<string, LlmMetricNode> Metrics { get; set; } = new Dictionary<string, LlmMetricNode>();
+    }
+
+
     public class LlmMetricNode
     {
         /// <summary>

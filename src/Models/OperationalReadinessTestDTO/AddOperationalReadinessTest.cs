@@ -1,4 +1,4 @@
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 using System.ComponentModel.DataAnnotations;
 
 namespace Backend.Models.OperationalReadinessTestDTO

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 
 namespace Backend.Models.OperationalReadinessTestDTO
 {

@@ -1,4 +1,4 @@
-using Backend.Helpers.Util;
+using static Backend.Helpers.Util;
 
 namespace Backend.Models.SubTestDTO
 {

@@ -63,6 +63,12 @@ public class AlertSetting
 
     public string? AlertHostList { get; set; }
 
+    public string? AlertMessage1 { get; set; }
+
+    public string? AlertMessage2 { get; set; }
+
+    public string? AlertMessage3 { get; set; }
+
 }
 
 public class AlertSearchCriteria

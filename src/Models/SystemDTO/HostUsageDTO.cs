@@ -261,7 +261,7 @@ public class WhatApServerUsageSummary
     /// <summary>
     /// Initialised empty so it can be appended to without a null check.
     /// </summary>
-    public List<Helpers.Integration.ServerStatistics>? ServerCpuUsageListHistoryList { get; set; } = new List<Helpers.Integration.ServerStatistics>();
+    public List<ServerStatistics>? ServerCpuUsageListHistoryList { get; set; } = new List<ServerStatistics>();
 }
 
 /// <summary>

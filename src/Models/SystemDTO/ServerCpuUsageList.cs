@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using Backend.Helpers.Integration;
 
 namespace Backend.Models.SystemDTO;
 

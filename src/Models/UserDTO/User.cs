@@ -25,6 +25,21 @@ namespace Backend.Models.UserDTO
         public string PhoneNumber { get; set; }
     }
     /// <summary>
+    /// Edit form of a user, filled from a User and written back to it. The password is not part of
+    /// it.
+    /// </summary>
+    public class EditUser
+    {
+        public string Id { get; set; }
+        public string LastName { get; set; }
+        public string FirstName { get; set; }
+        public string Email { get; set; }
+        public string UserGroup { get; set; }
+        public string Team { get; set; }
+        public string PhoneNumber { get; set; }
+        public string Active { get; set; }
+    }
+    /// <summary>
     /// Login input. Only Email and Password are required.
     /// </summary>
     public class AuthenticateRequest

@@ -1,0 +1,46 @@
+using NLog;
+using NLog.Web;
+
+namespace Backend
+{
+    public class Program
+    {
+        public static async Task Main(string[] args)
+        {
+            Logger logger = LogManager.Setup().LoadConfigurationFromFile(Path.Combine(AppContext.BaseDirectory, "nlog.config")).GetCurrentClassLogger();
+            try
+            {
+                await CreateHostBuilder(args).Build().RunAsync();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Stopped program because of exception");
+                throw;
+            }
+            finally
+            {
+                LogManager.Shutdown();
+            }
+        }
+
+        // The settings file is read from, and rewritten in (SystemRepository.AddOrUpdateAppSetting), the folder of the binary.
+        public static IHostBuilder CreateHostBuilder(string[] args) =>
+            Host.CreateDefaultBuilder(args)
+                .UseContentRoot(AppContext.BaseDirectory)
+                .ConfigureAppConfiguration((context, config) =>
+                    config.AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appSettings.json"), optional: false, reloadOnChange: true)
+                          .AddEnvironmentVariables())
+                .ConfigureLogging(logging =>
+                {
+                    logging.ClearProviders();
+                    logging.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Information);
+                })
+                .UseNLog()
+                .UseDefaultServiceProvider(options =>
+                {
+                    options.ValidateScopes = false;
+                    options.ValidateOnBuild = false;
+                })
+                .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStartup<Startup>());
+    }
+}
