@@ -598,6 +598,7 @@ namespace Backend
                 _ = await dc.CreateSchema("sysmon");
                 using MySqlDbConnectForQuartz dc1 = new MySqlDbConnectForQuartz(connectionString.GetValue<string>("sysmon"));
                 _ = await dc1.CreateTable("sysmon");
+                _ = await dc1.NonQueryAsync(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema", "sysmon.sql")));
             }
         }
 

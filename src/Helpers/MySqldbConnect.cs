@@ -213,7 +213,7 @@ namespace Backend.Helpers
                 command.CommandText = "DROP TABLE IF EXISTS APIRUN_DATASET_PROPERTY";
                 await command.ExecuteNonQueryAsync();
 
-                command.CommandText = "CREATE TABLE APIRUN_DATASET_PROPERTY (DATASET_PROPERTY_ID INT NOT NULL AUTO_INCREMENT, FEATURE_ID INT NOT NULL, DATASET_NAME varchar(255) NOT NULL, DATASET_PROPERTY_GROUP varchar(255) NOT NULL, DATASET_PROPERTY_START INT NOT NULL, DATASET_PROPERTY_END INT NOT NULL, DATASET_PROPERTY_IGNORE_CASE char(1) NOT NULL DEFAULT 'N', INDEX IDX_FEATURE_ID (FEATURE_ID))";
+                command.CommandText = "CREATE TABLE APIRUN_DATASET_PROPERTY (DATASET_PROPERTY_ID INT NOT NULL AUTO_INCREMENT, FEATURE_ID INT NOT NULL, DATASET_NAME varchar(255) NOT NULL, DATASET_PROPERTY_GROUP varchar(255) NOT NULL, DATASET_PROPERTY_START INT NOT NULL, DATASET_PROPERTY_END INT NOT NULL, DATASET_PROPERTY_IGNORE_CASE char(1) NOT NULL DEFAULT 'N', INDEX IDX_FEATURE_ID (FEATURE_ID), INDEX IDX_DATASET_PROPERTY_ID (DATASET_PROPERTY_ID))";
                 await command.ExecuteNonQueryAsync();
 
                 command.CommandText = "ALTER TABLE APIRUN_DATASET_PROPERTY ADD CONSTRAINT PK_DATASET_PROPERTY_ID PRIMARY KEY (DATASET_PROPERTY_ID)";
@@ -259,6 +259,10 @@ namespace Backend.Helpers
                 await command.ExecuteNonQueryAsync();
 
                 command.CommandText = "CREATE TABLE APIRUN_ALERT_MAIL_RECIPIENTS (MAIL_RECIPIENT_USERNAME varchar(255) NOT NULL, PRIMARY KEY (MAIL_RECIPIENT_USERNAME))";
+                await command.ExecuteNonQueryAsync();
+
+                // The tables the repositories use beside the ones above (src/Schema, copied beside the binary).
+                command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema", "project.sql"));
                 await command.ExecuteNonQueryAsync();
 
                 // Alert rows are read through GetAlertSettingAsync, which opens its own connection

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authentication;
 using NLog;
 
 namespace Backend.Helpers
@@ -17,7 +18,9 @@ namespace Backend.Helpers
 
         public async Task InvokeAsync(HttpContext context)
         {
-            string userName = context.User?.Identity?.IsAuthenticated == true ? context.User.Identity.Name ?? string.Empty : string.Empty;
+            // The middleware runs before UseAuthentication, so it reads the bearer token itself.
+            AuthenticateResult auth = await context.AuthenticateAsync();
+            string userName = auth.Succeeded ? auth.Principal?.Identity?.Name ?? string.Empty : string.Empty;
             string projectName = context.Request.Query["projectName"].ToString();
             if (string.IsNullOrEmpty(projectName))
             {

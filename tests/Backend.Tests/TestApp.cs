@@ -54,7 +54,6 @@ public sealed class TestApp : WebApplicationFactory<Program>
         {
             customer = "Test Customer",
             email = "customer@localhost",
-            licenseType = "Standard",
             productType = "0",
             concurrentUser = 10,
             remainingDay = 30,

@@ -263,7 +263,7 @@ namespace Backend.Helpers.Quartz
 
                     command.CommandText = "CREATE TABLE IF NOT EXISTS `APIRUN_NOTICE` (" +
                                           "  `NOTICE_ID` int NOT NULL AUTO_INCREMENT," +
-                                          "  `TITLE` varchar(000) NOT NULL," +
+                                          "  `TITLE` varchar(1000) NOT NULL," +
                                           "  `MESSAGE` varchar(5000) NOT NULL," +
                                           "  `CREATED_DATE` datetime NOT NULL," +
                                           "  `UPDATED_DATE` datetime DEFAULT NULL," +
