@@ -10,6 +10,7 @@ cat > /etc/mysql/mariadb.conf.d/99-testmanager.cnf <<'CNF'
 [mysqld]
 lower_case_table_names=1
 performance_schema=ON
+max_connections=3000
 bind-address=127.0.0.1
 CNF
 if ! mariadb-admin ping >/dev/null 2>&1; then

@@ -42,7 +42,10 @@ public sealed class TestApp : WebApplicationFactory<Program>
     {
         string body = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {response.RequestMessage?.RequestUri}: {body}");
-        return string.IsNullOrEmpty(body) ? default : JsonDocument.Parse(body).RootElement.Clone();
+        if (string.IsNullOrEmpty(body)) return default;
+        return response.Content.Headers.ContentType?.MediaType?.Contains("json") == true
+            ? JsonDocument.Parse(body).RootElement.Clone()
+            : JsonSerializer.SerializeToElement(body);
     }
 
     /// <summary>Creates a project through the API and issues its licence, as an administrator does.</summary>
