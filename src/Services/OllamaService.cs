@@ -26,9 +26,10 @@ namespace Backend.Services
         private readonly string _exceptionCollectionName;   
         private readonly IHttpContextAccessor _httpContextAccessor;
 
-        public OllamaService(IHttpClientFactory httpClientFactory, IConfiguration configuration, ILogger<OllamaService> logger, QdrantClient qdrantClient, IHttpContextAccessor httpContextAccessor)
+        public OllamaService(IHttpClientFactory httpClientFactory, IConfiguration configuration, ILogger<OllamaService> logger, QdrantClient qdrantClient, IHttpContextAccessor httpContextAccessor, OllamaApiClient ollamaClient)
         {
             _logger = logger;
+            _ollamaClient = ollamaClient;
             _qdrantClient = qdrantClient;
             // Collection names fall back to fixed defaults when the configuration keys are absent.
             _collectionName = configuration["Qdrant:SourceCodeIndexCollectionName"] ?? "source_code_index";
