@@ -242,7 +242,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("loadAverage");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"uptime|awk '{printf(\"%.2f;%.2f;%.2f\", $10,$11,$12)}'\"";
+                psi.Arguments = "-c \"uptime|awk '{printf(\\\"%.2f;%.2f;%.2f\\\", $10,$11,$12)}'\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
@@ -319,7 +319,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("cpuDetail");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"ps -aux --sort -pcpu|head -n 11|awk '{printf(\"%s;%s;%s;%s;%s\\n\", $1,$2,$3,$4,$11)}'\"";
+                psi.Arguments = "-c \"ps -aux --sort -pcpu|head -n 11|awk '{printf(\\\"%s;%s;%s;%s;%s\\n\\\", $1,$2,$3,$4,$11)}'\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
@@ -415,7 +415,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("memoryUsage");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"free -m | sed -n '2p' | awk '{printf(\"%d\", ($2-$7)/$2*100)}'\"";
+                psi.Arguments = "-c \"free -m | sed -n '2p' | awk '{printf(\\\"%d\\\", ($2-$7)/$2*100)}'\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
@@ -471,14 +471,14 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("diskDeviceName");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"lsblk|grep disk|awk '{printf(\"%s;\",$1)}'\"";
+                psi.Arguments = "-c \"lsblk|grep disk|awk '{printf(\\\"%s;\\\",$1)}'\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
                     linuxResult = proc.StandardOutput.ReadToEnd();
                 }
                 string[] myStringMacArray = linuxResult.Split('\n');
-                var linuxDto = myStringMacArray[1].TrimEnd(';').Trim('\r');
+                var linuxDto = myStringMacArray[0].TrimEnd(';').Trim('\r');
 
                 return Ok(linuxDto);
             }
@@ -552,7 +552,7 @@ public class AgentController : ControllerBase
                 {
                     if (!string.IsNullOrEmpty(item) && !Regex.IsMatch(item, @"^[A-Za-z0-9._-]+$"))
                         return BadRequest("Invalid device name");
-                    sb.Append($"iostat -xk {item} 1 2|grep {item} " + @" |sed -n '2p'| awk '{printf(""%s;%.2f;%.2f;%.2f,"",$1,$4,$5,$16)}'");
+                    sb.Append($"iostat -xk {item} 1 2|grep {item} " + @" |sed -n '2p'| awk '{printf(\""%s;%.2f;%.2f;%.2f,\"",$1,$4,$5,$16)}'");
                     sb.Append(';');
                 }
                 
@@ -623,7 +623,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("diskUtilization");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"df -k | grep -v tmpfs | awk '{printf(\"%s;%s;%s\\n\",$1,$5,$6)}'\"";
+                psi.Arguments = "-c \"df -k | grep -v tmpfs | awk '{printf(\\\"%s;%s;%s\\n\\\",$1,$5,$6)}'\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
@@ -668,14 +668,14 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("diskDeviceName");
                 psi.FileName = "/usr/bin/bash";
-                psi.Arguments = "-c \"lsblk|grep disk|awk '{printf(\"%s;\",$1)}'\"";
+                psi.Arguments = "-c \"/usr/sbin/ip addr | grep \\\"state UP\\\" | grep -v lo: | awk '{print $2}'| tr -d ':'| head -n 1\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
                     linuxResult = proc.StandardOutput.ReadToEnd();
                 }
                 string[] myStringMacArray = linuxResult.Split('\n');
-                var linuxDto = myStringMacArray[1].Trim('\r');
+                var linuxDto = myStringMacArray[0].Trim('\r');
 
                 return Ok(linuxDto);
             }
@@ -732,7 +732,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("cpuUsage");
                 psi.FileName = "/usr/bin/bash";
-                string cmd = $@"grep {deviceName} /proc/net/dev" + " | awk '{printf(\"%.2f;%.2f\\n\",$2/1024,$10/1024)}'; sleep 1 ; grep " + $@"{deviceName} /proc/net/dev" + " | awk '{printf(\"%.2f;%.2f\",$2/1024,$10/1024)}'";
+                string cmd = $@"grep {deviceName} /proc/net/dev" + " | awk '{printf(\\\"%.2f;%.2f\\n\\\",$2/1024,$10/1024)}'; sleep 1 ; grep " + $@"{deviceName} /proc/net/dev" + " | awk '{printf(\\\"%.2f;%.2f\\\",$2/1024,$10/1024)}'";
 
                 psi.Arguments = $@"-c ""{cmd}""";
 

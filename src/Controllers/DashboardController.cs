@@ -368,9 +368,9 @@ namespace Backend.Controllers
             if (string.IsNullOrEmpty(projectName)) { throw new BadRequestException("프로젝트 정보를 입력 한 후 다시 시도하시기 바랍니다."); }
             HttpContext.Items["projectName"] = projectName;
 
-            // The literal " > " is passed as the second argument. The perf-test tuning to-do list
-            // sends the same value. responsible may be null.
-            var model = await _dashboardService.GetTuningItemListAsync(responsible, " > ");
+            // "<" keeps the items whose review date is at most three days ahead (or past). The
+            // perf-test tuning to-do list sends the same value. responsible may be null.
+            var model = await _dashboardService.GetTuningItemListAsync(responsible, "<");
             return Ok(model);
         }
 
@@ -526,8 +526,8 @@ namespace Backend.Controllers
             if (string.IsNullOrEmpty(projectName)) { throw new BadRequestException("프로젝트 정보를 입력 한 후 다시 시도하시기 바랍니다."); }
             HttpContext.Items["projectName"] = projectName;
 
-            // Same " > " literal as the functional defect to-do list.
-            var model = await _dashboardService.GetSubTestTuningItemListAsync(responsible, " > ");
+            // Same "<" literal as the functional defect to-do list.
+            var model = await _dashboardService.GetSubTestTuningItemListAsync(responsible, "<");
             return Ok(model);
         }
 

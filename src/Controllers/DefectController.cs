@@ -165,7 +165,7 @@ namespace Backend.Controllers
 
             await _fileService.SaveFileAsync(formFile, "attachment");
 
-            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", formFile.FileName);
+            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "attachment", formFile.FileName);
 
             await _defectService.SaveAttachmentAsync(id, creator, fileName);
 

@@ -2414,7 +2414,7 @@ namespace Backend.Controllers
             if (toolSetting.Monitoring == "SSH" && hostList.Count > 0)
             {
                 var testName = projectName + "_saveHostUsage";
-                await _systemService.UnscheduleSaveHostUsageJob(testName, "ssh-monitoring");
+                await _systemService.UnscheduleSaveHostUsageJob(testName, "monitor");
             }
             else if (toolSetting.Monitoring == "Whatap")
             {

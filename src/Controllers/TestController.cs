@@ -352,7 +352,7 @@ namespace Backend.Controllers
             
             // 1. Save File
             await _fileService.SaveFileAsync(formFile, "weblog");
-            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "weblog", formFile.FileName);
+            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "weblog", formFile.FileName);
 
             // 2. Update DB
             await _testService.UpdateWebLogtoDbAsync(fileName, logType, ipAddr, execTime, application, responseTime, responseCode, searchFilter);
@@ -435,7 +435,7 @@ namespace Backend.Controllers
                 throw new BadRequestException("파일이 없거나 사이즈가 0입니다.");
 
             await _fileService.SaveFileAsync(formFile, "attachment");
-            var realfilePath = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", formFile.FileName);
+            var realfilePath = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "attachment", formFile.FileName);
 
             await _fileService.SaveAttachmentAsync(id, "1", creator, realfilePath, fileName);
             return NoContent();
@@ -518,7 +518,8 @@ namespace Backend.Controllers
             FileInfo fi = new FileInfo(filePath);
             var fileName = fi.Name;
 
-            return File("~/download/attachment/" + projectName + "/" + fileName, "image/png", fileName);
+            // The repository writes the file back to its stored FILE_NAME path; serve it from there.
+            return PhysicalFile(fi.FullName, "image/png", fileName);
         }
 
         private static bool IsSinglePathSegment(string value)

@@ -124,7 +124,7 @@ namespace Backend.Controllers
                 throw new BadRequestException("파일이 없거나 사이즈가 0입니다.");
             }
             await _fileService.SaveFileAsync(formFile, "attachment");
-            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", formFile.FileName);
+            var fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "attachment", formFile.FileName);
             await _tuningService.SaveAttachmentAsync(id, creator, fileName);
             return NoContent();
         }

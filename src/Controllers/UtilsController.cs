@@ -101,7 +101,7 @@ public class UtilsController : ControllerBase
         }
 
         await _fileService.SaveFileAsync(formFile, "autorest");
-        string fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "autorest", formFile.FileName);
+        string fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "autorest", formFile.FileName);
         await _autorestService.RunAutoRestAsync(projectName, fileName, version);
         return NoContent();
     }
@@ -426,7 +426,7 @@ public class UtilsController : ControllerBase
         string? fileName = null;
         if (formFile != null)
         {
-            fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", formFile.FileName);
+            fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "attachment", formFile.FileName);
         }
 
         await _emailService.SendEmailAsync(to, subject, html, fileName);
@@ -452,7 +452,7 @@ public class UtilsController : ControllerBase
         string? fileName = null;
         if (formFile != null)
         {
-            fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", formFile.FileName);
+            fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "attachment", formFile.FileName);
         }
 
         await _emailService.SendAdminEmailAsync(to, subject, html, fileName);
@@ -481,7 +481,7 @@ public class UtilsController : ControllerBase
         }
 
         await _fileService.SaveFileAsync(formFile, "postman");
-        string fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "postman", formFile.FileName);
+        string fileName = Path.Combine(_webHostEnvironment.WebRootPath, "download", "attachment", "postman", formFile.FileName);
         await _fileService.UploadPostManJsonFileAsync(projectName, fileName);
 
         return NoContent();
@@ -708,7 +708,7 @@ public class UtilsController : ControllerBase
         {
             Directory.Create();
         }
-        var filePath = Path.GetFullPath($"{path}/{searchCriteria.ReportName}.{ext}");
+        var filePath = Path.GetFullPath($"{path}/{searchCriteria.ReportName}{ext}");
         System.IO.File.WriteAllBytes(filePath, stream);
 
         return File(stream, "application/octet-stream", searchCriteria.ReportName + ext);

@@ -31,11 +31,11 @@ namespace Backend.Helpers
 
             CreateMap<Models.Tuning, Models.TuningDTO.TuningList>();
             CreateMap<Models.TuningDTO.AddTuning, Models.Tuning>();
-            CreateMap<Models.TuningDTO.EditTuning, Models.Tuning>();
+            CreateMap<Models.TuningDTO.EditTuning, Models.Tuning>().ForMember(d => d.JiraKey, o => o.MapFrom(s => s.Jira_Key));
 
             CreateMap<Models.Defect, Models.DefectDTO.DefectList>();
             CreateMap<Models.DefectDTO.AddDefect, Models.Defect>();
-            CreateMap<Models.DefectDTO.EditDefect, Models.Defect>();
+            CreateMap<Models.DefectDTO.EditDefect, Models.Defect>().ForMember(d => d.Test_Id, o => o.MapFrom(s => s.TestId));
 
             CreateMap<Models.EditRestBuilder, Models.RestBuilder>();
 

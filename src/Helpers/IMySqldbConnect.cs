@@ -25,6 +25,7 @@ namespace Backend.Helpers
         Task<bool> CreateSchema(string dbName);
         Task<bool> CreateTable(string dbName);
         Task<bool> DropSchema(string dbName);
+        Task<bool> DropSchemaAsync(string dbName);
         Task<DataTable> Dt(string statement);
         Task<List<string>> GetActiveProjectList(string customer);
         Task<List<string>> GetCustomerListAsync();

@@ -23,7 +23,7 @@ namespace Backend.Repositories
             try
             {
                 // On a cache hit, the stored list instance is returned directly, not a copy.
-                bool isExist = _memoryCache.TryGetValue("GetOperationalReadinessTestDashboardChartByStatusAsync", out List<ServiceTestChart>? modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetOperationalReadinessTestDashboardChartByStatusAsync", testType, cycle), out List<ServiceTestChart>? modelList);
                 if (!isExist)
                 {
                     modelList = new List<ServiceTestChart>();
@@ -77,7 +77,7 @@ namespace Backend.Repositories
 
                     // The key is a fixed string without testType or cycle. Any call within 30
                     // seconds gets the list built by the first call, whatever arguments it passes.
-                    _memoryCache.Set("GetOperationalReadinessTestDashboardChartByStatusAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetOperationalReadinessTestDashboardChartByStatusAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetOperationalReadinessTestDashboardChartByStatusAsync : Ended");
@@ -104,7 +104,7 @@ namespace Backend.Repositories
 
             try
             {
-                bool isExist = _memoryCache.TryGetValue("GetOperationalReadinessTestDashboardChartByTypeAsync", out List<ServiceTestChart>? modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetOperationalReadinessTestDashboardChartByTypeAsync", testType, cycle), out List<ServiceTestChart>? modelList);
                 if (!isExist)
                 {
                     modelList = new List<ServiceTestChart>();
@@ -146,7 +146,7 @@ namespace Backend.Repositories
                      .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                      .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetOperationalReadinessTestDashboardChartByTypeAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetOperationalReadinessTestDashboardChartByTypeAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetOperationalReadinessTestDashboardChartByTypeAsync : Ended");
@@ -169,7 +169,7 @@ namespace Backend.Repositories
 
             try
             {
-                bool isExist = _memoryCache.TryGetValue("GetOperationalReadinessTestHistorySummaryAsync", out List<OperationalReadinessTestHistorySummary>? modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetOperationalReadinessTestHistorySummaryAsync", testType, cycle, day), out List<OperationalReadinessTestHistorySummary>? modelList);
                 if (!isExist)
                 {
                     modelList = new List<OperationalReadinessTestHistorySummary>();
@@ -270,7 +270,7 @@ namespace Backend.Repositories
                      .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                      .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetOperationalReadinessTestHistorySummaryAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetOperationalReadinessTestHistorySummaryAsync", testType, cycle, day), modelList, cacheEntryOptions);
 
                     _logger.LogInformation("GetOperationalReadinessTestHistorySummaryAsync : Ended");
                 }
@@ -294,7 +294,7 @@ namespace Backend.Repositories
             try
             {
 
-                bool isExist = _memoryCache.TryGetValue("GetOperationalReadinessTestDashBoardSummaryByScenarioAsync", out List<OperationalReadinessTestDashBoardSummary>? modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetOperationalReadinessTestDashBoardSummaryByScenarioAsync", testType, cycle), out List<OperationalReadinessTestDashBoardSummary>? modelList);
                 if (!isExist)
                 {
                     modelList = new List<OperationalReadinessTestDashBoardSummary>();
@@ -399,7 +399,7 @@ namespace Backend.Repositories
                      .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                      .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetOperationalReadinessTestDashBoardSummaryByScenarioAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetOperationalReadinessTestDashBoardSummaryByScenarioAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetOperationalReadinessTestDashBoardSummaryByScenarioAsync : Ended");
@@ -423,7 +423,7 @@ namespace Backend.Repositories
 
             try
             {
-                bool isExist = _memoryCache.TryGetValue("GetOperationalReadinessTestDashboardChartByTeamAsync", out List<ServiceTestChart>? modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetOperationalReadinessTestDashboardChartByTeamAsync", testType, cycle), out List<ServiceTestChart>? modelList);
                 if (!isExist)
                 {
                     modelList = new List<ServiceTestChart>();
@@ -462,7 +462,7 @@ namespace Backend.Repositories
                      .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                      .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetOperationalReadinessTestDashboardChartByTeamAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetOperationalReadinessTestDashboardChartByTeamAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetOperationalReadinessTestDashboardChartByTeamAsync : Ended");

@@ -314,7 +314,7 @@ namespace Backend.Repositories
             {
                 // The cache key is a fixed string. Any cached list is returned for the next 30
                 // seconds without rerunning the query.
-                bool isExist = _memoryCache.TryGetValue("GetScenarioFunDashBoardSummaryByScenarioAsync", out List<Backend.Models.DashboardDTO.ScenarioFunDashBoardSummary> modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetScenarioFunDashBoardSummaryByScenarioAsync", testType, planned, cycle), out List<Backend.Models.DashboardDTO.ScenarioFunDashBoardSummary> modelList);
 
                 if (!isExist)
                 {
@@ -442,7 +442,7 @@ namespace Backend.Repositories
 
                     // The list is stored only after it is fully built. On a query failure nothing
                     // is cached and the next call tries again.
-                    _memoryCache.Set("GetScenarioFunDashBoardSummaryByScenarioAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetScenarioFunDashBoardSummaryByScenarioAsync", testType, planned, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation($"GetScenarioFunDashBoardSummaryByScenarioAsync : Ended");

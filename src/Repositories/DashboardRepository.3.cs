@@ -28,7 +28,7 @@ public partial class DashboardRepository : IDashboardRepository
         _logger.LogInformation("GetScenarioFunDashBoardChartAsync : Started");
         try
         {
-            bool isExist = _memoryCache.TryGetValue("GetScenarioFunDashBoardChartAsync", out List<ScenarioFunDashBoardChart>? modelList);
+            bool isExist = _memoryCache.TryGetValue(CacheKey("GetScenarioFunDashBoardChartAsync", testType, planned, cycle), out List<ScenarioFunDashBoardChart>? modelList);
 
             if (!isExist)
             {
@@ -97,7 +97,7 @@ public partial class DashboardRepository : IDashboardRepository
                                           .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
                 // The cache key is a fixed string.
-                _memoryCache.Set("GetScenarioFunDashBoardChartAsync", modelList, cacheEntryOptions);
+                _memoryCache.Set(CacheKey("GetScenarioFunDashBoardChartAsync", testType, planned, cycle), modelList, cacheEntryOptions);
             }
 
             _logger.LogInformation("GetScenarioFunDashBoardChartAsync : Ended");

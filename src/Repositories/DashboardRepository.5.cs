@@ -163,8 +163,8 @@ namespace Backend.Repositories
                                                         INNER JOIN APIRUN_DEFECT B ON A.TEST_ID = B.TEST_ID 
                                                         WHERE B.tuntype = 'Y' 
                                                         AND  DATEDIFF(B.reviewdate ,'{string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now)}') {searchcriteria} 3
-                                                        AND (B.tuner = '{safeResponsible}' AND B.submittype = 'N') 
-                                                        OR  (B.responsible = '{safeResponsible}' AND B.updatetype = 'N')
+                                                        AND ((B.tuner = '{safeResponsible}' AND B.submittype = 'N') 
+                                                        OR  (B.responsible = '{safeResponsible}' AND B.updatetype = 'N'))
                                                         ORDER BY  A.TEST_ID ASC) DEFECT";
                 _logger.LogInformation($"To-Do-List GetSubTestTuningItemListAsync statement :{statement}");
 

@@ -37,7 +37,7 @@ namespace Backend.Repositories{
                 List<TuningDashboard> modelList;
 
                 // 캐시에 데이터가 있는지 확인합니다.
-                bool isExist = _memoryCache.TryGetValue("GetTuningDashBoardAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetTuningDashBoardAsync", testType, cycle, type, bizType, team, responsible), out modelList);
 
                 if(!isExist){// 캐시에 데이터가 없는 경우
                     
@@ -376,7 +376,7 @@ namespace Backend.Repositories{
                     .SetSlidingExpiration(TimeSpan.FromSeconds(3))
                     .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetTuningDashBoardAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetTuningDashBoardAsync", testType, cycle, type, bizType, team, responsible), modelList, cacheEntryOptions);
 
                 }//if(!isExist)-캐시에 데이터가 없는 경우
 

@@ -121,7 +121,7 @@ namespace Backend.Repositories
                 // The key is built from the raw arguments, so two different spellings of the same
                 // cycle (for example "1" and "01") are cached separately even though the SQL
                 // treats them alike.
-                string cacheKey = "GetTuningChartWithStatusAsync_" + testType + "_" + cycle;
+                string cacheKey = CacheKey("GetTuningChartWithStatusAsync_" + testType + "_" + cycle);
                 // A cache hit returns the same list instance to every caller until the entry
                 // expires.
                 bool isExist = _memoryCache.TryGetValue(cacheKey, out List<TuningChart> modelList);
@@ -206,7 +206,7 @@ namespace Backend.Repositories
 
             try
             {
-                string cacheKey = "GetTuningChartWithDefectTypeAsync_" + testType + "_" + cycle;
+                string cacheKey = CacheKey("GetTuningChartWithDefectTypeAsync_" + testType + "_" + cycle);
                 bool isExist = _memoryCache.TryGetValue(cacheKey, out List<TuningRatio> modelList);
 
                 if (!isExist)
@@ -273,7 +273,7 @@ namespace Backend.Repositories
             {
                 // The cycle is formatted with the invariant culture so the same value always
                 // yields the same key, whatever the thread culture.
-                string cacheKey = "GetScenarioFunDashBoardSummaryByPriorityAsync_" + testType + "_" + planned + "_" + cycle.ToString(CultureInfo.InvariantCulture);
+                string cacheKey = CacheKey("GetScenarioFunDashBoardSummaryByPriorityAsync_" + testType + "_" + planned + "_" + cycle.ToString(CultureInfo.InvariantCulture));
                 bool isExist = _memoryCache.TryGetValue(cacheKey, out List<ScenarioFunDashBoardSummaryByPriority> modelList);
                 if (!isExist)
                 {
@@ -394,7 +394,7 @@ namespace Backend.Repositories
 
             try
             {
-                string cacheKey = "GetTuningHistorySummaryAsync_" + testType + "_" + cycle + "_" + day;
+                string cacheKey = CacheKey("GetTuningHistorySummaryAsync_" + testType + "_" + cycle + "_" + day);
                 bool isExist = _memoryCache.TryGetValue(cacheKey, out List<TuningHistorySummary> modelList);
                 if (!isExist)
                 {

@@ -23,7 +23,7 @@ namespace Backend.Repositories
                 List<SeverityRatio>? modelList;
                 // On a cache hit, the stored list is returned as is and the database is not
                 // queried.
-                bool isExist = _memoryCache.TryGetValue<List<SeverityRatio>>("GetTuningChartWithSeverityAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<SeverityRatio>>(CacheKey("GetTuningChartWithSeverityAsync", testType, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -68,7 +68,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(3))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetTuningChartWithSeverityAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetTuningChartWithSeverityAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 return modelList;
@@ -133,7 +133,7 @@ namespace Backend.Repositories
             try
             {
                 List<TeamStatus>? modelList;
-                bool isExist = _memoryCache.TryGetValue<List<TeamStatus>>("GetTuningChartWithTeamAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<TeamStatus>>(CacheKey("GetTuningChartWithTeamAsync", testType, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -170,7 +170,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(3))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetTuningChartWithTeamAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetTuningChartWithTeamAsync", testType, cycle), modelList, cacheEntryOptions);
                 }
 
                 return modelList;
@@ -286,7 +286,7 @@ namespace Backend.Repositories
             try
             {
                 List<ServiceTestChart>? modelList;
-                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>("GetSvcFunDashboardChartByTeamAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>(CacheKey("GetSvcFunDashboardChartByTeamAsync", testType, planned, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -324,7 +324,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetSvcFunDashboardChartByTeamAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetSvcFunDashboardChartByTeamAsync", testType, planned, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetSvcFunDashboardChartByTeamAsync : Ended");
@@ -347,7 +347,7 @@ namespace Backend.Repositories
             try
             {
                 List<ServiceTestChart>? modelList;
-                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>("GetScenarioFunDashboardChartByStatusAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>(CacheKey("GetScenarioFunDashboardChartByStatusAsync", testType, planned, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -394,7 +394,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetScenarioFunDashboardChartByStatusAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetScenarioFunDashboardChartByStatusAsync", testType, planned, cycle), modelList, cacheEntryOptions);
                 }
                 
                 _logger.LogInformation("GetScenarioFunDashboardChartByStatusAsync : Ended");
@@ -417,7 +417,7 @@ namespace Backend.Repositories
             try
             {
                 List<ServiceTestChart>? modelList;
-                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>("GetScenarioFunDashboardChartByTypeAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>(CacheKey("GetScenarioFunDashboardChartByTypeAsync", testType, planned, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -454,7 +454,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetScenarioFunDashboardChartByTypeAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetScenarioFunDashboardChartByTypeAsync", testType, planned, cycle), modelList, cacheEntryOptions);
                 }
                 _logger.LogInformation("GetScenarioFunDashboardChartByTypeAsync : Ended");
                 return modelList;
@@ -476,7 +476,7 @@ namespace Backend.Repositories
             try
             {
                 List<ServiceTestChart>? modelList;
-                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>("GetScenarioFunDashboardChartByPriorityAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue<List<ServiceTestChart>>(CacheKey("GetScenarioFunDashboardChartByPriorityAsync", testType, planned, cycle), out modelList);
 
                 if (!isExist)
                 {
@@ -511,7 +511,7 @@ namespace Backend.Repositories
                         .SetSlidingExpiration(TimeSpan.FromSeconds(30))
                         .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
-                    _memoryCache.Set("GetScenarioFunDashboardChartByPriorityAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetScenarioFunDashboardChartByPriorityAsync", testType, planned, cycle), modelList, cacheEntryOptions);
                 }
 
                 _logger.LogInformation("GetScenarioFunDashboardChartByTypeAsync : Ended");

@@ -206,7 +206,7 @@ SELECT  B.status AS priority, COUNT(status) As cnt FROM APIRUN_SERVICE A
             {
                 List<ScenarioTestHistorySummary> modelList = new List<ScenarioTestHistorySummary>();
 
-                bool isExist = _memoryCache.TryGetValue("GetScenarioTestHistorySummaryAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetScenarioTestHistorySummaryAsync", testType, cycle, day), out modelList);
 
                 if (!isExist)
                 {
@@ -297,7 +297,7 @@ ORDER BY A.TYPE , A.EXEC_DATE");
                     .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
                     // Save data in cache.
-                    _memoryCache.Set("GetScenarioTestHistorySummaryAsync", modelList, cacheEntryOptions);
+                    _memoryCache.Set(CacheKey("GetScenarioTestHistorySummaryAsync", testType, cycle, day), modelList, cacheEntryOptions);
 
                     _logger.LogInformation("GetScenarioTestHistorySummaryAsync : Ended");
                 }
@@ -324,7 +324,7 @@ ORDER BY A.TYPE , A.EXEC_DATE");
             {
                 List<ServiceTestHistorySummary> modelList = new List<ServiceTestHistorySummary>();
 
-                bool isExist = _memoryCache.TryGetValue("GetServiceTestHistorySummaryAsync", out modelList);
+                bool isExist = _memoryCache.TryGetValue(CacheKey("GetServiceTestHistorySummaryAsync", day), out modelList);
 
                 if (!isExist)
                 {
@@ -401,7 +401,7 @@ ORDER BY A.TYPE , A.EXEC_DATE");
                     .SetAbsoluteExpiration(TimeSpan.FromSeconds(30));
 
                 // Save data in cache.
-                _memoryCache.Set("GetServiceTestHistorySummaryAsync", modelList, cacheEntryOptions);
+                _memoryCache.Set(CacheKey("GetServiceTestHistorySummaryAsync", day), modelList, cacheEntryOptions);
 
                 _logger.LogInformation("GetServiceTestHistorySummaryAsync : Ended");
 

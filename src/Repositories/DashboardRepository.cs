@@ -14,13 +14,20 @@ namespace Backend.Repositories
         private readonly ISystemRepository _systemRepository;
         private readonly IMemoryCache _memoryCache;
 
-        public DashboardRepository(ILogger<DashboardRepository> logger, IMySqldbConnect dbContext, IMemoryCache memoryCache, ISystemRepository systemRepository)
+        private readonly IHttpContextAccessor _httpContextAccessor;
+
+        public DashboardRepository(ILogger<DashboardRepository> logger, IMySqldbConnect dbContext, IMemoryCache memoryCache, ISystemRepository systemRepository, IHttpContextAccessor httpContextAccessor)
         {
             this._logger = logger;
             this._dbContext = dbContext;
             this._memoryCache = memoryCache;
             this._systemRepository = systemRepository;
+            this._httpContextAccessor = httpContextAccessor;
         }
+
+        // The memory cache is shared by every project: a key names the project and the query values.
+        private string CacheKey(string name, params object[] args) =>
+            string.Join("_", new object[] { name, _httpContextAccessor.HttpContext?.Items["projectName"] }.Concat(args));
 
         private static string EscapeSqlValue(string value)
         {

@@ -132,7 +132,7 @@ namespace Backend.Repositories
                                 int id = await _serviceRepository.GetBySvcIdAsync(row["서비스ID"].ToString());
 
                                 Service service = new Service(id.ToString(), row["유형"].ToString(), row["업무구분"].ToString(), row["업무상세"].ToString(), row["화면ID"].ToString(), row["화면명"].ToString()
-                                    , row["서비스ID"].ToString(), row["서비스명"].ToString(), row["팀"].ToString(), row["개발자"].ToString(), row["중요도"].ToString(), "N");
+                                    , row["중요도"].ToString(), "N", row["팀"].ToString(), row["개발자"].ToString(), row["서비스ID"].ToString(), row["서비스명"].ToString());
 
                                 await _serviceRepository.SaveAsync(service);
                             }
@@ -165,7 +165,7 @@ namespace Backend.Repositories
 
                                 await command.ExecuteNonQueryAsync();
 
-                                command.CommandText = "INSERT INTO APIRUN_PERF_DATA(execdate, svcid, CREATED_DATE) VALUES('" + String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + "', @SvcId,'" + String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + "')";
+                                command.CommandText = "INSERT INTO APIRUN_PERF_DATA(execdate, svcid, sourcetype, CREATED_DATE) VALUES('" + String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + "', @SvcId, 'INIT','" + String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + "')";
 
                                 _logger.LogInformation("CreateServiceInfo  statement4 : " + command.CommandText);
                                 await command.ExecuteNonQueryAsync();

@@ -566,10 +566,11 @@ namespace Backend.Repositories
                             }
 
                         }
+                        myTrans.Commit();
 
-                        var maxTps = dt.AsEnumerable().Where(x => x.Field<string>("label").Contains(testCase)).Max(x => x.Field<float>("Tps")).ToString();
+                        var maxTps = dt.AsEnumerable().Where(x => x.Field<string>("label").Contains(testCase)).Max(x => Convert.ToSingle(x["Tps"])).ToString();
                         actualtps = float.Parse(maxTps.ToString());
-                        var maxRt = dt.AsEnumerable().Where(x => x.Field<string>("label").Contains(testCase)).Max(x => x.Field<float>("Average")).ToString();
+                        var maxRt = dt.AsEnumerable().Where(x => x.Field<string>("label").Contains(testCase)).Max(x => Convert.ToSingle(x["Avg"])).ToString();
                         actualrt = float.Parse(maxRt.ToString());
                         executed = passed + failed;
                         executedrate = ((passed / (executed == 0 ? 1 : executed)) * 100).ToString("F0");

@@ -315,15 +315,32 @@ namespace Backend.Repositories
 
                     try
                     {
-                        // This statement writes to APIRUN_REST_BUILDER keyed by model.Id, and the
-                        // id parameter is not used. JsonString is stored Base64-encoded, matching
-                        // the decode in the readers.
+                        // The recorded message is stored in its own columns; Response is Base64
+                        // as in AddAsync.
                         command.CommandText =
-                            "UPDATE APIRUN_REST_BUILDER " +
-                            " SET url = '" + Escape(model.Url) + "', stepno =  '" + Escape(model.StepNo) + "', step = '" + Escape(model.Step) + "', apitype = '" + Escape(model.ApiType) + "', baseuri = '" + Escape(model.BaseUri.ToString().TrimEnd('/')) + "', jsonstring = '" + Util.EncodeMessageToBase64(model.JsonString) + "', binaryfile = '" + Escape(model.BinaryFile) + "'," +
-                            "  paramdata = '" + Escape(model.ParamData) + "', variable = '" + Escape(model.Variable) + "'," +
-                            " verification = '" + Escape(model.Verification) + "', status = '" + Escape(model.Status) + "', TEST_ID =  '" + Escape(model.Test_Id) + "', SERVICE_ID =  '" + Escape(model.Service_Id) + "', SCENARIO_TEST_ID =  '" + Escape(model.ScenarioTest_Id) + "', UPDATED_DATE = '" + string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + "', VERSION =  '" + Escape(model.Version) + "'" +
-                            " WHERE REST_BUILDER_ID = '" + Escape(model.Id) + "'";
+                            "UPDATE APIRUN_MESSAGE_REPLAY " +
+                            " SET url = @url, stepno = @stepno, step = @step, apitype = @apitype, baseuri = @baseuri, requestheader = @requestheader, queryparam = @queryparam," +
+                            "  postdata = @postdata, binaryfile = @binaryfile, method = @method, paramdata = @paramdata, variable = @variable, verification = @verification," +
+                            "  status = @status, avgtime = @avgtime, response = @response, UPDATED_DATE = @updated" +
+                            " WHERE MESSAGE_REPLAY_ID = @id";
+                        command.Parameters.AddWithValue("@url", model.Url ?? string.Empty);
+                        command.Parameters.AddWithValue("@stepno", model.StepNo);
+                        command.Parameters.AddWithValue("@step", model.Step ?? string.Empty);
+                        command.Parameters.AddWithValue("@apitype", model.ApiType ?? string.Empty);
+                        command.Parameters.AddWithValue("@baseuri", model.BaseUri.ToString().TrimEnd('/'));
+                        command.Parameters.AddWithValue("@requestheader", model.RequestHeader ?? string.Empty);
+                        command.Parameters.AddWithValue("@queryparam", model.QueryParam ?? string.Empty);
+                        command.Parameters.AddWithValue("@postdata", model.PostDataDb ?? string.Empty);
+                        command.Parameters.AddWithValue("@binaryfile", model.BinaryFile ?? string.Empty);
+                        command.Parameters.AddWithValue("@method", model.Method ?? string.Empty);
+                        command.Parameters.AddWithValue("@paramdata", model.ParamData ?? string.Empty);
+                        command.Parameters.AddWithValue("@variable", model.Variable ?? string.Empty);
+                        command.Parameters.AddWithValue("@verification", model.Verification ?? string.Empty);
+                        command.Parameters.AddWithValue("@status", model.Status ?? string.Empty);
+                        command.Parameters.AddWithValue("@avgtime", double.TryParse(model.AvgTime, out double avgTime) ? avgTime : 0);
+                        command.Parameters.AddWithValue("@response", Util.EncodeMessageToBase64(model.ResponseBody));
+                        command.Parameters.AddWithValue("@updated", string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));
+                        command.Parameters.AddWithValue("@id", id);
 
                         _logger.LogInformation($"UpdateAsync statement : " + command.CommandText);
 
@@ -499,7 +516,7 @@ namespace Backend.Repositories
             Dictionary<string, string> csvDic = new Dictionary<string, string>();
             try
             {
-                var statement = "SELECT MESSAGE_REPLAY_ID,  apitype, stepno, step, url, baseuri, jsonstring, binaryfile, paramdata, variable, verification, status, RUN_ID" +
+                var statement = "SELECT MESSAGE_REPLAY_ID,  apitype, stepno, step, url, baseuri, jsonstring, requestheader, queryparam, postdata, method, binaryfile, paramdata, variable, verification, status, RUN_ID" +
                     " FROM APIRUN_MESSAGE_REPLAY WHERE RUN_ID = '" + Escape(runId) + "' ORDER BY RUN_ID, stepno";
 
                 _logger.LogInformation($"GetMessageReplayAllAync statement : " + statement);
@@ -532,8 +549,18 @@ namespace Backend.Repositories
                             rb.Run_Id = row["RUN_ID"].ToString();
                             rb.Server = GetServerInfo(rb.RealUrl);
 
+                            // Recording (AddAsync) stores the request in these columns, headers
+                            // "type:name:value" joined by '@', query "name:value:comment:parameter"
+                            // joined by ','.
+                            rb.RequestHeader = row["requestheader"].ToString();
+                            rb.QueryParam = row["queryparam"].ToString();
+                            rb.PostDataDb = row["postdata"].ToString();
+                            rb.Method = row["method"].ToString();
+                            rb.QueryStrings = rb.QueryParam.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(q => q.Split(':'))
+                                .Select(q => new Backend.Models.SystemDTO.QueryString { name = q[0], value = q.Length > 1 ? q[1] : string.Empty, comment = q.Length > 2 ? q[2] : "string", parameter = q.Length > 3 ? q[3] : "N" }).ToList();
+
                             var jsonObject = JsonConvert.DeserializeObject<HttpRoot>(rb.JsonString);
-                            if (jsonObject.log.entries.Count > 0)
+                            if (jsonObject != null && jsonObject.log.entries.Count > 0)
                             {
                                 if (jsonObject.log.entries[0].request.headers.Count > 0)
                                 {

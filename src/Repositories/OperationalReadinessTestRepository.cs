@@ -1188,7 +1188,7 @@ namespace Backend.Repositories
 
                             _logger.LogInformation("SaveOrTest statement : {statement}" , statement);
 
-                            await command.ExecuteReaderAsync();
+                            await command.ExecuteNonQueryAsync();
 
                             // This select reuses the command and its parameters from the update
                             // above. @TestScenario therefore still carries the scenario value just
@@ -1271,7 +1271,7 @@ namespace Backend.Repositories
 
                             _logger.LogInformation("SaveOrTest statement : {statement}", statement);
 
-                            await command.ExecuteReaderAsync();
+                            await command.ExecuteNonQueryAsync();
 
                             await transaction.CommitAsync();
 

@@ -473,7 +473,7 @@ namespace Backend.Repositories
                             {
 
                                 RestBuilder rb = new RestBuilder();
-                                rb.Id = row["REST_BUILDER_ID"].ToString();
+                                rb.Id = row["id"].ToString();
                                 rb.StepNo = row["stepno"].ToString();
                                 rb.Step = row["step"].ToString();
                                 rb.ApiType = row["apitype"].ToString();

@@ -35,7 +35,7 @@ namespace Backend.Repositories
                     // id is concatenated into the SQL text, so the long.TryParse check above must
                     // stay ahead of this line; it limits id to an optional sign and digits before
                     // it reaches the query.
-                    var statement = @"SELECT A.REST_BUILDER_ID As id,  A.step, A.url, A.baseuri, A.jsonstring, A.binaryfile, A.paramdata, A.variable, A.verification, A.status FROM APIRUN_REST_BUILDER A WHERE A.SERVICE_ID = " + id + " ORDER BY REST_BUILDER_ID";
+                    var statement = @"SELECT A.REST_BUILDER_ID As id,  A.step, A.apitype, A.url, A.baseuri, A.jsonstring, A.binaryfile, A.paramdata, A.variable, A.verification, A.status FROM APIRUN_REST_BUILDER A WHERE A.SERVICE_ID = " + id + " ORDER BY REST_BUILDER_ID";
                     _logger.Info($"GetRestBuilderListBySvc statement : {statement}");
                     using (DataTable dt = await dc.Dt(statement))
                     {
@@ -48,8 +48,6 @@ namespace Backend.Repositories
                             {
                                 rb.Id = row["id"].ToString();
                                 rb.Step = row["step"].ToString();
-                                // The SELECT list has no apiType column, so this lookup throws for
-                                // every row and the catch below logs and rethrows.
                                 rb.ApiType = row["apiType"].ToString();
                                 rb.Url = row["url"].ToString();
                                 // Uri requires an absolute address; an empty or relative baseuri

@@ -34,13 +34,15 @@ public class RestBuilderRepository : IRestBuilderRepository
     private readonly ITestRepository _testRepository;
     private readonly IFileRepository _fileRepository;
     private readonly IQuartzRepository _quartzRepository;
+    private readonly IMessageReplayRepository _messageReplayRepository;
 
     private const string Columns = "REST_BUILDER_ID AS id, stepno, step, apitype, url, baseuri, jsonstring, binaryfile, paramdata, variable, verification, status, VERSION, TEST_ID, SERVICE_ID, SCENARIO_TEST_ID";
 
     public RestBuilderRepository(ILogger<RestBuilderRepository> logger, IMySqldbConnect dbContext, IHttpContextAccessor httpContextAccessor,
         IWebHostEnvironment webHostEnvironment, ISystemRepository systemRepository, ITestRepository testRepository, IFileRepository fileRepository,
-        Backend.Helpers.Integration.IWhatapClient whatapClient)
+        Backend.Helpers.Integration.IWhatapClient whatapClient, IMessageReplayRepository messageReplayRepository)
     {
+        _messageReplayRepository = messageReplayRepository;
         _logger = logger;
         _dbContext = dbContext;
         _httpContextAccessor = httpContextAccessor;
@@ -135,21 +137,21 @@ public class RestBuilderRepository : IRestBuilderRepository
         rb.ScenarioTest_Id = row["SCENARIO_TEST_ID"].ToString();
         rb.Server = GetServerInfo(rb.RealUrl);
 
-        HttpRoot jsonObject = JsonConvert.DeserializeObject<HttpRoot>(rb.JsonString);
+        HttpRoot jsonObject = JsonConvert.DeserializeObject<HttpRoot>(rb.JsonString) ?? new HttpRoot();
+        rb.QueryStrings = new List<QueryString>();
         if (jsonObject.log.entries.Count > 0)
         {
-            if (jsonObject.log.entries[0].request.headers.Count > 0)
-            {
-                rb.RequestHeaders = jsonObject.log.entries[0].request.headers;
-                rb.QueryStrings = jsonObject.log.entries[0].request.queryString;
-                rb.PostDataDb = jsonObject.log.entries[0].request.postData.text;
-                rb.Method = jsonObject.log.entries[0].request.method;
+            rb.RequestHeaders = jsonObject.log.entries[0].request.headers;
+            rb.QueryStrings = jsonObject.log.entries[0].request.queryString;
+            rb.PostDataDb = jsonObject.log.entries[0].request.postData?.text;
+            rb.Method = jsonObject.log.entries[0].request.method;
+            // The designer and the runner read the headers as "type:name:value" joined by '@'.
+            rb.RequestHeader = string.Join("@", rb.RequestHeaders.Select(h => $"{h.type}:{h.name}:{h.value}"));
 
-                foreach (Header item in jsonObject.log.entries[0].request.headers)
-                {
-                    if (item.name == "Content-Type")
-                        rb.ContentType = item.value;
-                }
+            foreach (Header item in jsonObject.log.entries[0].request.headers)
+            {
+                if (item.name == "Content-Type")
+                    rb.ContentType = item.value;
             }
         }
 
@@ -157,6 +159,39 @@ public class RestBuilderRepository : IRestBuilderRepository
         rb.NewType = false;
 
         return rb;
+    }
+
+    /// <summary>
+    /// The stored request (HAR) of a step. A step edited through the REST builder carries its
+    /// request as fields: method, headers "type:name:value" joined by '@', query parameters and
+    /// form fields "name:value:comment:parameter" joined by ',', and the body.
+    /// </summary>
+    private static string ToJsonString(RestBuilder rb)
+    {
+        if (!string.IsNullOrEmpty(rb.JsonString))
+            return rb.JsonString;
+
+        Request request = new Request { method = rb.Method, url = rb.Url };
+        foreach (string h in (rb.RequestHeader ?? string.Empty).Split('@', StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] parts = h.Split(':', 3);
+            if (parts.Length == 3)
+                request.headers.Add(new Header { type = parts[0], name = parts[1], value = parts[2] });
+        }
+        foreach (string q in (rb.QueryParam ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] parts = q.Split(':');
+            QueryString queryString = new QueryString { name = parts[0], value = parts.Length > 1 ? parts[1] : string.Empty };
+            if (parts.Length > 2) queryString.comment = parts[2];
+            if (parts.Length > 3) queryString.parameter = parts[3];
+            request.queryString.Add(queryString);
+        }
+        request.postData.text = rb.PostDataDb;
+        request.postData.mimeType = request.headers.FirstOrDefault(h => h.name == "Content-Type")?.value;
+
+        HttpRoot httpRoot = new HttpRoot();
+        httpRoot.log.entries.Add(new Entry { request = request });
+        return JsonConvert.SerializeObject(httpRoot);
     }
 
     /// <summary>
@@ -213,7 +248,7 @@ public class RestBuilderRepository : IRestBuilderRepository
                     command.Parameters.AddWithValue("@apiType", restBuilder.ApiType ?? string.Empty);
                     command.Parameters.AddWithValue("@url", restBuilder.Url ?? string.Empty);
                     command.Parameters.AddWithValue("@baseUri", restBuilder.BaseUri.ToString().TrimEnd('/'));
-                    command.Parameters.AddWithValue("@jsonString", Util.EncodeMessageToBase64(restBuilder.JsonString));
+                    command.Parameters.AddWithValue("@jsonString", Util.EncodeMessageToBase64(ToJsonString(restBuilder)));
                     command.Parameters.AddWithValue("@binaryFile", restBuilder.BinaryFile ?? string.Empty);
                     command.Parameters.AddWithValue("@paramData", restBuilder.ParamData ?? string.Empty);
                     command.Parameters.AddWithValue("@variable", restBuilder.Variable ?? string.Empty);
@@ -335,6 +370,12 @@ public class RestBuilderRepository : IRestBuilderRepository
     {
         _logger.LogInformation("GetRestBuilderAllAsync : Started");
 
+        // testType "3" replays the recorded messages of a RUN_ID.
+        if (testType == "3")
+        {
+            return await _messageReplayRepository.GetMessageReplayAllAync(id);
+        }
+
         List<RestBuilder> rbList = new List<RestBuilder>();
         Dictionary<string, string> csvDic = new Dictionary<string, string>();
 
@@ -411,7 +452,7 @@ public class RestBuilderRepository : IRestBuilderRepository
                     command.Parameters.AddWithValue("@step", rb.Step ?? string.Empty);
                     command.Parameters.AddWithValue("@apiType", rb.ApiType ?? string.Empty);
                     command.Parameters.AddWithValue("@baseUri", rb.BaseUri.ToString().TrimEnd('/'));
-                    command.Parameters.AddWithValue("@jsonString", Util.EncodeMessageToBase64(rb.JsonString));
+                    command.Parameters.AddWithValue("@jsonString", Util.EncodeMessageToBase64(ToJsonString(rb)));
                     command.Parameters.AddWithValue("@binaryFile", rb.BinaryFile ?? string.Empty);
                     command.Parameters.AddWithValue("@paramData", rb.ParamData ?? string.Empty);
                     command.Parameters.AddWithValue("@variable", rb.Variable ?? string.Empty);

@@ -70,9 +70,9 @@ namespace Backend.Repositories
                         scenarioTest.ExecDate = scenarioTest.Status != TestStatus.미수행.ToString() ? scenarioTest.ExecDate : "";
                         // CREATED_DATE is formatted from the server's local time into the SQL
                         // text; it is not a parameter.
-                        string statement = "INSERT INTO APIRUN_SCENARIO_TEST(type, biztype, bizdetail, testscenario, ts_description, scnid, scnname, priority, interfacetype, devicename, testtype, testcase, description, planneddate, tester, teststep, testdata, expectedresult, cycle, ts_status, status, execdate, testresult, CREATED_DATE) VALUES(@type, "
+                        string statement = "INSERT INTO APIRUN_SCENARIO_TEST(type, biztype, bizdetail, testscenario, ts_description, scnid, scnname, priority, interfacetype, devicename, testtype, testtool, automation, testcase, description, planneddate, tester, teststep, testdata, expectedresult, cycle, ts_status, status, execdate, testresult, CREATED_DATE) VALUES(@type, "
                         + "@bizType, @bizDetail, @testScenario, @tsDescription, @scnId, @scnName, "
-                        + "@priority, @interfaceType, @deviceName, @testType, @testCase, "
+                        + "@priority, @interfaceType, @deviceName, @testType, @testTool, @automation, @testCase, "
                         + "@description, @plannedDate, @tester, "
                         + "@testStep, @testData, @expectedResult, @cycle, "
                         + "@tsStatus, @status, @execDate, @testResult, '" + string.Format("{0:yyyy-MM-dd HH:mm:ss}",DateTime.Now) + "')";
@@ -91,6 +91,8 @@ namespace Backend.Repositories
                         cmd.Parameters.AddWithValue("@interfaceType", scenarioTest.InterfaceType ?? "");
                         cmd.Parameters.AddWithValue("@deviceName", scenarioTest.DeviceName ?? "");
                         cmd.Parameters.AddWithValue("@testType", scenarioTest.TestType ?? "");
+                        cmd.Parameters.AddWithValue("@testTool", scenarioTest.TestTool ?? "");
+                        cmd.Parameters.AddWithValue("@automation", scenarioTest.Automation ?? "");
                         cmd.Parameters.AddWithValue("@testCase", scenarioTest.TestCase ?? "");
                         cmd.Parameters.AddWithValue("@description", scenarioTest.Description ?? "");
                         cmd.Parameters.AddWithValue("@plannedDate", scenarioTest.PlannedDate ?? "");

@@ -867,10 +867,10 @@ namespace Backend.Repositories
                 if (!string.IsNullOrEmpty(searchCriteria.Team) && searchCriteria.Team != "All") statement += " AND A.team = '" + searchCriteria.Team + "'";
                 if (!string.IsNullOrEmpty(searchCriteria.Developer) && searchCriteria.Developer != "All") statement += " AND A.developer = '" + searchCriteria.Developer + "'";
                 if (!string.IsNullOrEmpty(searchCriteria.SvcId)) statement += " AND A.svcid like '%" + searchCriteria.SvcId + "%'";
-                if (!string.IsNullOrEmpty(searchCriteria.JobId)) statement += " AND C.jobid = '" + searchCriteria.JobId + "'";
-                if (!string.IsNullOrEmpty(searchCriteria.BuildNo)) statement += " AND C.buildno = '" + searchCriteria.BuildNo + "'";
+                if (!string.IsNullOrEmpty(searchCriteria.JobId) && searchCriteria.JobId != "All") statement += " AND C.jobid = '" + searchCriteria.JobId + "'";
+                if (!string.IsNullOrEmpty(searchCriteria.BuildNo) && searchCriteria.BuildNo != "All") statement += " AND C.buildno = '" + searchCriteria.BuildNo + "'";
 
-                if (!string.IsNullOrEmpty(searchCriteria.Status) && searchCriteria.Status != "All") statement += " AND A.status = '" + searchCriteria.Status + "'";
+                if (!string.IsNullOrEmpty(searchCriteria.Status) && searchCriteria.Status != "All") statement += " AND C.status = '" + searchCriteria.Status + "'";
                 if (!string.IsNullOrEmpty(searchCriteria.Automation) && searchCriteria.Automation != "All") statement += " AND A.automation = '" + searchCriteria.Automation + "'";
 
                 if (searchCriteria.Rt == rtWarning + "초이내") statement += " AND B.avgtime > 0 AND B.avgtime < " + rtWarning;

@@ -71,7 +71,10 @@ namespace Backend.Repositories
 
         bool ISystemRepository.UpdatePassword(string password)
         {
-            var bRtn = AddOrUpdateAppSetting<string>("AppSettings:admin", password);
+            // Stored base64-encoded, the form AdminLogin decodes, and handed to the running options.
+            var encoded = Util.EncodeMessageToBase64(password);
+            var bRtn = AddOrUpdateAppSetting<string>("AppSettings:admin", encoded);
+            _userOption.AdminPasswd = encoded;
             return bRtn;
         }
 

@@ -70,7 +70,7 @@ namespace Backend.Repositories
                 command.Parameters.AddWithValue("@ipAddr", (object)model.IpAddr ?? string.Empty);
                 command.Parameters.AddWithValue("@os", (object)model.OS ?? string.Empty);
                 command.Parameters.AddWithValue("@cpuNum", (object)model.CpuNum ?? string.Empty);
-                command.Parameters.AddWithValue("@memorySize", (object)model.MemoryUsage ?? string.Empty);
+                command.Parameters.AddWithValue("@memorySize", (object)model.MemorySize ?? string.Empty);
                 // The timestamp is sent as a formatted local-time string, for example "2024-05-01
                 // 13:07:42", and not as a DateTime value.
                 command.Parameters.AddWithValue("@createdDate", string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));

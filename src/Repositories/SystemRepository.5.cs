@@ -291,7 +291,7 @@ public partial class SystemRepository : ISystemRepository
 							}
 						}
 
-					} else if (host.Type == "Telegraf" || host.Type == "RDS for MySQ" || host.Type == "RDS for PostgreSQL" || host.Type == "Tibero")
+					} else if (host.Type == "Telegraf" || host.Type == "RDS for MySQL" || host.Type == "RDS for PostgreSQL" || host.Type == "Tibero")
 					{
 						// These types are not read remotely. Every stored value comes from the
 						// caller, and the TYPE column is left unchanged.

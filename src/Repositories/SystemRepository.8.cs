@@ -377,12 +377,11 @@ public partial class SystemRepository : ISystemRepository
                     foreach (DataRow row in dt.Rows)
                     {
                         AlertSummary model = new AlertSummary();
-                        model.UserName = row["USERNAME"].ToString();
                         model.EntityType = row["ENTITY_TYPE"].ToString();
                         model.Normal = row["NORMAL"].ToString();
-                        model.EntityType = row["WARNING"].ToString();
-                        model.EntityType = row["CRITICAL"].ToString();
-                        model.EntityType = row["TOTAL"].ToString();
+                        model.Warning = row["WARNING"].ToString();
+                        model.Critical = row["CRITICAL"].ToString();
+                        model.Total = row["TOTAL"].ToString();
 
                         modelList.Add(model);
                     }
@@ -671,7 +670,7 @@ public partial class SystemRepository : ISystemRepository
             {
                 statement += " AND ENTITY_TYPE = '" + MySqlHelper.EscapeString(type ?? string.Empty) + "'";
             }
-            else if (readType != "ALL")
+            if (readType != "ALL")
             {
                 statement += " AND READTYPE = '" + MySqlHelper.EscapeString(readType ?? string.Empty) + "'";
             }

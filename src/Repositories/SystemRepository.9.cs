@@ -56,7 +56,7 @@ namespace Backend.Repositories
                     // left out of the count.
                     strStatement = strStatement + " AND ENTITY_TYPE NOT IN ('HOST', 'API')";
                 }
-                else
+                else if (type != "ALL")
                 {
                     // Any other type is matched exactly, so the caller's casing must match the
                     // stored value.

@@ -64,7 +64,7 @@ namespace Backend.Repositories
 				_dbContext.ProjectName = projectName;
 				string projectFolderPath = GetProjectFolderPath();
 				_dbContext.ProjectName = "systemdb";
-				if (await _dbContext.DropSchema(projectName))
+				if (await _dbContext.DropSchemaAsync(projectName))
 				{
 					FileMgmt.DeleteProject(projectFolderPath, projectName);
 					return true;

@@ -88,11 +88,11 @@ namespace Backend.Repositories
                     }
                 }
 
-                statement = $"INSERT INTO APIRUN_TEST(type, biztype, bizdetail, scnid, scnname, testcase, priority, usetype, SST_ONLY, team, developer, comment, " +
+                statement = $"INSERT INTO APIRUN_TEST(type, biztype, bizdetail, scnid, scnname, testcase, priority, automation, usetype, SST_ONLY, team, developer, comment, " +
                             $" asiscnt, targetcnt, asisrate, targetrate, sstvuser, ssttargettps, ssttargetrt, sstpacingtime, " +
                             $" ctvuser, cttargettps, cttargetrt, ctpacingtime, stvuser, sttargettps, sttargetrt, stpacingtime, " +
                             $" etvuser, ettargettps, ettargetrt, etpacingtime, CREATED_DATE) " +
-                            $"VALUES('{Esc(test.Type)}', '{Esc(test.BizType)}', '{Esc(test.BizDetail)}', '{Esc(test.ScnId)}', '{Esc(test.ScnName)}', '{Esc(test.TestCase)}', '{Esc(test.Priority)}', '{Esc(test.UseType)}', '{Esc(test.SstOnly)}', '{Esc(test.Team)}', '{Esc(test.Developer)}', '{Esc(test.Comment)}', " +
+                            $"VALUES('{Esc(test.Type)}', '{Esc(test.BizType)}', '{Esc(test.BizDetail)}', '{Esc(test.ScnId)}', '{Esc(test.ScnName)}', '{Esc(test.TestCase)}', '{Esc(test.Priority)}', '{Esc(test.Automation)}', '{Esc(test.UseType)}', '{Esc(test.SstOnly)}', '{Esc(test.Team)}', '{Esc(test.Developer)}', '{Esc(test.Comment)}', " +
                             $"'{Esc(test.AsIsCnt)}', '{Esc(test.TargetCnt)}', '{Esc(test.AsIsRate)}', '{Esc(test.TargetRate)}', '{Esc(test.SstVuser)}', '{Esc(test.SstTargetTps)}', '{Esc(test.SstTargetRt)}', '{Esc(test.SstPacingTime)}', " +
                             $" '{Esc(test.CtVuser)}', '{Esc(test.CtTargetTps)}', '{Esc(test.CtTargetRt)}', '{Esc(test.CtPacingTime)}', '{Esc(test.StVuser)}', '{Esc(test.StTargetTps)}', '{Esc(test.StTargetRt)}', '{Esc(test.StPacingTime)}', " +
                             $" '{Esc(test.EtVuser)}', '{Esc(test.EtTargetTps)}', '{Esc(test.EtTargetRt)}', '{Esc(test.EtPacingTime)}', '{string.Format("{0:yyyy-MM-dd HH:mm:ss}", System.DateTime.Now)}')";
@@ -582,9 +582,8 @@ namespace Backend.Repositories
                 model.StTargetRt = wm.TargetRt;
                 model.StPacingTime = Math.Round(float.Parse(model.StVuser) / float.Parse(model.StTargetTps), 2).ToString();
 
-                // etRate multiplies the compound user count directly, while the TPS below uses
-                // etRate as a percentage.
-                model.EtVuser = Math.Round(float.Parse(model.CtVuser) * float.Parse(etRate)).ToString();
+                // etRate is a percentage of the compound users and TPS.
+                model.EtVuser = Math.Round(float.Parse(model.CtVuser) * float.Parse(etRate) / 100).ToString();
                 model.EtTargetTps = Math.Round(float.Parse(model.CtTargetTps) * float.Parse(etRate) / 100, 2).ToString();
                 model.EtTargetRt = wm.TargetRt;
                 model.EtPacingTime = Math.Round(float.Parse(model.EtVuser) / float.Parse(model.EtTargetTps), 2).ToString();
@@ -1494,7 +1493,7 @@ namespace Backend.Repositories
             try
             {
                 statement = $"SELECT SUBSTR(execdate,12,5) As min, SUM(cnt) As count, " +
-                            $"SUM(cnt)) As label FROM APIRUN_PEAK_HOUR WHERE sourcetype = 'LOG'";
+                            $"SUM(cnt) As label FROM APIRUN_PEAK_HOUR WHERE sourcetype = 'LOG'";
 
                 _logger.LogInformation($"GetChartWithTpmAsync Peak Hour statement : {statement}");
 
@@ -1505,8 +1504,6 @@ namespace Backend.Repositories
                         statement += $" AND SUBSTRING_INDEX(svcid, '?', 1) NOT LIKE '%" + Esc(item) + "'";
                     }
                 }
-
-                statement += $" GROUP BY SUBSTR(execdate,1,16)";
 
                 if (!string.IsNullOrEmpty(searchFilter) && detail == "N" && type == "제외") // 'uri query 제외' 값 체크
                 {

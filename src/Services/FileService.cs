@@ -174,6 +174,7 @@ namespace Backend.Services
                 using (var stream = new FileStream(filePath, FileMode.Create))
                 {
                     await formFile.CopyToAsync(stream);
+                    await stream.FlushAsync();
 
                     await _fileRepository.SaveAttachmentAsync(id, testType, tester, filePath, filePath);
                 }
@@ -435,6 +436,7 @@ namespace Backend.Services
                 string csvPath = string.Empty;
 
                 csvPath = CombineInside(Path.Combine(rootFolder!, projectName!, "200_설계", "230_시나리오설계", PerfTestType.단위부하.ToString(), testCase), csvFile.FileName);
+                Directory.CreateDirectory(Path.GetDirectoryName(csvPath)!);
 
                 using (var stream = new FileStream(csvPath, FileMode.Create))
                 {

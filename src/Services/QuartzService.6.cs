@@ -439,7 +439,7 @@ namespace Backend.Services
             _logger.Info("CallWebRequest : Started");
             string _postData = string.Empty;
             long _elapsedTime = 0;
-            int _timeout = 0;
+            int _timeout = 120000;
             string _userAgent = String.Empty;
             string _accept = String.Empty;
             string _acceptLanguage = String.Empty;

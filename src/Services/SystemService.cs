@@ -341,7 +341,7 @@ namespace Backend.Services
 
                 // A job is built and scheduled only when no job detail exists under this name and
                 // group, so calling this again for the same project adds nothing.
-                var monitorJob = await _scheduler.GetJobDetail(new Quartz.JobKey($"{projectName}_saveHostUsage", $"ssh-monitoring"));
+                var monitorJob = await _scheduler.GetJobDetail(new Quartz.JobKey($"{projectName}_saveHostUsage", $"monitor"));
 
                 if (monitorJob == null)
                 {
@@ -422,7 +422,7 @@ namespace Backend.Services
 
                     // [SEQ] Quartz.Net Start When
                     var trigger = Quartz.TriggerBuilder.Create()
-                        .WithIdentity($"{projectName}_saveHostUsage", $"ssh-monitoring")
+                        .WithIdentity($"{projectName}_saveHostUsage", $"monitor")
                         .WithSimpleSchedule(x => x
                             .WithIntervalInSeconds(15)
                             .RepeatForever())
