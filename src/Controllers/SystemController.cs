@@ -1488,7 +1488,7 @@ namespace Backend.Controllers
                 }
                 else if (string.IsNullOrEmpty(model.ScheduleStr) && !string.IsNullOrEmpty(model.CronExpression))
                 {
-                    var job = JobBuilder.Create<ServiceTestJob>()
+                    var job = JobBuilder.Create<SendDailyStatusReportJob>()
                         .WithIdentity(testName, "report")
                         .StoreDurably(true)
                         .UsingJobData("connectionString", connectionString)

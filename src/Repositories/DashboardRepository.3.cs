@@ -201,7 +201,7 @@ public partial class DashboardRepository : IDashboardRepository
                         $" ROUND(AVG(exttime),0) As exttime, " +
                         $" ROUND(AVG(cputime),0) As cputime " +
                         $" FROM APIRUN_PERF_DATA " +
-                        $" WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral(day)} {EscapeSqlLiteral(peakHour)}%' GROUP BY svcid ORDER BY cnt desc) R1 LIMIT {limit.ToString()} OFFSET {offset.ToString()}";
+                        $" WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral((day + " " + peakHour).TrimEnd())}%' GROUP BY svcid ORDER BY cnt desc) R1 LIMIT {limit.ToString()} OFFSET {offset.ToString()}";
 
             _logger.LogInformation($"GetSvcStatDashBoardSummaryAsync Peak Data statement : {statement}");
 
@@ -242,7 +242,7 @@ public partial class DashboardRepository : IDashboardRepository
                         $" ROUND(AVG(exttime),0) As exttime, " +
                         $" ROUND(AVG(cputime),0) As cputime " +
                         $" FROM APIRUN_PERF_DATA " +
-                        $" WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral(day)} {EscapeSqlLiteral(peakHour)}%'";
+                        $" WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral((day + " " + peakHour).TrimEnd())}%'";
 
                     _logger.LogInformation($"GetSvcStatDashBoardSummaryAsync Peak Data Summary statement : {statement}");
 
@@ -316,7 +316,7 @@ public partial class DashboardRepository : IDashboardRepository
 
             // The peak hour is appended after a space, so "2024-01-05 09%" matches only that hour.
             // Rate is ROUND(...,0), an integer.
-            statement = $"SELECT a.svcid As svcid, SUM(a.cnt) As count, ROUND(SUM(cnt)/{_totalRequest.ToString()}*100,0) As rate FROM APIRUN_PERF_DATA a WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral(day)} {EscapeSqlLiteral(peakHour)}%' GROUP BY a.svcid ORDER BY count DESC";
+            statement = $"SELECT a.svcid As svcid, SUM(a.cnt) As count, ROUND(SUM(cnt)/{_totalRequest.ToString()}*100,0) As rate FROM APIRUN_PERF_DATA a WHERE sourcetype IN ('APM','AT') AND execdate like '{EscapeSqlLiteral((day + " " + peakHour).TrimEnd())}%' GROUP BY a.svcid ORDER BY count DESC";
 
             _logger.LogInformation($"GetSvcStatDashBoardChartWithRatioAsync Peak Hour Application Ratio statement : {statement}");
 

@@ -504,7 +504,7 @@ namespace Backend.Repositories
                 // IFNULL guarantees a single row with 0 when nothing matches, so the parse below
                 // never sees DBNull. Only the APM and AT source types are counted.
                 string statement = "SELECT IFNULL(SUM(cnt),0) As count FROM APIRUN_PERF_DATA " +
-                    " WHERE sourcetype IN ('APM','AT') AND execdate like '" + SqlText(day) + " " + SqlText(peakHour) + "%'";
+                    " WHERE sourcetype IN ('APM','AT') AND execdate like '" + SqlText((day + " " + peakHour).TrimEnd()) + "%'";
                 _logger.LogInformation("RetrieveTotalCount statement : " + statement);
 
                 using (DataTable dt =  await _dbContext.Dt(statement))
@@ -549,10 +549,10 @@ namespace Backend.Repositories
                     }
                 }
 
-                // Sums the request counts for the peak hour by matching the "day HH" prefix of
-                // execdate, so day must be in the same yyyy-MM-dd form as the stored text.
-                statement = "SELECT IFNULL(SUM(cnt),0) As count FROM APIRUN_PERF_DATA " +
-                    " WHERE sourcetype IN ('APM','AT') AND execdate like '" + SqlText(day) + " " + SqlText(peakHour) + "%'";
+                // Counts the services (the rows the summary pages over) in the peak hour by matching
+                // the "day HH" prefix of execdate, so day must be in the same yyyy-MM-dd form as the stored text.
+                statement = "SELECT COUNT(DISTINCT svcid) As count FROM APIRUN_PERF_DATA " +
+                    " WHERE sourcetype IN ('APM','AT') AND execdate like '" + SqlText((day + " " + peakHour).TrimEnd()) + "%'";
                 _logger.LogInformation("CountAsync statement : " + statement);
 
                 using (DataTable dt =  await _dbContext.Dt(statement))

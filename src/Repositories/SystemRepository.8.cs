@@ -354,11 +354,11 @@ public partial class SystemRepository : ISystemRepository
                                "IFNULL(SUM(CASE WHEN LEVEL IS NOT NULL THEN 1 ELSE 0 END),0) AS 'TOTAL' " +
                                "FROM APIRUN_ALERT WHERE CREATED_DATE > '" + startDate + "'";
 
-            // Here DEFECT means only the user's own rows with ENTITY_TYPE 'DEFECT', unlike the
-            // list query, which excludes only HOST and API. "ALL" adds no entity filter.
+            // As in the list query, DEFECT means the user's own rows of every entity type except
+            // HOST and API (defect alerts carry the defect's test type). "ALL" adds no entity filter.
             if(type == "DEFECT")
             {
-                statement += " AND USERNAME = '" + MySqlHelper.EscapeString(userName ?? string.Empty) + "' AND ENTITY_TYPE = 'DEFECT'";
+                statement += " AND USERNAME = '" + MySqlHelper.EscapeString(userName ?? string.Empty) + "' AND ENTITY_TYPE NOT IN ('HOST', 'API')";
             }
             else if (type != "ALL" && type != "DEFECT")
             {

@@ -356,6 +356,7 @@ namespace Backend.Repositories
 					"GRAFANA_URL = '" + EscapeSqlValue(model.GrafanaUrl) + "', " +
 					"MONITORING = '" + EscapeSqlValue(model.Monitoring) + "', " +
 					"WHATAP_URL = '" + EscapeSqlValue(model.WhatapUrl) + "', " +
+					"WHATAP_PROJECT_CODE = '" + EscapeSqlValue(model.WhatapProjectCode) + "', " +
 					"WHATAP_TOKEN = '" + EscapeSqlValue(model.WhatapToken) + "' WHERE PROJECT_ID = 1";
 
 				_logger.LogInformation("UpdateToolSettingAsync statement : UPDATE APIRUN_PROJECT (credentials omitted)");

@@ -130,9 +130,8 @@ public class DefectService : IDefectService
     {
         EditDefect item = await GetByIdAsync(defect.Id, defect.TestType, "open");
 
-        // An empty Id on the returned item is treated as "not found"; this relies on the
-        // repository returning an object and not null.
-        if (string.IsNullOrEmpty(item.Id))
+        // An unknown id leaves the returned item's Id at its default "0" (or empty): "not found".
+        if (string.IsNullOrEmpty(item.Id) || item.Id == "0")
         {
             throw new NotFoundException("등록된 결함 정보가 없습니다.");
         }

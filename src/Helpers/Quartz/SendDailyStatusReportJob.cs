@@ -101,7 +101,7 @@ namespace Backend.Helpers.Quartz
                 _logger.Debug(string.Format("SendDailyStatusReportJob Job Started Job Key : {0} executing at {1}", key.Name, string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now)));
 
                 // 비동기 처리
-                Task.Run(async () => await _quartzService.SendDailyStatusReportAsync(emailEnabled, emailFrom, emailPassword, to, subject, html, filePath));
+                Task.Run(async () => await _quartzService.SendDailyStatusReportAsync(emailEnabled, emailFrom, emailPassword, receiver, subject, html, filePath));
             }
 
             return Task.FromResult(0);

@@ -1,0 +1,474 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using MySql.Data.MySqlClient;
+
+namespace Backend.Tests;
+
+/// <summary>Jobs S2, S4, S5, S7, S9, S10, S13, S14, S15, A1 and M1 (system, agent and monitor routes).</summary>
+[Collection("app")]
+public class SystemTests(TestApp app)
+{
+    private const string Sys = "api/v1/system";
+
+    /// <summary>The MariaDB the program uses, as a monitored database too (its user, its password).</summary>
+    private MySqlConnectionStringBuilder Db => new(app.Services.GetRequiredService<IConfiguration>().GetConnectionString("systemdb"));
+
+    private string DbQuery => $"ipAddr={Db.Server}&dbUserName={Db.UserID}&dbPassword={Db.Password}";
+
+    private async Task<string> NewProject(HttpClient client)
+    {
+        string project = TestApp.NewName("sy");
+        Assert.Equal(HttpStatusCode.Created, (await client.PostAsync($"{Sys}/project?projectName={project}", null)).StatusCode);
+        return project;
+    }
+
+    private async Task Sql(string database, string statement)
+    {
+        using MySqlConnection connection = new(Db.ConnectionString + ";database=" + database);
+        await connection.OpenAsync();
+        await new MySqlCommand(statement, connection).ExecuteNonQueryAsync();
+    }
+
+    private static string[] Strings(JsonElement array) => array.EnumerateArray().Select(e => e.GetString()!).ToArray();
+
+    /// <summary>A small HTTP server on 127.0.0.1 standing in for an outside service; it records the paths asked.</summary>
+    private sealed class StandIn : IDisposable
+    {
+        private readonly HttpListener _listener = new();
+        public string Url { get; }
+        public List<string> Requests { get; } = [];
+
+        public StandIn(Func<HttpListenerRequest, string, (string contentType, string body)> answer)
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = $"http://127.0.0.1:{port}";
+            _listener.Prefixes.Add(Url + "/");
+            _listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = await _listener.GetContextAsync(); } catch { return; }
+                    string body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+                    lock (Requests) Requests.Add(context.Request.HttpMethod + " " + context.Request.Url!.PathAndQuery);
+                    (string contentType, string text) = answer(context.Request, body);
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+                    context.Response.ContentType = contentType;
+                    await context.Response.OutputStream.WriteAsync(bytes);
+                    context.Response.Close();
+                }
+            });
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+
+    private static object Tools(string monitoring, string influxDbUrl = "", string whatapUrl = "", string whatapProjectCode = "") => new
+    {
+        testTool = "JM", influxDbUrl, influxDbToken = "tok", testToolPath = "/opt/jmeter", testToolOs = "Linux", grafanaUrl = "",
+        monitoring, whatapUrl, whatapToken = "account-token", whatapProjectCode,
+    };
+
+    /// <summary>Registers the program's own MariaDB as an "RDS for MySQL" host after the connection test.</summary>
+    private async Task<JsonElement> RegisterDbHost(HttpClient client, string project)
+    {
+        JsonElement host = await TestApp.Json(await client.PostAsync(
+            $"{Sys}/connect?projectName={project}&hostType=RDS%20for%20MySQL&ipAddr={Db.Server}&port={Db.Port}&userName={Db.UserID}&password={Db.Password}&dbName=sysmon", null));
+        await TestApp.Json(await client.PostAsJsonAsync($"{Sys}/host?projectName={project}&monitoring=RDS", host));
+        return host;
+    }
+
+    [Fact]
+    public async Task S2_project_is_created_listed_activated_and_deleted()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        string customer = TestApp.NewName("Cust");
+        Assert.Contains(project, Strings(await TestApp.Json(await client.GetAsync($"{Sys}/project-list"))));
+        await TestApp.Json(await client.PostAsJsonAsync($"{Sys}/license?projectName={project}&issueType=0",
+            new { customer, email = "c@localhost", productType = "0", concurrentUser = 5, remainingDay = 30, transaction = 100 }));
+        Assert.Equal([project], Strings(await TestApp.Json(await client.GetAsync($"{Sys}/project-list?customer={customer}"))));
+        Assert.Contains(customer, Strings(await TestApp.Json(await client.GetAsync($"{Sys}/customer-list"))));
+
+        await TestApp.Json(await client.PutAsync($"{Sys}/project-activation?projectName={project}&active=N", null));
+        Assert.Empty(Strings(await TestApp.Json(await client.GetAsync($"{Sys}/active-projects?customer={customer}"))));
+        await TestApp.Json(await client.PutAsync($"{Sys}/project-activation?projectName={project}&active=Y", null));
+        Assert.Equal([project], Strings(await TestApp.Json(await client.GetAsync($"{Sys}/active-projects?customer={customer}"))));
+
+        Assert.True((await TestApp.Json(await client.DeleteAsync($"{Sys}/project?projectName={project}"))).GetBoolean());
+        Assert.DoesNotContain(project, Strings(await TestApp.Json(await client.GetAsync($"{Sys}/project-list"))));
+        // The registration (licence row) goes with the database.
+        Assert.Empty(Strings(await TestApp.Json(await client.GetAsync($"{Sys}/project-list?customer={customer}"))));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"{Sys}/project?projectName={project}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task S2_project_names_are_checked()
+    {
+        HttpClient client = app.CreateClient();
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{Sys}/project?projectName=a_b", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{Sys}/project?projectName=1abc", null)).StatusCode);
+        string project = await NewProject(client);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{Sys}/project?projectName={project}", null)).StatusCode);
+    }
+
+    [Fact]
+    public async Task S4_project_settings_are_saved_and_read_back()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        Assert.True((await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/project?projectName={project}", new
+        {
+            type = "Web,Batch", testType = "단위,통합", ftDefType = "기능", ptDefType = "성능", ftDetailType = "UI", ptDetailType = "DB",
+        }))).GetBoolean());
+        JsonElement items = await TestApp.Json(await client.GetAsync($"{Sys}/project?projectName={project}"));
+        Assert.Equal("Web,Batch", items.GetProperty("type").GetString());
+        Assert.Equal("단위,통합", items.GetProperty("testType").GetString());
+        Assert.Equal("DB", items.GetProperty("ptDetailType").GetString());
+
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/environment?projectName={project}",
+            new { devUrl = "http://127.0.0.1:8080/", stgUrl = "http://127.0.0.1:8081/", prdUrl = "http://127.0.0.1:8082" }));
+        JsonElement env = await TestApp.Json(await client.GetAsync($"{Sys}/environment?projectName={project}"));
+        Assert.Equal("http://127.0.0.1:8080", env.GetProperty("devUrl").GetString());
+        Assert.Equal("http://127.0.0.1:8081", env.GetProperty("stgUrl").GetString());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", new
+        {
+            testTool = "JM", influxDbUrl = "http://127.0.0.1:8086", influxDbToken = "tok", testToolPath = "/opt/jmeter", testToolOs = "Linux",
+            grafanaUrl = "http://127.0.0.1:3000", monitoring = "SSH", whatapUrl = "", whatapToken = "", whatapProjectCode = "",
+        })).StatusCode);
+        JsonElement tool = await TestApp.Json(await client.GetAsync($"{Sys}/test-tool?projectName={project}"));
+        Assert.Equal("JM", tool.GetProperty("testTool").GetString());
+        Assert.Equal("http://127.0.0.1:8086", tool.GetProperty("influxDbUrl").GetString());
+        Assert.Equal("SSH", tool.GetProperty("monitoring").GetString());
+        Assert.Equal("/testmanager/apache-jmeter-5.6.3", tool.GetProperty("testToolPath").GetString());
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"{Sys}/test-tool?projectName=nosuch{project}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task S5_notification_and_jira_settings_are_saved_and_read_back()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        Assert.True((await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/notification-setting?projectName={project}", new
+        {
+            smtpServer = "127.0.0.1", smtpPort = "2525", smtpUserName = "mailer", smtpPassword = "pw", smtpEnabled = "1",
+            slackEnabled = "0", slackUrl = "", slackChannel = "#qa", lineEnabled = "0", lineToken = "",
+        }))).GetBoolean());
+        JsonElement mail = await TestApp.Json(await client.GetAsync($"{Sys}/notification-setting?projectName={project}"));
+        Assert.Equal("127.0.0.1", mail.GetProperty("smtpServer").GetString());
+        Assert.Equal("2525", mail.GetProperty("smtpPort").GetString());
+        Assert.Equal("1", mail.GetProperty("smtpEnabled").GetString());
+        Assert.Equal("#qa", mail.GetProperty("slackChannel").GetString());
+
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/jira-setting?projectName={project}", new
+        {
+            jiraServer = "127.0.0.1:8443", jiraPort = 8443, jiraProject = "TM", jiraIssueType = "Bug", jiraMapping = "a=b",
+            jiraUserName = "jira", jiraPassword = "pw", jiraEnabled = "1",
+        }));
+        JsonElement jira = await TestApp.Json(await client.GetAsync($"{Sys}/jira-setting?projectName={project}"));
+        Assert.Equal("127.0.0.1:8443", jira.GetProperty("jiraServer").GetString());
+        Assert.Equal(8443, jira.GetProperty("jiraPort").GetInt32());
+        Assert.Equal("TM", jira.GetProperty("jiraProject").GetString());
+        Assert.Equal("1", jira.GetProperty("jiraEnabled").GetString());
+    }
+
+    [Fact]
+    public async Task S7_monitored_host_is_probed_registered_edited_and_removed()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        JsonElement host = await RegisterDbHost(client, project);
+        Assert.Contains("MariaDB", host.GetProperty("osVersion").GetString());
+
+        JsonElement[] hosts = (await TestApp.Json(await client.GetAsync($"{Sys}/hosts?projectName={project}&allEnabled=true"))).EnumerateArray().ToArray();
+        Assert.Single(hosts);
+        Assert.Equal("RDS for MySQL", hosts[0].GetProperty("type").GetString());
+        Assert.Equal("sysmon", hosts[0].GetProperty("dbName").GetString());
+
+        Dictionary<string, object?> edited = JsonSerializer.Deserialize<Dictionary<string, object?>>(host.GetRawText())!;
+        edited["dbName"] = "mysql";
+        edited["active"] = "N";
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsJsonAsync($"{Sys}/host?projectName={project}&monitoring=RDS", edited)).StatusCode);
+        JsonElement one = await TestApp.Json(await client.GetAsync($"{Sys}/host?projectName={project}&ipAddr={Db.Server}"));
+        Assert.Equal("mysql", one.GetProperty("dbName").GetString());
+        Assert.Equal("N", one.GetProperty("active").GetString());
+
+        await TestApp.Json(await client.DeleteAsync($"{Sys}/host?projectName={project}&ipAddr={Db.Server}"));
+        Assert.Empty((await TestApp.Json(await client.GetAsync($"{Sys}/hosts?projectName={project}&allEnabled=false"))).EnumerateArray());
+    }
+
+    [Fact]
+    public async Task S9_mysql_diagnostics_read_the_monitored_database()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        string q = $"projectName={project}&{DbQuery}";
+        string version = (await TestApp.Json(await client.GetAsync($"{Sys}/mysql-version?{q}"))).GetString()!;
+        Assert.Contains("MariaDB", version);
+
+        JsonElement plan = await TestApp.Json(await client.GetAsync($"{Sys}/mysql-exec-plan?{q}&statement={Uri.EscapeDataString("select * from sysmon.APIRUN_NOTICE")}"));
+        Assert.Equal("apirun_notice", plan[0].GetProperty("table").GetString()!.ToLowerInvariant());
+        Assert.Equal("SIMPLE", plan[0].GetProperty("selectType").GetString());
+
+        JsonElement status = await TestApp.Json(await client.GetAsync($"{Sys}/mysql-global-status?{q}"));
+        Assert.True(int.Parse(status.GetProperty("maxConnections").GetString()!) > 0);
+
+        // A row lock held by one session and waited for by another shows up as a lock wait.
+        string table = TestApp.NewName("lock");
+        await Sql(project, $"CREATE TABLE {table} (ID INT PRIMARY KEY, V INT) ENGINE=InnoDB; INSERT INTO {table} VALUES (1, 1);");
+        using MySqlConnection holder = new(Db.ConnectionString + ";database=" + project);
+        await holder.OpenAsync();
+        MySqlTransaction tx = await holder.BeginTransactionAsync();
+        await new MySqlCommand($"UPDATE {table} SET V = 2 WHERE ID = 1", holder, tx).ExecuteNonQueryAsync();
+        using MySqlConnection waiter = new(Db.ConnectionString + ";database=" + project);
+        await waiter.OpenAsync();
+        Task waiting = new MySqlCommand($"SET SESSION innodb_lock_wait_timeout = 20; UPDATE {table} SET V = 3 WHERE ID = 1", waiter).ExecuteNonQueryAsync();
+        await Task.Delay(1500);
+        JsonElement waits = await TestApp.Json(await client.GetAsync($"{Sys}/mysql-innodb-lockwait?{q}"));
+        await tx.RollbackAsync();
+        await waiting;
+        Assert.Contains(waits.EnumerateArray(), w => w.GetRawText().Contains(table, StringComparison.OrdinalIgnoreCase));
+
+        Assert.NotEmpty((await TestApp.Json(await client.GetAsync($"{Sys}/mysql-top-sql?{q}"))).EnumerateArray());
+        Assert.NotEmpty((await TestApp.Json(await client.GetAsync($"{Sys}/mysql-wait-event?{q}"))).EnumerateArray());
+        Assert.NotEmpty((await TestApp.Json(await client.GetAsync($"{Sys}/mysql-hot-io?{q}"))).EnumerateArray());
+        Assert.Contains((await TestApp.Json(await client.GetAsync($"{Sys}/mysql-db-usage?{q}"))).EnumerateArray(),
+            e => e.GetProperty("engine").GetString() == "InnoDB");
+        Assert.Equal(JsonValueKind.Array, (await TestApp.Json(await client.GetAsync($"{Sys}/mysql-process-list?{q}"))).ValueKind);
+        Assert.Equal(JsonValueKind.Array, (await TestApp.Json(await client.GetAsync($"{Sys}/mysql-statement-history?{q}&digest="))).ValueKind);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"{Sys}/mysql-version?projectName={project}&ipAddr={Db.Server}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task S10_monitoring_job_starts_collects_and_stops()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH")));
+        await RegisterDbHost(client, project);
+        string started = DateTime.Now.AddMinutes(-20).ToString("yyyy-MM-dd HH:mm:ss");
+        try
+        {
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+            Assert.Equal("Y", (await TestApp.Json(await client.GetAsync($"{Sys}/check-monitoring-logging?projectName={project}"))).GetString());
+            // A second start finds the running job instead of scheduling it again.
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+
+            JsonElement chart = default;
+            for (int i = 0; i < 40 && (chart.ValueKind != JsonValueKind.Array || chart.GetArrayLength() == 0); i++)
+            {
+                await Task.Delay(1000);
+                string end = DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss");
+                chart = await TestApp.Json(await client.GetAsync($"{Sys}/host-usage-chart?projectName={project}&startDate={started}&endDate={end}&hostName={Db.Server}&alias="));
+            }
+            Assert.Equal("RDS for MySQL", chart[0].GetProperty("type").GetString());
+        }
+        finally
+        {
+            await client.PutAsync($"{Sys}/stop-monitoring?projectName={project}", null);
+        }
+        Assert.Equal("N", (await TestApp.Json(await client.GetAsync($"{Sys}/check-monitoring-logging?projectName={project}"))).GetString());
+    }
+
+    [Fact]
+    public async Task S6_influxdb_bucket_is_created_and_telegraf_hosts_listed()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        List<string> buckets = [];
+        using StandIn influx = new((request, body) =>
+        {
+            string path = request.Url!.AbsolutePath;
+            if (path == "/api/v2/orgs") return ("application/json", """{"orgs":[{"id":"org9","name":"other"},{"id":"org1","name":"testmanager"}]}""");
+            if (path == "/api/v2/buckets" && request.HttpMethod == "POST")
+            {
+                lock (buckets) buckets.Add(body);
+                return ("application/json", body);
+            }
+            if (path == "/api/v2/buckets") return ("application/json", "{\"buckets\":[" + string.Join(",", buckets) + "]}");
+            return ("text/csv", "#datatype,string,long,string\n#group,false,false,false\n#default,_result,,\n,result,table,_value\n,,0,web01\n,,0,db01\n\n");
+        });
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("Telegraf", influxDbUrl: influx.Url)));
+
+        Assert.Equal(HttpStatusCode.Created, (await client.PostAsync($"{Sys}/bucket?projectName={project}", null)).StatusCode);
+        JsonElement bucket = (await TestApp.Json(await client.GetAsync($"{Sys}/bucket?projectName={project}"))).GetProperty("buckets").EnumerateArray().Single();
+        Assert.Equal((project, "org1"), (bucket.GetProperty("name").GetString(), bucket.GetProperty("orgID").GetString()));
+        Assert.Equal(["web01", "db01"], Strings(await TestApp.Json(await client.GetAsync($"{Sys}/hosts-telegraf?projectName={project}"))));
+        Assert.Contains(influx.Requests, r => r.StartsWith("POST /api/v2/query?org=testmanager"));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{Sys}/bucket?projectName=a-b", null)).StatusCode);
+    }
+
+    [Fact]
+    public async Task S10_S12_whatap_monitoring_job_stores_apm_figures_for_the_chart()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        using StandIn whatap = new((request, _) => request.Url!.AbsolutePath switch
+        {
+            "/open/api/json/projects" => ("application/json",
+                """{"data":[{"projectCode":4711,"projectName":"shop","apiToken":"shop-token"},{"projectCode":4712,"projectName":"other","apiToken":"x"}]}"""),
+            _ => ("application/json", """{"act_agent":"2","host":"3","cpu":"12.5","user":"7","tps":"4.25","rtime":"120"}"""),
+        });
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("Whatap", whatapUrl: whatap.Url, whatapProjectCode: "all;4711")));
+        Assert.Equal("all;4711", (await TestApp.Json(await client.GetAsync($"{Sys}/test-tool?projectName={project}"))).GetProperty("whatapProjectCode").GetString());
+        string start = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
+        JsonElement chart = default;
+        try
+        {
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+            for (int i = 0; i < 40 && (chart.ValueKind != JsonValueKind.Array || chart.GetArrayLength() == 0); i++)
+            {
+                await Task.Delay(1000);
+                string end = DateTime.Now.AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss");
+                chart = await TestApp.Json(await client.GetAsync($"{Sys}/whatap-apm-usage-chart?projectName={project}&projectCode=4711&startDate={start}&endDate={end}"));
+            }
+        }
+        finally
+        {
+            await client.PutAsync($"{Sys}/stop-monitoring?projectName={project}", null);
+            await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH"));
+        }
+        JsonElement first = chart[0];
+        Assert.Equal(("4711", "shop", "2", "3"), (first.GetProperty("projectCode").GetString(), first.GetProperty("projectName").GetString(),
+            first.GetProperty("activeAgent").GetString(), first.GetProperty("host").GetString()));
+        Assert.Equal((12.5, 7, 4.25, 120.0), (first.GetProperty("cpuUsage").GetDouble(), first.GetProperty("activeUser").GetInt32(),
+            first.GetProperty("tps").GetDouble(), first.GetProperty("rt").GetDouble()));
+        Assert.Contains(whatap.Requests, r => r == "GET /open/api/json/spot");
+    }
+
+    [Fact]
+    public async Task S13_defect_alert_is_listed_summarised_and_marked_read()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await app.CreateLicensedProjectAsync(client);
+        await app.RegisterAndLoginAsync(client, project);
+        string responsible = TestApp.NewName("Lee");
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync($"api/v1/defect?projectName={project}", new
+        {
+            type = "REST", bizType = "b", bizDetail = "d", scnId = "s", scnName = "s", testCase = "t", transactionName = "tr", execDate = "2026-01-01",
+            cycle = "1", testStatus = "x", testComment = "c", defectType = "기능", severity = "High", testType = "단위부하", reviewer = "KimTester",
+            reviewDate = "2026-01-01", description = "broken", tuner = "", submitDate = "2026-01-01", responsible, updateDate = "", closeDate = "",
+            detailType = "d", comment = "c", history = "", defect_History = "", testId = "1", status = "조치자지정",
+        })).StatusCode);
+
+        string list = $"{Sys}/alert-list?projectName={project}&PageNumber=1&PageSize=10&type=DEFECT&level=NORMAL&userName={responsible}&period=today&orderBy=CREATED_DATE%20DESC";
+        JsonElement unread = await TestApp.Json(await client.GetAsync(list + "&readType=N"));
+        Assert.Equal(1, unread.GetProperty("totalRecords").GetInt32());
+        JsonElement alert = unread.GetProperty("data")[0];
+        Assert.Equal(responsible, alert.GetProperty("userName").GetString());
+        Assert.Equal("단위부하", alert.GetProperty("entityType").GetString());
+
+        JsonElement summary = (await TestApp.Json(await client.GetAsync($"{Sys}/alert-summary?projectName={project}&type=DEFECT&period=today&userName={responsible}")))[0];
+        Assert.Equal(("1", "0", "0", "1"), (summary.GetProperty("normal").GetString(), summary.GetProperty("warning").GetString(),
+            summary.GetProperty("critical").GetString(), summary.GetProperty("total").GetString()));
+        JsonElement all = await TestApp.Json(await client.GetAsync($"{Sys}/alert-list?projectName={project}&PageNumber=1&PageSize=10&type=ALL&level=NORMAL&userName={responsible}&period=today&readType=ALL&orderBy=ALERT_ID"));
+        Assert.Equal(1, all.GetProperty("totalRecords").GetInt32());
+
+        await TestApp.Json(await client.PutAsync($"{Sys}/alert-status?projectName={project}&id={alert.GetProperty("id").GetString()}", null));
+        Assert.Empty((await TestApp.Json(await client.GetAsync(list + "&readType=N"))).GetProperty("data").EnumerateArray());
+        Assert.Single((await TestApp.Json(await client.GetAsync(list + "&readType=Y"))).GetProperty("data").EnumerateArray());
+        Assert.Empty((await TestApp.Json(await client.GetAsync($"{Sys}/alert-summary?projectName={project}&type=DEFECT&period=today&userName={responsible}"))).EnumerateArray());
+    }
+
+    [Fact]
+    public async Task S14_load_generator_is_registered_listed_and_removed()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        string name = TestApp.NewName("lg");
+        var generator = new { hostName = name, ipAddr = "127.0.0.1", os = "Linux", cpuNum = "4", memorySize = "8G", projectName = project };
+        Assert.Equal(HttpStatusCode.Created, (await client.PostAsJsonAsync($"{Sys}/load-generator?projectName={project}&ipAddr=127.0.0.1", generator)).StatusCode);
+        JsonElement listed = (await TestApp.Json(await client.GetAsync($"{Sys}/load-generators?projectName={project}")))[0];
+        Assert.Equal(name, listed.GetProperty("hostName").GetString());
+        Assert.Equal("8G", listed.GetProperty("memorySize").GetString());
+        Assert.Equal("대기중", listed.GetProperty("status").GetString());
+        JsonElement one = await TestApp.Json(await client.GetAsync($"{Sys}/load-generator?projectName={project}&ipAddr=127.0.0.1"));
+        Assert.Equal("4", one.GetProperty("cpuNum").GetString());
+
+        // The same host name is not registered twice.
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.PostAsJsonAsync($"{Sys}/load-generator?projectName={project}&ipAddr=127.0.0.1", generator)).StatusCode);
+        Assert.Single((await TestApp.Json(await client.GetAsync($"{Sys}/load-generators?projectName={project}"))).EnumerateArray());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{Sys}/load-generator?projectName={project}&ipAddr=127.0.0.1")).StatusCode);
+        Assert.Empty((await TestApp.Json(await client.GetAsync($"{Sys}/load-generators?projectName={project}"))).EnumerateArray());
+    }
+
+    [Fact]
+    public async Task S15_notice_is_posted_listed_and_deleted()
+    {
+        HttpClient client = app.CreateClient();
+        string title = TestApp.NewName("점검");
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync($"{Sys}/notice", new { title, message = "내일 10시 점검" })).StatusCode);
+        JsonElement page = await TestApp.Json(await client.GetAsync($"{Sys}/notice?PageNumber=1&PageSize=100"));
+        JsonElement notice = page.GetProperty("data").EnumerateArray().Single(n => n.GetProperty("title").GetString() == title);
+        Assert.Equal("내일 10시 점검", notice.GetProperty("message").GetString());
+        Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), notice.GetProperty("createdDate").GetString());
+        int total = page.GetProperty("totalRecords").GetInt32();
+
+        Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{Sys}/notice?id={notice.GetProperty("id").GetString()}")).StatusCode);
+        JsonElement after = await TestApp.Json(await client.GetAsync($"{Sys}/notice?PageNumber=1&PageSize=100"));
+        Assert.DoesNotContain(after.GetProperty("data").EnumerateArray(), n => n.GetProperty("title").GetString() == title);
+        Assert.Equal(total - 1, after.GetProperty("totalRecords").GetInt32());
+    }
+
+    [Fact]
+    public async Task A1_agent_reports_this_hosts_metrics()
+    {
+        HttpClient client = app.CreateClient();
+        async Task<string> Get(string route) => (await TestApp.Json(await client.GetAsync($"api/v1/agent/{route}"))).ToString();
+
+        Assert.Equal(File.ReadAllText("/proc/sys/kernel/hostname").Trim(), await Get("hostname"));
+        Assert.Equal(File.ReadAllText("/proc/sys/kernel/osrelease").Trim(), await Get("os-version"));
+        Assert.Equal(File.ReadLines("/proc/cpuinfo").Count(l => l.StartsWith("processor")).ToString(), await Get("cpu-info"));
+        Assert.InRange(float.Parse(await Get("cpu-usage")), 0, 100);
+        Assert.InRange(int.Parse(await Get("memory-usage")), 0, 100);
+        Assert.Equal(3, (await Get("load-average")).Split(';').Count(v => float.TryParse(v, out _)));
+        Assert.Contains("COMMAND", await Get("cpu-detail"));
+        Assert.Contains((await Get("disk-usage")).Split('\n'), l => l.EndsWith(";/"));
+        string disks = await Get("disk-devicename");
+        Assert.All(disks.Split(';'), d => Assert.True(Directory.Exists($"/sys/block/{d}"), d));
+        string nic = await Get("network-devicename");
+        Assert.True(Directory.Exists($"/sys/class/net/{nic}"), nic);
+        Assert.Equal(2, (await Get($"network-usage?deviceName={nic}")).Split(';').Count(v => float.TryParse(v, out _)));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/v1/agent/network-usage?deviceName=eth0;reboot")).StatusCode);
+    }
+
+    [Fact]
+    public async Task M1_api_monitoring_statistics_are_computed_from_collected_rows()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        // Rows the hourly monitoring job (UpdateMonitoringStatistics) writes.
+        await Sql(project, "INSERT INTO APIRUN_SERVICE(type, biztype, bizdetail, svcid, svcname) VALUES ('REST','Order','Pay','SVC1','Login'),('REST','Order','Pay','SVC2','Cart');" +
+            "INSERT INTO APIRUN_MONITOR(SERVICE_ID, SVCID, EXEC_DATE, RESPONSE_TIME, AVAILABILITY, APDEX, CREATED_DATE) VALUES " +
+            "(1,'SVC1','2026-05-01 09:00:00',100,100,1,'2026-05-01 09:05:00'),(1,'SVC1','2026-05-01 10:00:00',300,50,0,'2026-05-01 10:15:00')," +
+            "(2,'SVC2','2026-05-02 09:00:00',200,100,1,'2026-05-02 09:25:00');");
+        string q = $"projectName={project}&startDate=2026-05-01&endDate=2026-05-03";
+
+        JsonElement summary = await TestApp.Json(await client.GetAsync($"api/v1/monitor/summary?{q}"));
+        Assert.Equal((200, 300, 83), (summary.GetProperty("avgTime").GetInt32(), summary.GetProperty("maxTime").GetInt32(), summary.GetProperty("availability").GetInt32()));
+
+        JsonElement[] services = (await TestApp.Json(await client.GetAsync($"api/v1/monitor/list-period?{q}"))).EnumerateArray().ToArray();
+        JsonElement login = services.Single(s => s.GetProperty("svcId").GetString() == "SVC1");
+        Assert.Equal(("Login", "200", "75"), (login.GetProperty("svcName").GetString(), login.GetProperty("responseTime").GetString(), login.GetProperty("availability").GetString()));
+        Assert.Equal(2, services.Length);
+
+        JsonElement days = await TestApp.Json(await client.GetAsync($"api/v1/monitor/detail-period/SVC2?{q}"));
+        Assert.Equal("05-02", days.EnumerateArray().Single().GetProperty("execDate").GetString());
+        Assert.Equal(["SVC1"], Strings(await TestApp.Json(await client.GetAsync($"api/v1/monitor/api-list?projectName={project}&execDate=2026-05-01"))));
+        JsonElement one = await TestApp.Json(await client.GetAsync($"api/v1/monitor/summary/SVC1?projectName={project}&execDate=2026-05-01"));
+        Assert.Equal(300, one.GetProperty("maxTime").GetInt32());
+        string[] buckets = (await TestApp.Json(await client.GetAsync($"api/v1/monitor/detail-day/SVC1?projectName={project}&execDate=2026-05-01")))
+            .EnumerateArray().Select(b => b.GetProperty("execDate").GetString()!).ToArray();
+        Assert.Equal(["09:00", "10:10"], buckets);
+    }
+}
