@@ -299,7 +299,8 @@ namespace Backend.Controllers
                 throw new BadRequestException("테스트 정보를 입력 한 후 다시 시도하시기 바랍니다.");
             }
 
-            return new JavaScriptResult(projectName, "restBuilder", "editMessage", HttpContext.Items["email"].ToString(), HttpContext.Items["password"].ToString(), id, testCase, testType, string.Empty, string.Empty);
+            // Items["email"/"password"] are set only in the login request; the signed-in user's name is its e-mail.
+            return new JavaScriptResult(projectName, "restBuilder", "editMessage", User.Identity?.Name, HttpContext.Items["password"]?.ToString(), id, testCase, testType, string.Empty, string.Empty);
         }
 
         /* 파라미터 리스트 조회*/

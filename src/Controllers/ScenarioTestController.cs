@@ -750,14 +750,14 @@ namespace Backend.Controllers
             }
             if (testTool == "APPIUM")
             {
-                if (await Util.GetConnectionStatusAsync(_uOptions.AppiumServer, 4723, 1000))
+                if (!await Util.GetConnectionStatusAsync(_uOptions.AppiumServer, 4723, 1000))
                 {
                     throw new BadRequestException(string.Format("Appium 서버를 수행한 후 다시 시도하시기 바랍니다."));
                 }
             }
             else if (testTool == "SELENIUM")
             {
-                if (await Util.GetConnectionStatusAsync(_uOptions.AppiumServer, 4444, 1000))
+                if (!await Util.GetConnectionStatusAsync(_uOptions.AppiumServer, 4444, 1000))
                 {
                     throw new BadRequestException(string.Format("SELENIUM 서버를 수행한 후 다시 시도하시기 바랍니다."));
                 }

@@ -453,7 +453,8 @@ namespace Backend.Controllers
             string testName = projectName + "_" + serviceId + "_" + svcId;
             IJobDetail result = await _scheduler.GetJobDetail(new JobKey(testName, "serviceTest"));
 
-            return Ok(result);
+            // System.Text.Json cannot write a System.Type, so the job type goes out by its name.
+            return Ok(result == null ? null : new { result.Key, result.Description, JobType = result.JobType.FullName, result.JobDataMap, result.Durable, result.PersistJobDataAfterExecution, result.ConcurrentExecutionDisallowed, result.RequestsRecovery });
         }
         [HttpGet("buildno")]
         [SwaggerOperation(Summary = "빌드 번호 리스트 조회", Description = "빌드 번호 리스트 조회")]

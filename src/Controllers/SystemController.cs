@@ -880,6 +880,7 @@ namespace Backend.Controllers
                     var version = await dc.GetPgSqlVersionAsync();
                     host.Type = hostType;
                     host.IpAddr = ipAddr;
+                    host.Port = port;
                     host.HostName = ipAddr;
                     host.UserName = userName;
                     host.DbUserName = userName;

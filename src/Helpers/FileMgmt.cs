@@ -1317,10 +1317,7 @@ namespace Backend.Helpers
                         
 
                         
-                        // folderPath and projectName are joined with no separator, so folderPath
-                        // is expected to end with a path separator. The result path is built with
-                        // backslashes whatever the platform is.
-                        ret10 = FileMgmt.UpdateFile(testTool, targetFileFullPath, @"<!--Test Result File Location-->", @"        <stringProp name=""filename"">" + folderPath + projectName + @"\400_평가\410_결과수집\" + testType + @"\" + testName + @"\" + testName + @".csv</stringProp>");
+                        ret10 = FileMgmt.UpdateFile(testTool, targetFileFullPath, @"<!--Test Result File Location-->", @"        <stringProp name=""filename"">" + Path.Combine(folderPath, projectName, "400_평가", "410_결과수집", testType, testName, testName + ".csv") + @"</stringProp>");
                         List<string> lines = File.ReadAllLines(targetFileFullPath, Encoding.UTF8).ToList();
                         for (var i = 0; i <= lines.Count - 1; i++)
                         {

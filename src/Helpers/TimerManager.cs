@@ -43,7 +43,9 @@ namespace Backend.Helpers
         /// </summary>
         public void Execute(object stateInfo)
         {
-            _action();
+            // An exception left to escape a timer callback ends the process; the tick is logged and skipped.
+            try { _action(); }
+            catch (Exception ex) { NLog.LogManager.GetCurrentClassLogger().Error($"TimerManager Execute Error : {ex.InnerException?.Message ?? ex.Message}"); }
 
             // With Maxtime at 60, runs happen at roughly 1, 11, 21 and so on until the check sees
             // more than 60 seconds.
@@ -66,7 +68,7 @@ namespace Backend.Helpers
         public void Stop()
         {
             IsTimerStarted = false;
-            _timer.Dispose();
+            _timer?.Dispose();
         }
     }
 }

@@ -976,7 +976,7 @@ CREATE TABLE IF NOT EXISTS APIRUN_PERF_DATA (
     fetchtime DOUBLE NULL,
     exttime DOUBLE NULL,
     cputime DOUBLE NULL,
-    systemName VARCHAR(255) NULL,
+    systemName VARCHAR(255) NULL DEFAULT '',  -- the web-log import names no system; the chart's systemName= filter then matches ''
     status VARCHAR(50) NULL,
     FAVORITE_ID BIGINT NULL,
     OPERATIONAL_READINESS_TEST_ID INT NULL,  -- only OperationalReadinessTestRepository's history count names it

@@ -288,7 +288,7 @@ namespace Backend.Services
                 }
                 else
                 {
-                    psi.FileName = "/usr/bash";
+                    psi.FileName = "/bin/bash";
                 }
 
                 if (runMode == "0")
@@ -340,7 +340,6 @@ namespace Backend.Services
                 File.Copy(filePath, Path.Combine(htmlReportPath, fileInfo.Name));
 
                 process_.StartInfo = psi;
-                psi.FileName = "cmd.exe";
                 psi.CreateNoWindow = true;
                 psi.UseShellExecute = false;
                 psi.WorkingDirectory = htmlReportPath;

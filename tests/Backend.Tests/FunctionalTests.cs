@@ -286,4 +286,85 @@ public class FunctionalTests(TestApp app)
         JsonElement list = await TestApp.Json(await client.GetAsync($"api/v1/messagereplay?{Q(project, "RunId=R1")}"));
         Assert.Equal("성공", list.GetProperty("data")[0].GetProperty("status").GetString());
     }
+
+    /// <summary>A project on JMeter with a workload; logging in again lays out its project folders.</summary>
+    private async Task<(HttpClient client, string project, string email)> JmProjectAsync()
+    {
+        var (client, project) = await ProjectAsync();
+        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/perftest/workload?{Q(project)}", new
+        {
+            asIsTph = "1000", targetTph = "1500", subTotal = "API:400:500", targetRt = "3", sstVuser = "100", ctVuser = "500", stVuser = "1000",
+            sstRate = "200", stRate = "200", rampUp = "60", stepCount = "5", duration = "600",
+        }));
+        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/system/test-tool?{Q(project)}", new
+        {
+            testTool = "JM", testToolPath = "/none", testToolOs = "Linux", influxDbUrl = "http://127.0.0.1:1", influxDbToken = "tok", grafanaUrl = "", monitoring = "", whatapUrl = "", whatapToken = "",
+        }));
+        string email = (await app.RegisterAndLoginAsync(client, project)).GetProperty("email").GetString()!;
+        return (client, project, email);
+    }
+
+    [Fact]
+    public async Task F11_rest_steps_convert_to_a_jmeter_script_with_one_sampler_per_step()
+    {
+        var (client, project, _) = await JmProjectAsync();
+        await AddServiceAsync(client, project);
+        string convert = $"api/v1/restbuilder/conversion?{Q(project, "fullName=KimA&id=1&testType=0&sstVuser=10&sstTps=5&sstPacingTime=2&testEnv=DEV")}";
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync(convert, null)).StatusCode); // no steps yet
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/restbuilder?{Q(project)}", Step("service_Id", "1", 2, 3, "\"sum\":5")));
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/restbuilder?{Q(project)}", Step("service_Id", "1", 4, 5, "\"sum\":9")));
+
+        Assert.True((await TestApp.Json(await client.PostAsync(convert, null))).GetBoolean());
+        var plan = System.Xml.Linq.XDocument.Load($"/testmanager/project/{project}/200_설계/230_시나리오설계/단위부하/1_ORD001.jmx");
+        string Prop(System.Xml.Linq.XElement e, string name) => e.Elements("stringProp").Single(p => (string?)p.Attribute("name") == name).Value;
+        var samplers = plan.Descendants("TransactionController").Single().ElementsAfterSelf("hashTree").First().Elements("HTTPSamplerProxy").ToList();
+        Assert.Equal(2, samplers.Count);
+        Assert.Equal(["127.0.0.1:1/calc POST", "127.0.0.1:1/calc POST"], samplers.Select(s => $"{Prop(s, "HTTPSampler.domain")}:{Prop(s, "HTTPSampler.port")}{Prop(s, "HTTPSampler.path")} {Prop(s, "HTTPSampler.method")}"));
+        Assert.Equal(["{\"a\":2,\"b\":3}", "{\"a\":4,\"b\":5}"], samplers.Select(s => s.Descendants("stringProp").Single(p => (string?)p.Attribute("name") == "Argument.value").Value).Order());
+        Assert.Equal($"/testmanager/project/{project}/400_평가/410_결과수집/단위부하/1_ORD001/1_ORD001.csv", Prop(plan.Descendants("ResultCollector").Single(), "filename"));
+        Assert.Contains($"{project}-1_ORD001", plan.Descendants("BackendListener").Single().Descendants("stringProp").Select(p => p.Value));
+    }
+
+    [Fact]
+    public async Task F12_edit_routes_answer_the_desktop_editor_link_of_the_request()
+    {
+        var (client, project, email) = await JmProjectAsync();
+        string rest = await (await client.GetAsync($"api/v1/restbuilder/edit?{Q(project, "id=1&testCase=ORD001&testType=0")}")).Content.ReadAsStringAsync();
+        Assert.Contains($"location.href=\"TestManager://runmode:editMessage;username:{System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(email)};password:;project:{project};id:1;testcase:ORD001;testtype:0;", rest);
+        string replay = await (await client.GetAsync($"api/v1/messagereplay/edit?{Q(project, "id=R1&testCase=R1&testType=3")}")).Content.ReadAsStringAsync();
+        Assert.Contains($"project:{project};id:R1;testcase:R1;testtype:3;", replay);
+    }
+
+    [Fact]
+    public async Task F6_selenium_run_is_refused_while_no_selenium_server_answers()
+    {
+        var (client, project, _) = await JmProjectAsync();
+        using var form = new MultipartFormDataContent { { new StringContent("from selenium import webdriver\n\ndef test_sum():\n    assert 1 + 1 == 2\n"), "formFile", "1_TC01.py" } };
+        await TestApp.Json(await client.PostAsync($"api/v1/util/upload/pythonfile?{Q(project, "id=1&testCase=TC01&tester=KimA")}", form));
+        Assert.Contains("def test_sum", (await TestApp.Json(await client.GetAsync($"api/v1/scenariotest/read-selenium?{Q(project, "id=1&testCase=TC01")}"))).GetString());
+
+        // AppSettings:AppiumServer names the Selenium server (port 4444); none is set or answering here.
+        HttpResponseMessage run = await client.PutAsync($"api/v1/scenariotest/run-selenium?{Q(project, "id=1&testCase=TC01&browser=chrome&os=linux&runMode=1")}", null);
+        Assert.Equal(HttpStatusCode.BadRequest, run.StatusCode);
+        Assert.Contains("SELENIUM", await run.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task Service_test_job_check_answers_the_scheduled_job()
+    {
+        var (client, project) = await ProjectAsync();
+        await AddServiceAsync(client, project);
+        string check = $"api/v1/servicetest/job-check?{Q(project, "serviceId=1&svcId=ORD001")}";
+        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/servicetest/schedule?{Q(project)}", new
+        {
+            serviceId = "1", svcId = "ORD001", testEnv = "DEV", scheduleStr = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), interval = "0", repeated = "0",
+        }));
+        JsonElement job = await TestApp.Json(await client.GetAsync(check));
+        Assert.Equal($"{project}_1_ORD001", job.GetProperty("key").GetProperty("name").GetString());
+        Assert.Equal("Backend.Helpers.Quartz.ServiceTestJob", job.GetProperty("jobType").GetString());
+        Assert.Equal("ORD001", job.GetProperty("jobDataMap").GetProperty("testCase").GetString());
+
+        await TestApp.Json(await client.DeleteAsync($"api/v1/servicetest/schedule/1?{Q(project, "svcId=ORD001")}"));
+        Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync(check)).StatusCode);
+    }
 }

@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text.Json;
 using Backend.Services;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Quartz;
 
@@ -366,5 +368,137 @@ public class PerfTests(TestApp app)
         Assert.Equal(HttpStatusCode.Forbidden, (await developer.DeleteAsync($"api/v1/perftest/1?projectName={project}")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await developer.PutAsJsonAsync($"api/v1/perftest/workload?projectName={project}", new { asIsTph = "1" })).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await app.CreateClient().DeleteAsync($"api/v1/perftest/1?projectName={project}")).StatusCode);
+    }
+
+    /// <summary>An Apache access log with the response time (ms) appended; the .css line is dropped by the import.</summary>
+    private const string WebLog = """
+        10.0.0.1 - - [10/Oct/2000:13:51:00 -0700] "GET /api/order HTTP/1.1" 200 2326 120
+        10.0.0.2 - - [10/Oct/2000:13:52:10 -0700] "GET /api/order HTTP/1.1" 200 2326 80
+        10.0.0.1 - - [10/Oct/2000:13:57:00 -0700] "GET /api/pay HTTP/1.1" 500 100 300
+        10.0.0.3 - - [10/Oct/2000:14:01:00 -0700] "GET /api/order HTTP/1.1" 200 2326 100
+        10.0.0.3 - - [10/Oct/2000:14:02:00 -0700] "GET /main.css HTTP/1.1" 200 2326 100
+        10.0.0.4 - - [11/Oct/2000:09:00:00 -0700] "GET /api/order HTTP/1.1" 200 1 50
+        """;
+
+    [Fact]
+    public async Task P3_web_log_is_imported_and_its_peak_hour_analysed()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await app.CreateLicensedProjectAsync(client);
+        await app.RegisterAndLoginAsync(client, project);
+        using (var form = new MultipartFormDataContent())
+        {
+            form.Add(new StringContent(WebLog), "formFile", project + ".log");
+            await TestApp.Json(await client.PostAsync($"api/v1/perftest/weblog?projectName={project}&logType=Apache&ipAddr=1&execTime=4&application=7&responseTime=11&responseCode=9", form));
+        }
+
+        // Without a day the summary takes the busiest day and its busiest hour: 2000-10-10, 13 h.
+        JsonElement[] summary = (await TestApp.Json(await client.GetAsync($"api/v1/perftest/weblog/summary?projectName={project}&PageNumber=1&PageSize=20&detail=N")))
+            .GetProperty("data").EnumerateArray().ToArray();
+        Assert.Equal(["/api/order", "/api/pay", "합계"], summary.Select(r => r.GetProperty("testCase").GetString()));
+        Assert.Equal(["2", "1", "3"], summary.Select(r => r.GetProperty("count").GetString()));
+        Assert.Equal(["100", "300", "167"], summary.Select(r => r.GetProperty("avgTime").GetString()));
+        Assert.Equal("66.67", summary[0].GetProperty("rate").GetString());
+        Assert.All(summary, r => Assert.Equal("13", r.GetProperty("peakHour").GetString()));
+
+        JsonElement chart = await TestApp.Json(await client.GetAsync($"api/v1/perftest/weblog/chart?projectName={project}&peakDay=2000-10-10&peakHour=13&type={Q("제외")}"));
+        string Pairs(string item, string a = "testCase", string b = "cnt") =>
+            string.Join(" ", chart.GetProperty(item).EnumerateArray().Select(x => $"{x.GetProperty(a).GetString()}={x.GetProperty(b).GetString()}"));
+        Assert.Equal("/api/order=66.67 /api/pay=33.33", Pairs("item1"));
+        Assert.Equal("13:51=1 13:52=1 13:57=1", Pairs("item2"));
+        Assert.Equal("13=3 14=1", Pairs("item3", "hour", "count"));
+        // One address (10.0.0.1) is seen in both halves of the 13:50 slot.
+        Assert.Equal("13:00=0 13:10=0 13:20=0 13:30=0 13:40=0 13:50=1", Pairs("item4"));
+        Assert.Equal("200=67.00 500=33.00", Pairs("item5"));
+    }
+
+    /// <summary>
+    /// A stand-in InfluxDB v2 on 127.0.0.1: /api/v2/query answers annotated CSV, one row whose _value depends on the
+    /// field the Flux asks for (maxActiveThreads 5, count 10, errorCount 1, responseTime 250).
+    /// </summary>
+    private static HttpListener StartInflux(out string url)
+    {
+        using (var probe = new TcpListener(IPAddress.Loopback, 0))
+        {
+            probe.Start();
+            url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+        }
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await listener.GetContextAsync(); } catch { return; }
+                string flux = JsonDocument.Parse(await new StreamReader(ctx.Request.InputStream).ReadToEndAsync()).RootElement.GetProperty("query").GetString()!;
+                (string field, int value) = flux.Contains("\"errorCount\"") ? ("errorCount", 1) : flux.Contains("\"maxActiveThreads\"") ? ("maxActiveThreads", 5)
+                    : flux.Contains("\"responseTime\"") ? ("responseTime", 250) : ("count", 10);
+                string csv = "#datatype,string,long,dateTime:RFC3339,double,string,string,string,string\r\n" +
+                             "#group,false,false,false,false,true,true,true,true\r\n" +
+                             "#default,_result,,,,,,,\r\n" +
+                             ",result,table,_time,_value,_field,requestName,responseCode,nodeName\r\n" +
+                             $",,0,2025-03-15T09:30:00Z,{value},{field},1_orderQuery,500,lg1\r\n\r\n";
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(ctx.Request.Url!.AbsolutePath == "/api/v2/query" ? csv : "");
+                ctx.Response.ContentType = "text/csv; charset=utf-8";
+                await ctx.Response.OutputStream.WriteAsync(body);
+                ctx.Response.Close();
+            }
+        });
+        return listener;
+    }
+
+    private HubConnection ConnectChart() => new HubConnectionBuilder()
+        .WithUrl(new Uri(app.Server.BaseAddress, "jmeter-chart"), o => { o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler(); o.Transports = HttpTransportType.LongPolling; })
+        .Build();
+
+    [Fact]
+    public async Task P8_live_monitoring_pushes_influxdb_figures_to_the_chart_hub()
+    {
+        (HttpClient client, string project) = await ProjectWithTestAsync();
+        using HttpListener influx = StartInflux(out string influxUrl);
+        await PutTestToolAsync(client, project, influxUrl);
+        await UploadJmxAsync(client, project);
+
+        await using HubConnection hub = ConnectChart();
+        TaskCompletionSource<object?[]> push = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        hub.On("RealTimeMonitoring", Enumerable.Repeat(typeof(JsonElement), 9).ToArray(), (args, _) => { push.TrySetResult(args); return Task.CompletedTask; }, new object());
+        await hub.StartAsync();
+
+        await TestApp.Json(await client.GetAsync($"api/v1/subtest/monitoring?projectName={project}&runId=r1&transaction=1_orderQuery&duration=60"));
+        object?[] args = await push.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        await TestApp.Json(await client.PutAsync($"api/v1/subtest/teststop?projectName={project}&testId=1&testCase=orderQuery&testType={Q(Sst)}&fullName=kim", null));
+
+        var summary = (JsonElement)args[0]!;
+        Assert.Equal("5", summary.GetProperty("activeUser").GetString());
+        Assert.Equal("10", summary.GetProperty("requestCount").GetString());
+        Assert.Equal("1", summary.GetProperty("errorCount").GetString());
+        Assert.Equal(90, summary.GetProperty("successRate").GetDouble(), 3);
+        Assert.Equal("500", ((JsonElement)args[2]!)[0].GetProperty("responseCode").GetString());
+        Assert.Equal(2.0, ((JsonElement)args[3]!)[0].GetProperty("value").GetDouble(), 3); // 10 samples in a 5 s window
+        Assert.Equal(250, ((JsonElement)args[5]!)[0].GetProperty("value").GetDouble(), 3);
+        Assert.Equal(5, ((JsonElement)args[6]!)[0].GetProperty("value").GetDouble(), 3);
+    }
+
+    [Fact]
+    public async Task P8_monitoring_outlives_an_unreachable_influxdb_and_stop_needs_no_start()
+    {
+        (HttpClient client, string project) = await ProjectWithTestAsync();
+        await UploadJmxAsync(client, project);
+        string stop = $"api/v1/subtest/teststop?projectName={project}&testId=1&testCase=orderQuery&testType={Q(Sst)}&fullName=kim";
+        // Stopped before any monitoring was started.
+        await TestApp.Json(await client.PutAsync(stop, null));
+
+        // Nothing listens on this port: every tick fails, and the program keeps serving.
+        using var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string closed = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+        probe.Stop();
+        await PutTestToolAsync(client, project, closed);
+        await TestApp.Json(await client.GetAsync($"api/v1/subtest/monitoring?projectName={project}&runId=r1&transaction=1_orderQuery&duration=60"));
+        await Task.Delay(2500);
+        await TestApp.Json(await client.PutAsync(stop, null));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"api/v1/subtest/monitoring?projectName={project}&runId=r1&duration=60")).StatusCode);
     }
 }

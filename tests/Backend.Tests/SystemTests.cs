@@ -421,6 +421,47 @@ public class SystemTests(TestApp app)
     }
 
     [Fact]
+    public async Task S16_status_report_schedule_runs_the_report_job_and_can_be_cancelled()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        foreach ((string last, string first) in new[] { ("김", "철수"), ("이", "영희") })
+        {
+            await TestApp.Json(await client.PostAsJsonAsync($"api/v1/user/register?projectName={project}", new
+            {
+                lastName = last, firstName = first, email = TestApp.NewName("r") + "@localhost", password = "Passw0rd!", userGroup = "테스터", team = "QA",
+            }));
+        }
+        string report = Path.Combine(app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.IWebHostEnvironment>().WebRootPath,
+            "download", "report", "종합상황판", "종합상황판.xls");
+        DateTime before = DateTime.Now.AddSeconds(-1);
+        object Schedule(string at, string interval) => new
+        {
+            reportName = "종합상황판", testType = "1", cycle = "1", mailTo = "김철수,이영희", scheduleStr = at, interval, repeated = "0",
+        };
+
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsJsonAsync($"{Sys}/schedule?projectName={project}",
+            Schedule(DateTime.Now.AddSeconds(2).ToString("yyyy-MM-dd HH:mm:ss"), "0"))).StatusCode);
+        Assert.True((await TestApp.Json(await client.GetAsync($"{Sys}/job-check?projectName={project}"))).GetBoolean());
+        for (int i = 0; i < 30 && (await TestApp.Json(await client.GetAsync($"{Sys}/job-check?projectName={project}"))).GetBoolean(); i++)
+        {
+            await Task.Delay(1000);
+        }
+        Assert.False((await TestApp.Json(await client.GetAsync($"{Sys}/job-check?projectName={project}"))).GetBoolean());
+        Assert.True(File.GetLastWriteTime(report) >= before);
+        Assert.Contains("종합상황판", File.ReadAllText(report));
+
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsJsonAsync($"{Sys}/schedule?projectName={project}",
+            Schedule(DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss"), "1440"))).StatusCode);
+        Assert.True((await TestApp.Json(await client.GetAsync($"{Sys}/job-check?projectName={project}"))).GetBoolean());
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsync($"{Sys}/schedule?projectName={project}", null)).StatusCode);
+        Assert.False((await TestApp.Json(await client.GetAsync($"{Sys}/job-check?projectName={project}"))).GetBoolean());
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.DeleteAsync($"{Sys}/schedule?projectName={project}")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync($"{Sys}/schedule?projectName={project}",
+            new { reportName = "종합상황판", mailTo = "박없음", scheduleStr = "", interval = "0", repeated = "0" })).StatusCode);
+    }
+
+    [Fact]
     public async Task A1_agent_reports_this_hosts_metrics()
     {
         HttpClient client = app.CreateClient();

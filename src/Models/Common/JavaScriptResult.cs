@@ -10,7 +10,7 @@ public class JavaScriptResult : ContentResult
     {
         StringBuilder sb = new StringBuilder();
 
-        if (type == "restBuilder")
+        if (type == "restBuilder" || type == "messageReplay")
         {
             sb.Append("<!doctype html>\r\n");
             sb.Append("<html lang=\"en\">\r\n");
