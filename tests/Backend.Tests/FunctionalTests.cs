@@ -300,6 +300,7 @@ public class FunctionalTests(TestApp app)
         {
             testTool = "JM", testToolPath = "/none", testToolOs = "Linux", influxDbUrl = "http://127.0.0.1:1", influxDbToken = "tok", grafanaUrl = "", monitoring = "", whatapUrl = "", whatapToken = "",
         }));
+        client.DefaultRequestHeaders.Authorization = null; // a signed-in request may not log in again
         string email = (await app.RegisterAndLoginAsync(client, project)).GetProperty("email").GetString()!;
         return (client, project, email);
     }
