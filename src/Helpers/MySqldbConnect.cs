@@ -287,7 +287,7 @@ namespace Backend.Helpers
                         warning = null;
                         critical = null;
                     }
-                    command.CommandText = "INSERT INTO APIRUN_ALERT_SETTING (ALERT_TYPE,ALERT_NAME,ALERT_MESSAGE1,ALERT_MESSAGE2,ALERT_MESSAGE3,ALERT_ENABLED,ALERT_DURATION,ALERT_WARNING,ALERT_CRITICAL) VALUES (@alertType,@alertName,@alertMessage1,@alertMessage2,@alertMessage3,@alertEnabled,@duration,@warning,@critical)";
+                    command.CommandText = "INSERT IGNORE INTO APIRUN_ALERT_SETTING (ALERT_TYPE,ALERT_NAME,ALERT_MESSAGE1,ALERT_MESSAGE2,ALERT_MESSAGE3,ALERT_ENABLED,ALERT_DURATION,ALERT_WARNING,ALERT_CRITICAL) VALUES (@alertType,@alertName,@alertMessage1,@alertMessage2,@alertMessage3,@alertEnabled,@duration,@warning,@critical)";
                     // The same command object is reused for every row, so parameters from the
                     // previous iteration must be cleared before new ones are added.
                     command.Parameters.Clear();

@@ -17,13 +17,10 @@ namespace Backend.Repositories
         {
             _logger.Debug($"SendAlertAsync : Started");
 
-            // This list is declared once for the whole method and is only ever added to. Settings
-            // read for one project are still present when the next project is processed.
+            // Refilled for each project from that project's enabled settings.
             List<AlertSetting> modelList = new List<AlertSetting>();
             
-            // These two values are declared at method level and are never cleared between hosts or
-            // projects. A message set for one host is still in place when the next host reaches
-            // the insert check.
+            // Cleared for each host, so only that host's figures decide its alert.
             string alertMessage = string.Empty;
             string alertLevel = string.Empty;
 
@@ -43,6 +40,7 @@ namespace Backend.Repositories
             {
                 foreach( var project in activeProjectList)
                 {   
+                    modelList.Clear();
                     var connectionStringBuilder = new System.Text.StringBuilder();
                     connectionStringBuilder.Append(connectionString);
                     // Each project is its own database, selected by appending a database keyword
@@ -65,7 +63,7 @@ namespace Backend.Repositories
                                 // one transaction per project.
                                 try
                                 {
-                                    command.CommandText = $@"SELECT ALERT_TYPE, ALERT_NAME, ALERT_ENABLED, ALERT_WARNING, ALERT_CRITICAL, ALERT_HOSTLIST FROM APIRUN_ALERT_SETTING WHERE ALERT_ENABLED = 'Y'";
+                                    command.CommandText = $@"SELECT ALERT_TYPE, ALERT_NAME, ALERT_ENABLED, ALERT_DURATION, ALERT_WARNING, ALERT_CRITICAL, ALERT_HOST_LIST FROM APIRUN_ALERT_SETTING WHERE ALERT_ENABLED = 'Y'";
                                     
                                     _logger.Debug($"SendAlertAsync statement : {command.CommandText}");
 
@@ -80,7 +78,7 @@ namespace Backend.Repositories
                                                 AlertDuration = mdr["ALERT_DURATION"].ToString(),
                                                 AlertWarning = mdr["ALERT_WARNING"].ToString(),
                                                 AlertCritical = mdr["ALERT_CRITICAL"].ToString(),
-                                                AlertHostList = mdr["ALERT_HOSTLIST"].ToString(),
+                                                AlertHostList = mdr["ALERT_HOST_LIST"].ToString(),
                                             };
                                             modelList.Add(model);
                                         }
@@ -91,50 +89,47 @@ namespace Backend.Repositories
                                     {
                                         foreach (AlertSetting model in modelList)
                                         {
-                                            // The window runs from now plus AlertDuration minutes
-                                            // up to now. SQL BETWEEN only matches when the start
-                                            // is not later than the end, so the duration is
-                                            // expected to be zero or negative. For example, "-10"
-                                            // at 12:00:00 gives a window of 11:50:00 to 12:00:00.
-                                            // double.Parse throws on an empty or non-numeric
-                                            // value, which goes to the catch block below.
-                                            string startTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now.AddMinutes(double.Parse(model.AlertDuration)));
+                                            // The window runs from AlertDuration minutes ago up to
+                                            // now. For example, "10" at 12:00:00 gives a window of
+                                            // 11:50:00 to 12:00:00. double.Parse throws on an empty
+                                            // or non-numeric value, which goes to the catch block below.
+                                            string startTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now.AddMinutes(-double.Parse(model.AlertDuration)));
                                             string endTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
 
-                                            // Tool settings and hosts are read with the base
-                                            // connection string, not the per-project one.
-                                            var toolSetting = await GetToolSetting(connectionString);
+                                            var toolSetting = await GetToolSetting(connectionStringBuilder.ToString());
 
                                             if (toolSetting.Monitoring == "SSH")
                                             { 
-                                                List<Host> hostList = await GetHostListAsync(connectionString);
+                                                List<Host> hostList = await GetHostListAsync(connectionStringBuilder.ToString());
 
                                                 foreach (Host host in hostList)
                                                 {
+                                                    alertMessage = string.Empty;
                                                     // The same command object is reused for every host
                                                     // query and for the insert. Clearing the parameters
                                                     // stops a name added in an earlier pass from
                                                     // clashing with one added again here.
                                                     command.Parameters.Clear();
-                                                    command.CommandText = $@"SELECT HOSTNAME, CASE WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) < @cpuWarning THEN CPU_NORMAL,
-                                     WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) BETWEEN @cpuWarning AND @cpuCritical THEN CPU_WARNING,
-                                     WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) > @cpuCritical THEN CPU_CRITICAL
+                                                    command.CommandText = $@"SELECT HOSTNAME, CASE WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) < @cpuWarning THEN 'CPU_NORMAL'
+                                     WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) BETWEEN @cpuWarning AND @cpuCritical THEN 'CPU_WARNING'
+                                     WHEN AVG(SUBSTRING_INDEX(SUBSTRING_INDEX(CPU_USAGE, ';',-2),';',1)) > @cpuCritical THEN 'CPU_CRITICAL'
                                      END AS CPU_ALERT,
-                                     CASE WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) < @runQueueWarning THEN RUN_QUEUE_NORMAL,
-                                     WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) BETWEEN @runQueueWarning AND @runQueueCritical THEN RUN_QUEUE_WARNING,
-                                     WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) > @runQueueCritical THEN RUN_QUQUE_CRITICAL 
-                                     END AS RUN_QUEUE_ALERT, CASE WHEN AVG(MEMORY_USAGE) < @memoryWarning THEN MEMORY_NORMAL,
-                                     WHEN AVG(MEMORY_USAGE) BETWEEN @memoryWarning AND @memoryCritical THEN MEMORY_WARNING,
-                                     WHEN AVG(MEMORY_USAGE) > @memoryCritical THEN MEMORY_CRITICAL 
+                                     CASE WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) < @runQueueWarning THEN 'RUN_QUEUE_NORMAL'
+                                     WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) BETWEEN @runQueueWarning AND @runQueueCritical THEN 'RUN_QUEUE_WARNING'
+                                     WHEN AVG(SUBSTRING_INDEX(LOAD_AVERAGE, ';',1)) > @runQueueCritical THEN 'RUN_QUEUE_CRITICAL'
+                                     END AS RUN_QUEUE_ALERT, CASE WHEN AVG(MEMORY_USAGE) < @memoryWarning THEN 'MEMORY_NORMAL'
+                                     WHEN AVG(MEMORY_USAGE) BETWEEN @memoryWarning AND @memoryCritical THEN 'MEMORY_WARNING'
+                                     WHEN AVG(MEMORY_USAGE) > @memoryCritical THEN 'MEMORY_CRITICAL'
                                      END AS MEMORY_ALERT,
-                                     CASE WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1))) +  < @networkWarning THEN NETWORK_NORMAL,
-                                     WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1))) +  BETWEEN @networkWarning AND @networkCritical THEN NETWORK_WARNING,
-                                     WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1))) > @networkCritical THEN RUN_QUQUE_CRITICAL END AS NETWORK_ALERT,
+                                     CASE WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1)) < @networkWarning THEN 'NETWORK_NORMAL'
+                                     WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1)) BETWEEN @networkWarning AND @networkCritical THEN 'NETWORK_WARNING'
+                                     WHEN AVG(SUBSTRING_INDEX(NETWORK_USAGE, ';',1) + SUBSTRING_INDEX(NETWORK_USAGE, ';',-1)) > @networkCritical THEN 'NETWORK_CRITICAL' END AS NETWORK_ALERT,
                                      DISK_FREE,
                                      DISK_USAGE,
-                                     SERVICE_PORT_STATUS,
+                                     SERVICE_PORT_STATUS
                                      FROM APIRUN_HOST A 
                                      INNER JOIN APIRUN_HOST_USAGE B ON A.HOST_ID = B.HOST_ID
+                                     LEFT JOIN APIRUN_HOST_USAGE_DETAIL C ON A.HOST_ID = C.HOST_ID
                                      WHERE EXEC_DATE BETWEEN @startTime AND @endTime AND HOSTNAME = @hostName GROUP BY HOSTNAME";
                                                     // List.Find returns null when no enabled setting has
                                                     // this name, so reading AlertWarning then throws.
@@ -170,37 +165,37 @@ namespace Backend.Repositories
                                                             else if (mdr["CPU_ALERT"].ToString() == "CPU_CRITICAL")
                                                             {
                                                                 alertLevel = "CRITICAL";
-                                                                alertMessage = $"CPU_USAGE exceeds {modelList.Find(a => a.AlertName == "CPU_CRITICAL").AlertCritical}";
+                                                                alertMessage = $"CPU_USAGE exceeds {modelList.Find(a => a.AlertName == "CPU_USAGE").AlertCritical}";
                                                             }
                                                             else if (mdr["RUN_QUEUE_ALERT"].ToString() == "RUN_QUEUE_WARNING")
                                                             {
                                                                 alertLevel = "WARNING";
-                                                                alertMessage = $"RUN_QUEUE_USAGE exceeds {modelList.Find(a => a.AlertName == "RUN_QUEUE_WARNING").AlertWarning}";
+                                                                alertMessage = $"RUN_QUEUE_USAGE exceeds {modelList.Find(a => a.AlertName == "RUNQUEUE_LENGTH").AlertWarning}";
                                                             }
                                                             else if (mdr["RUN_QUEUE_ALERT"].ToString() == "RUN_QUEUE_CRITICAL")
                                                             {
                                                                 alertLevel = "CRITICAL";
-                                                                alertMessage = $"RUN_QUEUE_USAGE exceeds {modelList.Find(a => a.AlertName == "RUN_QUEUE_CRITICAL").AlertCritical}";
+                                                                alertMessage = $"RUN_QUEUE_USAGE exceeds {modelList.Find(a => a.AlertName == "RUNQUEUE_LENGTH").AlertCritical}";
                                                             }
                                                             else if (mdr["MEMORY_ALERT"].ToString() == "MEMORY_WARNING")
                                                             {
                                                                 alertLevel = "WARNING";
-                                                                alertMessage = $"MEMORY_USAGE exceeds {modelList.Find(a => a.AlertName == "MEMORY_WARNING").AlertWarning}";
+                                                                alertMessage = $"MEMORY_USAGE exceeds {modelList.Find(a => a.AlertName == "MEMORY_USAGE").AlertWarning}";
                                                             }
                                                             else if (mdr["MEMORY_ALERT"].ToString() == "MEMORY_CRITICAL")
                                                             {
                                                                 alertLevel = "CRITICAL";
-                                                                alertMessage = $"MEMORY_USAGE exceeds {modelList.Find(a => a.AlertName == "MEMORY_CRITICAL").AlertCritical}";
+                                                                alertMessage = $"MEMORY_USAGE exceeds {modelList.Find(a => a.AlertName == "MEMORY_USAGE").AlertCritical}";
                                                             }
                                                             else if (mdr["NETWORK_ALERT"].ToString() == "NETWORK_WARNING")
                                                             {
                                                                 alertLevel = "WARNING";
-                                                                alertMessage = $"NETWORK_USAGE exceeds {modelList.Find(a => a.AlertName == "NETWORK_WARNING").AlertWarning}";
+                                                                alertMessage = $"NETWORK_USAGE exceeds {modelList.Find(a => a.AlertName == "NETWORK_USAGE").AlertWarning}";
                                                             }
                                                             else if (mdr["NETWORK_ALERT"].ToString() == "NETWORK_CRITICAL")
                                                             {
                                                                 alertLevel = "CRITICAL";
-                                                                alertMessage = $"NETWORK_USAGE exceeds {modelList.Find(a => a.AlertName == "NETWORK_CRITICAL").AlertCritical}";
+                                                                alertMessage = $"NETWORK_USAGE exceeds {modelList.Find(a => a.AlertName == "NETWORK_USAGE").AlertCritical}";
                                                             }
                                                             else if (!string.IsNullOrEmpty(mdr["DISK_FREE"].ToString()))
                                                             {
@@ -288,11 +283,6 @@ namespace Backend.Repositories
                                                         _logger.Debug($"SaveAlert statement : {command.CommandText}");
 
                                                         await command.ExecuteNonQueryAsync();
-
-                                                        // The commit happens after each inserted alert,
-                                                        // inside the host loop, on the transaction begun
-                                                        // once for the project.
-                                                        await myTrans.CommitAsync();
                                                     }                                               
                                                 }
                                             }else if(toolSetting.Monitoring=="Whatap")
@@ -302,6 +292,8 @@ namespace Backend.Repositories
 
                                         _logger.Debug($"SaveAlert : Ended");
                                     }
+                                    // One commit per project, after all of its alerts are inserted.
+                                    await myTrans.CommitAsync();
 
                                 }
                                 catch (Exception ex)
@@ -342,7 +334,7 @@ namespace Backend.Repositories
             {
                 try
                 {
-                    string statement = $@"SELECT HOSTNAME, IP_ADDR, USERNAME, PASSWORD, CPU_NUM, MEMORY_SIZE, DISK_INFO, NETWORK_INFO, SERVICE_PORT, ACTIVE, KEYFILE FROM APIRUN_HOST WHERE ACTIVE = 'Y'";
+                    string statement = $@"SELECT TYPE, HOSTNAME, IP_ADDR, USERNAME, PASSWORD, DB_USERNAME, DB_PASSWORD, OS_VERSION, CPU_NUM, MEMORY_SIZE, DISK_INFO, NETWORK_INFO, SERVICE_PORT, SERVICE_LIST, ACTIVE, KEYFILE FROM APIRUN_HOST WHERE ACTIVE = 'Y'";
                     // This is a verbatim string, not an interpolated one. NLog fills the
                     // {statement} placeholder from the argument as a structured property.
                     _logger.Info(@"GetHostListAsync statement : {statement}", statement);

@@ -294,6 +294,10 @@ namespace Backend.Repositories
                                         sbMySqlReportData.Append(";");
                                         sbMySqlReportData.Append(mCacheHit);
                                         sbMySqlReportData.Append(";");
+                                        sbMySqlReportData.Append(((mInnoCurReadReq - mInnoPrevReadReq) / mUpTime).ToString("F0"));
+                                        sbMySqlReportData.Append(";");
+                                        sbMySqlReportData.Append(((mCurDiskRead - mPrevDiskRead) / mUpTime).ToString("F0"));
+                                        sbMySqlReportData.Append(";");
 
                                         mySqlStatus = sbMySqlReportData.ToString().TrimEnd(';');
 
@@ -1102,6 +1106,10 @@ namespace Backend.Repositories
                                     sbMySqlReportData.Append(";");
                                     sbMySqlReportData.Append(mCacheHit);
                                     sbMySqlReportData.Append(";");
+                                    sbMySqlReportData.Append(((mInnoCurReadReq - mInnoPrevReadReq) / mUpTime).ToString("F0"));
+                                    sbMySqlReportData.Append(";");
+                                    sbMySqlReportData.Append(((mCurDiskRead - mPrevDiskRead) / mUpTime).ToString("F0"));
+                                    sbMySqlReportData.Append(";");
 
                                     mySqlStatus = sbMySqlReportData.ToString().TrimEnd(';');
 
@@ -1396,6 +1404,10 @@ namespace Backend.Repositories
                         sbMySqlReportData.Append(mUpTimeLock);
                         sbMySqlReportData.Append(";");
                         sbMySqlReportData.Append(mCacheHit);
+                        sbMySqlReportData.Append(";");
+                        sbMySqlReportData.Append(((mInnoCurReadReq - mInnoPrevReadReq) / mUpTime).ToString("F0"));
+                        sbMySqlReportData.Append(";");
+                        sbMySqlReportData.Append(((mCurDiskRead - mPrevDiskRead) / mUpTime).ToString("F0"));
                         sbMySqlReportData.Append(";");
 
                         mySqlStatus = sbMySqlReportData.ToString().TrimEnd(';');

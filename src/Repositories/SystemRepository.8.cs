@@ -246,6 +246,7 @@ public partial class SystemRepository : ISystemRepository
                         model.AlertDuration = row[3].ToString();
                         model.AlertWarning = row[4].ToString();
                         model.AlertCritical = row[5].ToString();
+                        if (hostListEnabled) model.AlertHostList = row[6].ToString();
 
                         modelList.Add(model);
                     }
@@ -286,7 +287,7 @@ public partial class SystemRepository : ISystemRepository
                     // The UPDATE has no WHERE clause, so the same host list is written to every
                     // alert-setting row.
                     command.CommandText = "UPDATE APIRUN_ALERT_SETTING SET " +
-                                            "ALERT_HOSTLIST = @hostList";
+                                            "ALERT_HOST_LIST = @hostList";
                     // A null hostList is stored as an empty string rather than NULL.
                     command.Parameters.AddWithValue("@hostList", hostList ?? string.Empty);
                     _logger.LogInformation("SaveAlertSettingAsync statement : " + command.CommandText);

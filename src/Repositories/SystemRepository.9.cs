@@ -162,7 +162,7 @@ namespace Backend.Repositories
                     {
                         if (entityType == "HOST")
                         {
-                            command.CommandText = "SELECT ALERT_TYPE, ALERT_NAME, ALERT_ENABLED, ALERT_WARNING, ALERT_CRITICAL, ALERT_HOSTLIST FROM APIRUN_ALERT_SETTING WHERE ALERT_ENABLED = 'Y'";
+                            command.CommandText = "SELECT ALERT_TYPE, ALERT_NAME, ALERT_ENABLED, ALERT_DURATION, ALERT_WARNING, ALERT_CRITICAL, ALERT_HOST_LIST FROM APIRUN_ALERT_SETTING WHERE ALERT_ENABLED = 'Y'";
 
                             _logger.LogDebug("SaveAlert statement : " + command.CommandText);
 
@@ -179,7 +179,7 @@ namespace Backend.Repositories
                                     model.AlertDuration = mdr["ALERT_DURATION"].ToString();
                                     model.AlertWarning = mdr["ALERT_WARNING"].ToString();
                                     model.AlertCritical = mdr["ALERT_CRITICAL"].ToString();
-                                    model.AlertHostList = mdr["ALERT_HOSTLIST"].ToString();
+                                    model.AlertHostList = mdr["ALERT_HOST_LIST"].ToString();
 
                                     modelList.Add(model);
                                 }

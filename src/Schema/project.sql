@@ -74,8 +74,13 @@ ALTER TABLE APIRUN_PROJECT
 -- The one settings row of the project: the settings routes only UPDATE it, nothing else inserts it.
 INSERT IGNORE INTO APIRUN_PROJECT (PROJECT_ID, PROJECT_NAME, CUSTOMER) VALUES (1, DATABASE(), '');
 
--- SystemRepository.8 (UPDATE) and the alert job read/write ALERT_HOSTLIST; the rest use ALERT_HOST_LIST.
-ALTER TABLE APIRUN_ALERT_SETTING ADD COLUMN IF NOT EXISTS ALERT_HOSTLIST VARCHAR(255) NULL;
+-- The alert settings the code looks up by ALERT_NAME (host alert job, SystemRepository.9); off until enabled.
+-- MySqldbConnect.CreateTable copies the rows it reads back with INSERT IGNORE, so these stay as they are.
+INSERT IGNORE INTO APIRUN_ALERT_SETTING (ALERT_TYPE, ALERT_NAME, ALERT_MESSAGE1, ALERT_MESSAGE2, ALERT_MESSAGE3, ALERT_ENABLED, ALERT_DURATION, ALERT_WARNING, ALERT_CRITICAL) VALUES
+    ('CPU_USAGE', 'CPU_USAGE', '', '', '', 'N', 30, 30, 60), ('RUNQUEUE_LENGTH', 'RUNQUEUE_LENGTH', '', '', '', 'N', 30, 30, 60),
+    ('MEMORY_USAGE', 'MEMORY_USAGE', '', '', '', 'N', 30, 30, 60), ('NETWORK_USAGE', 'NETWORK_USAGE', '', '', '', 'N', 30, 30, 60),
+    ('DISK_FREE_WARNING', 'DISK_FREE_WARNING', '', '', '', 'N', 30, 30, 60), ('DISK_FREE_CRITICAL', 'DISK_FREE_CRITICAL', '', '', '', 'N', 30, 30, 60),
+    ('DISK_USAGE_WARNING', 'DISK_USAGE_WARNING', '', '', '', 'N', 30, 30, 60), ('DISK_USAGE_CRITICAL', 'DISK_USAGE_CRITICAL', '', '', '', 'N', 30, 30, 60);
 
 -- ---------------------------------------------------------------------------------------------
 -- Performance test cases and their per-type sub-test rows
@@ -459,6 +464,8 @@ CREATE TABLE IF NOT EXISTS APIRUN_HOST_USAGE (
     EXEC_DATE DATETIME NULL,
     KEY IDX_HOST_USAGE (HOST_ID, EXEC_DATE)
 );
+-- Read by the host alert job (QuartzRepository.3) beside the usage figures; no writer fills it yet.
+ALTER TABLE APIRUN_HOST_USAGE ADD COLUMN IF NOT EXISTS SERVICE_PORT_STATUS VARCHAR(500) NULL;
 
 CREATE TABLE IF NOT EXISTS APIRUN_HOST_USAGE_DETAIL (
     HOST_ID INT NOT NULL,

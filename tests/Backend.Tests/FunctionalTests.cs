@@ -311,7 +311,9 @@ public class FunctionalTests(TestApp app)
         var (client, project, _) = await JmProjectAsync();
         await AddServiceAsync(client, project);
         string convert = $"api/v1/restbuilder/conversion?{Q(project, "fullName=KimA&id=1&testType=0&sstVuser=10&sstTps=5&sstPacingTime=2&testEnv=DEV")}";
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync(convert, null)).StatusCode); // no steps yet
+        HttpResponseMessage empty = await client.PostAsync(convert, null); // no steps yet
+        Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
+        Assert.Equal("변환 대상 항목이 없습니다.", JsonDocument.Parse(await empty.Content.ReadAsStringAsync()).RootElement.GetProperty("Message").GetString());
         await TestApp.Json(await client.PostAsJsonAsync($"api/v1/restbuilder?{Q(project)}", Step("service_Id", "1", 2, 3, "\"sum\":5")));
         await TestApp.Json(await client.PostAsJsonAsync($"api/v1/restbuilder?{Q(project)}", Step("service_Id", "1", 4, 5, "\"sum\":9")));
 

@@ -512,4 +512,78 @@ public class SystemTests(TestApp app)
             .EnumerateArray().Select(b => b.GetProperty("execDate").GetString()!).ToArray();
         Assert.Equal(["09:00", "10:10"], buckets);
     }
+
+    [Fact]
+    public async Task S13_alert_settings_are_seeded_and_the_host_list_is_saved_and_read_back()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        JsonElement[] settings = (await TestApp.Json(await client.GetAsync($"{Sys}/alert-setting?projectName={project}&hostListEnabled=false"))).EnumerateArray().ToArray();
+        Assert.Contains(settings, s => s.GetProperty("alertName").GetString() == "CPU_USAGE" && s.GetProperty("alertEnabled").GetString() == "N");
+
+        await TestApp.Json(await client.PutAsync($"{Sys}/alert-setting?projectName={project}&hostList=db01,web01", null));
+        JsonElement[] saved = (await TestApp.Json(await client.GetAsync($"{Sys}/alert-setting?projectName={project}&hostListEnabled=true"))).EnumerateArray().ToArray();
+        Assert.Equal(settings.Length, saved.Length);
+        Assert.All(saved, s => Assert.Equal("db01,web01", s.GetProperty("alertHostList").GetString()));
+    }
+
+    [Fact]
+    public async Task S13_B5_alert_job_raises_a_host_alert_over_the_cpu_threshold()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await app.CreateLicensedProjectAsync(client);
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH")));
+        string hostName = (await RegisterDbHost(client, project)).GetProperty("hostName").GetString()!;
+        // CPU total (third of four fields) 95 over the 60 critical threshold; run queue, memory and network stay normal.
+        await Sql(project, "UPDATE APIRUN_ALERT_SETTING SET ALERT_ENABLED = 'Y', ALERT_DURATION = 10 WHERE ALERT_NAME IN ('CPU_USAGE','RUNQUEUE_LENGTH','MEMORY_USAGE','NETWORK_USAGE');" +
+            "INSERT INTO APIRUN_HOST_USAGE (HOST_ID, CPU_USAGE, LOAD_AVERAGE, MEMORY_USAGE, NETWORK_USAGE, EXEC_DATE) SELECT HOST_ID, '80;10;95;5', '0.5;0.4;0.3', '20', '1;1', NOW() - INTERVAL 1 MINUTE FROM APIRUN_HOST;");
+
+        string list = $"{Sys}/alert-list?projectName={project}&PageNumber=1&PageSize=10&type=HOST&level=CRITICAL&userName=&period=today&readType=N&orderBy=ALERT_ID";
+        JsonElement alerts = default;
+        for (int i = 0; i < 20 && (alerts.ValueKind != JsonValueKind.Array || alerts.GetArrayLength() == 0); i++)
+        {
+            if (i % 10 == 0) await app.Services.GetRequiredService<Quartz.IScheduler>().TriggerJob(new Quartz.JobKey("sendAlert", "monitor"));
+            await Task.Delay(1000);
+            alerts = (await TestApp.Json(await client.GetAsync(list))).GetProperty("data");
+        }
+        JsonElement alert = alerts[0];
+        Assert.Equal((hostName, "CPU_USAGE exceeds 60"), (alert.GetProperty("entityKey").GetString(), alert.GetProperty("description").GetString()));
+        Assert.Empty((await TestApp.Json(await client.GetAsync(list.Replace("CRITICAL", "WARNING")))).GetProperty("data").EnumerateArray());
+    }
+
+    [Fact]
+    public async Task S11_db_usage_summary_and_chart_of_a_monitored_mysql()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH")));
+        await RegisterDbHost(client, project);
+        string start = DateTime.Now.AddMinutes(-20).ToString("yyyy-MM-dd HH:mm:ss");
+        JsonElement summary = default;
+        try
+        {
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+            for (int i = 0; i < 40 && (summary.ValueKind != JsonValueKind.Array || summary.GetArrayLength() == 0); i++)
+            {
+                await Task.Delay(1000);
+                string end = DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss");
+                summary = await TestApp.Json(await client.GetAsync($"{Sys}/db-usage-summary?projectName={project}&startDate={start}&endDate={end}"));
+            }
+        }
+        finally
+        {
+            await client.PutAsync($"{Sys}/stop-monitoring?projectName={project}", null);
+        }
+        JsonElement db = summary[0];
+        using MySqlConnection connection = new(Db.ConnectionString);
+        await connection.OpenAsync();
+        int maxConnections = Convert.ToInt32(await new MySqlCommand("SELECT @@max_connections", connection).ExecuteScalarAsync());
+        Assert.Equal(("RDS for MySQL", maxConnections), (db.GetProperty("type").GetString(), db.GetProperty("maxConnection").GetInt32()));
+        Assert.InRange(db.GetProperty("activeConnection").GetInt32(), 1, maxConnections);
+        Assert.True(db.GetProperty("sessionLogicalRead").GetDouble() >= 0 && db.GetProperty("iops").GetDouble() >= 0);
+
+        string to = DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss");
+        JsonElement chart = (await TestApp.Json(await client.GetAsync($"{Sys}/host-usage-chart?projectName={project}&startDate={start}&endDate={to}&hostName={Db.Server}&alias=")))[0];
+        Assert.Equal(maxConnections, chart.GetProperty("dbUsageSummary").GetProperty("maxConnection").GetInt32());
+    }
 }
