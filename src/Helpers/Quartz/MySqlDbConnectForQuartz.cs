@@ -1914,8 +1914,7 @@ namespace Backend.Helpers.Quartz
 
        
         /// <summary>
-        /// No resources are released here. The Connection is not disposed, and the method only sets
-        /// the flag that makes repeated calls return immediately.
+        /// Disposes the Connection, so that it goes back to the pool; repeated calls return immediately.
         /// </summary>
         protected virtual void Dispose(bool isDisposing)
         {
@@ -1924,7 +1923,7 @@ namespace Backend.Helpers.Quartz
 
             if (isDisposing)
             {
-
+                Connection?.Dispose();
             }
 
             IsDisposed = true;
