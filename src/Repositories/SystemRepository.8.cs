@@ -580,11 +580,10 @@ public partial class SystemRepository : ISystemRepository
                                     AlertSummary model = new AlertSummary();
                                     model.ProjectName = project;
                                     model.EntityType = row["ENTITY_TYPE"].ToString();
-                                    model.UserName = row["USERNAME"].ToString();
                                     model.Normal = row["NORMAL"].ToString();
-                                    model.EntityType = row["WARNING"].ToString();
-                                    model.EntityType = row["CRITICAL"].ToString();
-                                    model.EntityType = row["TOTAL"].ToString();
+                                    model.Warning = row["WARNING"].ToString();
+                                    model.Critical = row["CRITICAL"].ToString();
+                                    model.Total = row["TOTAL"].ToString();
 
                                     modelList.Add(model);
                                 }

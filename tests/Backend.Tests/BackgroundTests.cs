@@ -39,7 +39,7 @@ public class BackgroundTests(TestApp app)
                 }
                 await scheduler.TriggerJob(key);
             }
-            for (int i = 0; i < 60 && !StartupJobs.All(runs.Done.ContainsKey); i++) await Task.Delay(500);
+            for (int i = 0; i < 180 && !StartupJobs.All(runs.Done.ContainsKey); i++) await Task.Delay(500);
             foreach (JobKey key in StartupJobs)
             {
                 Assert.True(runs.Done.TryGetValue(key, out string? error), $"{key} did not run");

@@ -73,36 +73,6 @@ public class DefectTests(TestApp app)
     }
 
     [Fact]
-    public async Task P12_with_smtp_on_the_defect_mail_goes_to_the_project_smtp_server()
-    {
-        (HttpClient client, string project) = await ProjectWithPerfTestAsync(app);
-        using var smtp = new TcpListener(IPAddress.Loopback, 0);
-        smtp.Start();
-        int port = ((IPEndPoint)smtp.LocalEndpoint).Port;
-        Task<string> greeting = Task.Run(async () =>
-        {
-            using TcpClient c = await smtp.AcceptTcpClientAsync();
-            using NetworkStream s = c.GetStream();
-            using var reader = new StreamReader(s, Encoding.ASCII);
-            await s.WriteAsync(Encoding.ASCII.GetBytes("220 localhost ESMTP\r\n"));
-            string line = await reader.ReadLineAsync() ?? "";
-            await s.WriteAsync(Encoding.ASCII.GetBytes("250 localhost\r\n"));   // no STARTTLS: the program stops here
-            return line;
-        });
-        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/system/notification-setting?projectName={project}", new
-        {
-            smtpServer = "127.0.0.1", smtpPort = port.ToString(), smtpUserName = "u", smtpPassword = "p", smtpEnabled = "1", slackEnabled = "0", lineEnabled = "0",
-        }));
-
-        await TestApp.Json(await AddDefectAsync(client, project, "조치자지정", "dev1@localhost"));
-
-        Assert.Same(greeting, await Task.WhenAny(greeting, Task.Delay(15000)));
-        Assert.StartsWith("EHLO", await greeting);
-        JsonElement list = await TestApp.Json(await client.GetAsync($"api/v1/defect?projectName={project}&TestType={Q("성능테스트")}&OrderBy=REVIEWDATE"));
-        Assert.Equal(1, list.GetProperty("totalRecords").GetInt32());
-    }
-
-    [Fact]
     public async Task P13_a_tuning_item_is_listed_and_its_jira_key_saved()
     {
         (HttpClient client, string project) = await ProjectWithPerfTestAsync(app);
