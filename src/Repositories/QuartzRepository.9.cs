@@ -717,6 +717,7 @@ namespace Backend.Repositories
                                     }
                                 }
                             }
+                        }
 
                             var networkDeviceName = ssh.GetNetworkDeviceName();
                             _logger.Debug($"SaveHostUsageAsync networkDeviceName : {networkDeviceName}");
@@ -757,11 +758,10 @@ namespace Backend.Repositories
 
                                         command.Parameters.Clear();
                                         command.CommandText = "INSERT INTO " +
-                                            "WRT$HOST_USAGE(" +
-                                            "HOST_USAGE_ID, HOST_ID, CPU_USAGE, LOAD_AVERAGE, MEMORY_USAGE, DISK_USAGE, NETWORK_USAGE, APACHE_STATUS, NGINX_STATUS, MYSQL_STATUS, PGSQL_STATUS, TIBERO_STATUS, ORACLE_STATUS, EXEC_DATE" +
+                                            "APIRUN_HOST_USAGE(" +
+                                            "HOST_ID, CPU_USAGE, LOAD_AVERAGE, MEMORY_USAGE, DISK_USAGE, NETWORK_USAGE, APACHE_STATUS, NGINX_STATUS, MYSQL_STATUS, PGSQL_STATUS, TIBERO_STATUS, ORACLE_STATUS, EXEC_DATE" +
                                             ") SELECT " +
-                                            "(SELECT NVL(MAX(HOST_USAGE_ID)+1,1) FROM WRT$HOST_USAGE)" +
-                                            ",(SELECT HOST_ID FROM WRT$HOST WHERE IP_ADDR = @ipAddr AND ALIAS = @alias)" +
+                                            "(SELECT HOST_ID FROM APIRUN_HOST WHERE IP_ADDR = @ipAddr AND ALIAS = @alias)" +
                                             ",@cpuUtil" +
                                             ",@loadAvg" +
                                             ",@memUtil" +
@@ -773,15 +773,15 @@ namespace Backend.Repositories
                                             ",@pgSqlStatus" +
                                             ",@tiberoStatus" +
                                             ",@oracleStatus" +
-                                            $",'{DateTime.Now:yyyyMMdd-HHmmss}'" +
+                                            $",'{DateTime.Now:yyyy-MM-dd HH:mm:ss}'" +
                                             " FROM DUAL WHERE NOT EXISTS (" +
                                             " SELECT HOST_ID,  CPU_USAGE, LOAD_AVERAGE, MEMORY_USAGE, DISK_USAGE, NETWORK_USAGE, APACHE_STATUS, NGINX_STATUS, MYSQL_STATUS, PGSQL_STATUS, TIBERO_STATUS, EXEC_DATE" +
-                                            " FROM WRT$HOST_USAGE " +
-                                            " WHERE HOST_ID = (SELECT HOST_ID FROM WRT$HOST WHERE IP_ADDR = @ipAddr AND ALIAS = @alias) AND CPU_USAGE = @cpuUtil AND LOAD_AVERAGE = @loadAvg" +
+                                            " FROM APIRUN_HOST_USAGE " +
+                                            " WHERE HOST_ID = (SELECT HOST_ID FROM APIRUN_HOST WHERE IP_ADDR = @ipAddr AND ALIAS = @alias) AND CPU_USAGE = @cpuUtil AND LOAD_AVERAGE = @loadAvg" +
                                             " AND MEMORY_USAGE = @memUtil AND DISK_USAGE = @diskUtil AND NETWORK_USAGE = @networkUsage" +
                                             " AND APACHE_STATUS = @apacheStatus AND NGINX_STATUS = @nginxStatus AND MYSQL_STATUS = @mySqlStatus" +
                                             " AND PGSQL_STATUS = @pgSqlStatus AND TIBERO_STATUS = @tiberoStatus AND ORACLE_STATUS = @oracleStatus" +
-                                            $" AND EXEC_DATE = '{DateTime.Now:yyyyMMdd-HHmmss}'" +
+                                            $" AND EXEC_DATE = '{DateTime.Now:yyyy-MM-dd HH:mm:ss}'" +
                                             " )";
                                         command.Parameters.AddWithValue("@ipAddr", ipAddr);
                                         command.Parameters.AddWithValue("@alias", alias);
@@ -853,7 +853,6 @@ namespace Backend.Repositories
                                     }
                                 }
                             }
-                        }
                     }
                 }
                 else if (hostType == "Windows")

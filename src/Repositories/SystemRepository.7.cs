@@ -74,9 +74,9 @@ namespace Backend.Repositories
                                 model.System = int.Parse(row["SYS"].ToString());
                                 model.Wait = int.Parse(row["WAIT"].ToString());
                                 model.Total = int.Parse(row["TOTAL"].ToString());
-                                model.OneMin = int.Parse(row["one"].ToString());
-                                model.FiveMin = int.Parse(row["five"].ToString());
-                                model.FiteenMin = int.Parse(row["fifteen"].ToString());
+                                model.OneMin = double.Parse(row["one"].ToString());
+                                model.FiveMin = double.Parse(row["five"].ToString());
+                                model.FiteenMin = double.Parse(row["fifteen"].ToString());
                                 model.MemoryUsage = int.Parse(row["MEMORY_USAGE"].ToString());
                                 model.Rx = int.Parse(row["RX"].ToString());
                                 model.Tx = int.Parse(row["TX"].ToString());
@@ -91,8 +91,8 @@ namespace Backend.Repositories
                                         HostDiskUtilization modelDiskUtilization = new HostDiskUtilization();
 
                                         modelDiskUtilization.DeviceName = item.Split(';')[0];
-                                        modelDiskUtilization.Read = int.Parse(item.Split(';')[1]);
-                                        modelDiskUtilization.Write = int.Parse(item.Split(';')[2]);
+                                        modelDiskUtilization.Read = double.Parse(item.Split(';')[1]);
+                                        modelDiskUtilization.Write = double.Parse(item.Split(';')[2]);
                                         modelDiskUtilization.BusyRate = double.Parse(item.Split(';')[3]);
 
                                         hostDiskUtilizationList.Add(modelDiskUtilization);

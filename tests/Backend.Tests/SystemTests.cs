@@ -586,4 +586,116 @@ public class SystemTests(TestApp app)
         JsonElement chart = (await TestApp.Json(await client.GetAsync($"{Sys}/host-usage-chart?projectName={project}&startDate={start}&endDate={to}&hostName={Db.Server}&alias=")))[0];
         Assert.Equal(maxConnections, chart.GetProperty("dbUsageSummary").GetProperty("maxConnection").GetInt32());
     }
+
+    /// <summary>This machine as a monitored Linux host: the sshd of .ci/sshd.sh on 127.0.0.1:22, user tmssh / tmssh.</summary>
+    private async Task<JsonElement> RegisterSshHost(HttpClient client, string project)
+    {
+        JsonElement host = await TestApp.Json(await client.PostAsync(
+            $"{Sys}/connect?projectName={project}&hostType=Linux&ipAddr=127.0.0.1&port=22&userName=tmssh&password=tmssh", null));
+        await TestApp.Json(await client.PostAsJsonAsync($"{Sys}/host?projectName={project}&monitoring=SSH", host));
+        return host;
+    }
+
+    /// <summary>The host usage rows of a project: CPU "us;sy;total;wa", load "1;5;15", memory %, disk, time.</summary>
+    private async Task<List<string[]>> UsageRows(string project)
+    {
+        using MySqlConnection connection = new(Db.ConnectionString + ";database=" + project);
+        await connection.OpenAsync();
+        using System.Data.Common.DbDataReader reader = await new MySqlCommand(
+            "SELECT CPU_USAGE, LOAD_AVERAGE, MEMORY_USAGE, DISK_USAGE, DATE_FORMAT(EXEC_DATE, '%H:%i:%s') FROM APIRUN_HOST_USAGE ORDER BY EXEC_DATE", connection).ExecuteReaderAsync();
+        List<string[]> rows = [];
+        while (await reader.ReadAsync()) rows.Add(Enumerable.Range(0, 5).Select(i => reader.GetString(i)).ToArray());
+        return rows;
+    }
+
+    /// <summary>Monitors this machine over SSH (the SaveHostUsage job, triggered now and then) until it has stored samples rows.</summary>
+    private async Task<(JsonElement host, List<string[]> rows)> MonitorSshHost(HttpClient client, string project, int samples)
+    {
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH")));
+        JsonElement host = await RegisterSshHost(client, project);
+        List<string[]> rows = [];
+        try
+        {
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+            Assert.Equal("Y", (await TestApp.Json(await client.GetAsync($"{Sys}/check-monitoring-logging?projectName={project}"))).GetString());
+            for (int i = 0; i < 60 && rows.Count < samples; i++)
+            {
+                if (i % 6 == 0) await app.Services.GetRequiredService<Quartz.IScheduler>().TriggerJob(new Quartz.JobKey($"{project}_saveHostUsage", "monitor"));
+                await Task.Delay(1000);
+                rows = await UsageRows(project);
+            }
+        }
+        finally
+        {
+            await client.PutAsync($"{Sys}/stop-monitoring?projectName={project}", null);
+        }
+        Assert.Equal("N", (await TestApp.Json(await client.GetAsync($"{Sys}/check-monitoring-logging?projectName={project}"))).GetString());
+        await Task.Delay(5000); // a run already under way stores its row
+        return (host, await UsageRows(project));
+    }
+
+    [Fact]
+    public async Task S8_ssh_host_is_registered_and_its_configuration_inspected()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        JsonElement host = await RegisterSshHost(client, project);
+        Assert.Equal((Dns.GetHostName(), Environment.ProcessorCount.ToString(), "Linux"),
+            (host.GetProperty("hostName").GetString(), host.GetProperty("cpuNum").GetString(), host.GetProperty("type").GetString()));
+        Assert.Equal("tmssh", (await TestApp.Json(await client.GetAsync($"{Sys}/host?projectName={project}&ipAddr=127.0.0.1"))).GetProperty("userName").GetString());
+
+        string q = $"projectName={project}&ipAddr=127.0.0.1";
+        // mysqld_safe and the server it started both match "mysqld": pidstat gets both.
+        Assert.Contains("mariadbd", await client.GetStringAsync($"{Sys}/mysql-pidstat?{q}"));
+        string settings = await client.GetStringAsync($"{Sys}/mariadb-setting?{q}");
+        Assert.Contains("[mysqld]", settings);
+        Assert.DoesNotContain(settings.Split('\n'), line => line.TrimStart().StartsWith('#'));
+    }
+
+    [Fact]
+    public async Task S10_ssh_monitoring_job_stores_this_hosts_usage()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        (JsonElement host, List<string[]> rows) = await MonitorSshHost(client, project, 1);
+        Assert.NotEmpty(rows);
+        string[] row = rows[^1];
+        int[] cpu = row[0].Split(';').Select(int.Parse).ToArray();
+        Assert.Equal(4, cpu.Length);
+        Assert.Equal(cpu[2], Math.Min(100, cpu[0] + cpu[1] + cpu[3]), 5.0); // total = 100 - idle ≈ user + system + wait (+ steal)
+        double[] load = row[1].Split(';').Select(double.Parse).ToArray();
+        double[] procLoad = File.ReadAllText("/proc/loadavg").Split(' ').Take(3).Select(double.Parse).ToArray();
+        Assert.Equal(procLoad[2], load[2], 1.0);
+        Dictionary<string, double> mem = File.ReadAllLines("/proc/meminfo").ToDictionary(l => l.Split(':')[0], l => double.Parse(l.Split(':')[1].Trim().Split(' ')[0]));
+        Assert.Equal((mem["MemTotal"] - mem["MemAvailable"]) / mem["MemTotal"] * 100, double.Parse(row[2]), 5.0);
+        Assert.Equal(host.GetProperty("diskInfo").GetString()!.Split(';'), row[3].Split(',').Select(d => d.Split(';')[0]));
+    }
+
+    [Fact]
+    public async Task S11_host_usage_summary_and_chart_of_a_monitored_linux_host()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        string start = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
+        (JsonElement host, List<string[]> rows) = await MonitorSshHost(client, project, 2);
+        string end = DateTime.Now.AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss");
+
+        JsonElement summary = Assert.Single((await TestApp.Json(await client.GetAsync($"{Sys}/host-usage-summary?projectName={project}&startDate={start}&endDate={end}"))).EnumerateArray());
+        Assert.Equal(("Linux", Dns.GetHostName(), "127.0.0.1"),
+            (summary.GetProperty("type").GetString(), summary.GetProperty("hostName").GetString(), summary.GetProperty("ipAddr").GetString()));
+        double cpuAverage = rows.Average(r => int.Parse(r[0].Split(';')[2]));
+        int total = summary.GetProperty("total").GetInt32();
+        Assert.InRange(total, Math.Floor(cpuAverage), Math.Ceiling(cpuAverage));
+        Assert.Equal($"{total}({host.GetProperty("cpuNum").GetString()})", summary.GetProperty("cpuUsageTotal").GetString());
+        Assert.EndsWith($"({host.GetProperty("memorySize").GetString()})", summary.GetProperty("memoryUsageTotal").GetString());
+
+        // Up to ten minutes the chart has one point per sample.
+        JsonElement[] chart = (await TestApp.Json(await client.GetAsync(
+            $"{Sys}/host-usage-chart?projectName={project}&startDate={start}&endDate={end}&hostName={Dns.GetHostName()}&alias="))).EnumerateArray().ToArray();
+        Assert.Equal(rows.Select(r => (r[4], int.Parse(r[0].Split(';')[2]), double.Parse(r[1].Split(';')[0]))),
+            chart.Select(p => (p.GetProperty("execDate").GetString()!, p.GetProperty("total").GetInt32(), p.GetProperty("oneMin").GetDouble())));
+        Assert.Equal(host.GetProperty("diskInfo").GetString()!.Split(';'), chart[0].GetProperty("diskUtilizationList").EnumerateArray().Select(d => d.GetProperty("deviceName").GetString()));
+        Assert.Contains(chart[^1].GetProperty("diskFreeList").EnumerateArray(), d => d.GetProperty("mounted").GetString() == "/");
+        Assert.NotEmpty(chart[^1].GetProperty("hostProcessDetailList").EnumerateArray());
+    }
 }

@@ -102,10 +102,9 @@ public class SshHandler : IDisposable
 
     public string GetLoadAverage()
     {
-        // Fields 10 to 12 of uptime are the three load averages only for the usual "up N days,
-        // HH:MM" layout. Other uptime formats shift the columns. Output looks like
-        // "0.15;0.10;0.05".
-        var sshCommand = SshClientConnection.RunCommand("uptime|awk '{printf(\"%.2f;%.2f;%.2f\", $10,$11,$12)}'");
+        // The last three fields of uptime are the three load averages, whatever the "up" part
+        // looks like. Output looks like "0.15;0.10;0.05".
+        var sshCommand = SshClientConnection.RunCommand("uptime|awk '{printf(\"%.2f;%.2f;%.2f\", $(NF-2),$(NF-1),$NF)}'");
 
         return sshCommand.Result;
     }
@@ -166,12 +165,13 @@ public class SshHandler : IDisposable
     {
         var result = new StringBuilder();
         // deviceName is semicolon separated, the same format GetDiskDeviceName returns. Each
-        // device appends "dev;r/s;w/s;util," and the final comma is trimmed.
+        // device appends "dev;r/s;w/s;util," from its second sample, the columns found by the
+        // header names since sysstat versions order them differently, and the final comma is trimmed.
         var deviceNameList = deviceName.Split(';');
         foreach (var device in deviceNameList)
         {
             var sshCommand =
-                SshClientConnection.RunCommand(@$"iostat -xk {ShellQuote(device)} 1 2|grep {ShellQuote(device)}  |sed -n '2p'| awk '{{printf(""%s;%.2f;%.2f;%.2f,"",$1,$4,$5,$16)}}'");
+                SshClientConnection.RunCommand(@$"iostat -xk {ShellQuote(device)} 1 2| awk -v d={ShellQuote(device)} '/^Device/{{for(i=1;i<=NF;i++)c[$i]=i}} $1==d && ++n==2{{printf(""%s;%.2f;%.2f;%.2f,"",$1,$c[""r/s""],$c[""w/s""],$NF)}}'");
             result.Append(sshCommand.Result);
         }
 
@@ -291,10 +291,10 @@ public class SshHandler : IDisposable
 
     public string GetPidStatByMySQL()
     {
-        // If several mysqld lines match, pid holds multiple newline-separated ids inside one
-        // quoted argument.
+        // If several mysqld lines match (mysqld_safe and its server), pidstat gets them as one
+        // comma-separated list.
         var sshCommand = SshClientConnection.RunCommand("ps -ef| grep mysqld | grep -v grep | awk '{print $2}'");
-        var pid = sshCommand.Result.Substring(0, sshCommand.Result.Length - 1);
+        var pid = sshCommand.Result.Substring(0, sshCommand.Result.Length - 1).Replace('\n', ',');
         var sshCommand2 = SshClientConnection.RunCommand($"pidstat -t -p {ShellQuote(pid)}| sort -r -k10 | head -20");
         return sshCommand2.Result;
     }
