@@ -429,7 +429,7 @@ namespace Backend.Repositories
                 {
                     string statement = $@"SELECT REST_BUILDER_ID AS id,  stepno, step, apitype, url, baseuri, jsonstring, binaryfile, paramdata, variable, verification, status, TEST_ID, SERVICE_ID, SCENARIO_TEST_ID FROM APIRUN_REST_BUILDER WHERE 1=1";
 
-                    // testType "0" filters on SERVICE_ID, and any other value filters on TEST_ID.
+                    // testType "0" filters on SERVICE_ID, "2" on SCENARIO_TEST_ID, and any other value on TEST_ID.
                     // initEnabled also adds id 0 to the list. An empty id adds no filter, so every
                     // row is returned. A null id throws on ToString.
                     if (!string.IsNullOrEmpty(id.ToString()) && testType == "0" && initEnabled == true)
@@ -444,11 +444,11 @@ namespace Backend.Repositories
                     }
                     else if (!string.IsNullOrEmpty(id.ToString()) && testType != "0" && initEnabled == true)
                     {
-                        statement += $@" AND TEST_ID IN (0, {ToIdList(id)})";
+                        statement += $@" AND {(testType == "2" ? "SCENARIO_TEST_ID" : "TEST_ID")} IN (0, {ToIdList(id)})";
                     }
                     else if (!string.IsNullOrEmpty(id.ToString()) && testType != "0" && initEnabled == false)
                     {
-                        statement += $@" AND TEST_ID IN ({ToIdList(id)})";
+                        statement += $@" AND {(testType == "2" ? "SCENARIO_TEST_ID" : "TEST_ID")} IN ({ToIdList(id)})";
                     }
 
                     // Rows come back grouped by SERVICE_ID. No order is imposed on stepno within a

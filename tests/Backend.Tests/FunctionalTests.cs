@@ -370,4 +370,33 @@ public class FunctionalTests(TestApp app)
         await TestApp.Json(await client.DeleteAsync($"api/v1/servicetest/schedule/1?{Q(project, "svcId=ORD001")}"));
         Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync(check)).StatusCode);
     }
+
+    [Fact]
+    public async Task F4_scheduled_scenario_test_runs_the_scenario_steps_and_records_its_history()
+    {
+        using var sut = new CalcServer();
+        var (client, project) = await ProjectAsync(sut.Url);
+        // A scenario only: no service shares its id, so nothing of a service can stand in for it.
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/scenariotest?{Q(project, "creator=KimA")}", new
+        {
+            type = "UI", testScenario = "TS01", testCase = "TC01", description = "sum", testType = "단위테스트", status = "미수행", testTool = "MANUAL",
+        }));
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/restbuilder?{Q(project)}", Step("scenarioTest_Id", "1", 6, 7, "\"sum\":13")));
+
+        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/scenariotest/schedule?{Q(project)}", new
+        {
+            serviceId = "1", svcId = "TC01", testEnv = "DEV", scheduleStr = DateTime.Now.AddSeconds(2).ToString("yyyy-MM-dd HH:mm:ss"), interval = "0", repeated = "0",
+        }));
+        JsonElement history = default;
+        for (int i = 0; i < 40 && history.ValueKind == JsonValueKind.Undefined; i++)
+        {
+            await Task.Delay(500);
+            JsonElement page = await TestApp.Json(await client.GetAsync($"api/v1/scenariotest/test-history/1?{Q(project)}"));
+            if (page.GetProperty("totalRecords").GetInt32() > 0) history = page;
+        }
+        Assert.True(history.ValueKind != JsonValueKind.Undefined, "the scheduled scenario run left no history");
+        Assert.Equal("성공", history.GetProperty("data")[0].GetProperty("status").GetString());
+        Assert.Contains("{\"a\":6,\"b\":7}", sut.Bodies);
+        Assert.Equal("성공", (await TestApp.Json(await client.GetAsync($"api/v1/scenariotest/1?{Q(project)}"))).GetProperty("status").GetString());
+    }
 }

@@ -32,7 +32,7 @@ namespace Backend.Helpers.Quartz
 
             _logger.Debug(string.Format("ScenarioTest Job Key : {0} Started at {1} with  testName : {2} , testType : {3}", key, string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now), id + "_" + testCase, testType));
 
-            // A comma in id means several services, paired by position with the comma-separated
+            // A comma in id means several scenarios, paired by position with the comma-separated
             // testCase entries.
             if (id.Contains(","))
             {
@@ -41,10 +41,10 @@ namespace Backend.Helpers.Quartz
                 for (int i = 0; i < empArr.Length; i++)
                 {
                     // The lookup result is awaited through Result, which blocks this job thread
-                    // until it finishes.
-                    var restBuilder = _quartzService.GetRestBuilderListBySvc(connectionString, empArr[i]);
-                    // Services whose status is 미수행 are skipped; the rest are started.
-                    if (restBuilder != null && restBuilder.Result.Status.ToString() != Util.TestStatus.미수행.ToString())
+                    // until it finishes. The scenario's own steps are looked up (testType "2").
+                    var restBuilder = _quartzService.GetRestBuilderList(connectionString, empArr[i], testType, false);
+                    // Scenarios whose last step's status is 미수행 (or that have no step) are skipped; the rest are started.
+                    if (restBuilder != null && (restBuilder.Result.LastOrDefault()?.Status ?? Util.TestStatus.미수행.ToString()) != Util.TestStatus.미수행.ToString())
                     {
                         // runMode must parse as an integer or int.Parse throws. The task is
                         // discarded, so the job ends without waiting for the test run. An empty
@@ -55,10 +55,10 @@ namespace Backend.Helpers.Quartz
             }
             else
             {
-                var restBuilder = _quartzService.GetRestBuilderListBySvc(connectionString, id);
-                if (restBuilder != null && restBuilder.Result.Status.ToString() != Util.TestStatus.미수행.ToString())
+                var restBuilder = _quartzService.GetRestBuilderList(connectionString, id, testType, false);
+                if (restBuilder != null && (restBuilder.Result.LastOrDefault()?.Status ?? Util.TestStatus.미수행.ToString()) != Util.TestStatus.미수행.ToString())
                 {
-                    // Same rule as above for a single service id.
+                    // Same rule as above for a single scenario id.
                     _ = _quartzService.ExecuteRestBuilderAsync(connectionString, id, testCase, testType, testEnv, buildNo, int.Parse(runMode), string.Empty);
                 }
             }
