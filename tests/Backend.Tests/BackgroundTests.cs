@@ -53,6 +53,38 @@ public class BackgroundTests(TestApp app)
     }
 
     [Fact]
+    public async Task Release_agent_job_frees_a_load_generator_reserved_past_its_end_time()
+    {
+        HttpClient client = app.CreateClient();
+        // The job looks at the project databases named myproject...
+        string project = TestApp.NewName("myproject");
+        await TestApp.Json(await client.PostAsync($"api/v1/system/project?projectName={project}", null));
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/system/license?projectName={project}&issueType=0",
+            new { customer = "c", email = "c@localhost", productType = "0", concurrentUser = 5, remainingDay = 30, transaction = 100 }));
+        await app.RegisterAndLoginAsync(client, project);
+        string ip = $"127.0.{Random.Shared.Next(60, 250)}.{Random.Shared.Next(2, 250)}";
+        using var jmeterServer = new System.Net.Sockets.TcpListener(IPAddress.Parse(ip), 1099);
+        jmeterServer.Start();
+        await TestApp.Json(await client.PostAsJsonAsync($"api/v1/system/load-generator?projectName={project}&ipAddr={ip}",
+            new { hostName = "lg" + project, ipAddr = ip, os = "Linux", cpuNum = "4", memorySize = "8G" }));
+        await TestApp.Json(await client.PutAsJsonAsync($"api/v1/subtest/loadgenerators/{ip}?projectName={project}", new
+        {
+            ipAddr = ip, tester = "kim", status = "예약중", projectName = project, startTime = "2020-01-01 10:00", endTime = "2020-01-01 12:00",
+        }));
+        string Status(JsonElement agent) => agent.GetProperty("status").GetString()!;
+        Assert.Equal("예약중", Status(await TestApp.Json(await client.GetAsync($"api/v1/subtest/loadgenerators/{ip}?projectName={project}"))));
+
+        await app.Services.GetRequiredService<IScheduler>().TriggerJob(new JobKey("RegularAgentCheck", "perfTest"));
+        string status = "";
+        for (int i = 0; i < 60 && status != "대기중"; i++)
+        {
+            await Task.Delay(500);
+            status = Status(await TestApp.Json(await client.GetAsync($"api/v1/subtest/loadgenerators/{ip}?projectName={project}")));
+        }
+        Assert.Equal("대기중", status);
+    }
+
+    [Fact]
     public async Task Operational_readiness_summary_job_writes_todays_figures()
     {
         HttpClient client = app.CreateClient();
