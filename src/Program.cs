@@ -10,7 +10,11 @@ namespace Backend
             Logger logger = LogManager.Setup().LoadConfigurationFromFile(Path.Combine(AppContext.BaseDirectory, "nlog.config")).GetCurrentClassLogger();
             try
             {
-                await CreateHostBuilder(args).Build().RunAsync();
+                using IHost host = CreateHostBuilder(args).Build();
+                await host.StartAsync();
+                await host.WaitForShutdownAsync();
+                // Quartz's dispatch thread is a foreground thread: the process ends once the scheduler is shut down.
+                await host.Services.GetRequiredService<Quartz.IScheduler>().Shutdown();
             }
             catch (Exception ex)
             {

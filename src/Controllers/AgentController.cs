@@ -997,7 +997,7 @@ public class AgentController : ControllerBase
                 string winResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo();
                 psi.FileName = "cmd.exe";
-                psi.Arguments = "/c \"kubectl get deploy\"";
+                psi.Arguments = "/c \"kubectl get deploy -A\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))
                 {
@@ -1024,7 +1024,7 @@ public class AgentController : ControllerBase
                 string linuxResult = "";
                 System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo("cpuUsage");
                 psi.FileName = "/usr/bin/bash";
-                var linuxCmd = $"kubectl get deploy | awk '{{print $1,$2,$3,$4,$5,$6}}'";
+                var linuxCmd = $"kubectl get deploy -A | awk '{{print $1,$2,$3,$4,$5,$6}}'";
                 psi.Arguments = "-c \"" + linuxCmd + "\"";
                 psi.RedirectStandardOutput = true;
                 using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psi))

@@ -147,6 +147,19 @@ public class BackgroundTests(TestApp app)
         Assert.Contains("sendAlert", page);
     }
 
+    [Fact]
+    public async Task Log_lines_of_a_request_carry_its_project_and_signed_in_user()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await app.CreateLicensedProjectAsync(client);
+        string email = (await app.RegisterAndLoginAsync(client, project)).GetProperty("email").GetString()!;
+        await TestApp.Json(await client.GetAsync($"api/v1/user?projectName={project}&PageNumber=1&PageSize=10"));
+        string logs = string.Concat(new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "logs")).GetFiles("*.log")
+            .Where(f => f.LastWriteTime > DateTime.Now.AddHours(-1))
+            .Select(f => new StreamReader(new FileStream(f.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd()));
+        Assert.Contains($"|Backend.Repositories.UserRepository|{project}|{email}|GetAllAsync : Started", logs);
+    }
+
     private static JsonElement FindRow(JsonElement e, string type)
     {
         if (e.ValueKind == JsonValueKind.Object)

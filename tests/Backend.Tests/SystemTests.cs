@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MySql.Data.MySqlClient;
@@ -346,6 +348,48 @@ public class SystemTests(TestApp app)
     }
 
     [Fact]
+    public async Task S12_B8_whatap_projects_read_at_start_are_listed_and_pushed_to_the_anomaly_console()
+    {
+        HttpClient client = app.CreateClient();
+        string project = await app.CreateLicensedProjectAsync(client);
+        using StandIn whatap = new((request, _) => request.Url!.AbsolutePath switch
+        {
+            "/open/api/json/projects" => ("application/json", """{"data":[{"projectCode":4711,"projectName":"shop","productType":"APM","apiToken":"shop-token"}]}"""),
+            "/open/api/json/spot" => ("application/json", """{"act_agent":"2","host":"3","cpu":"12.5","user":"7","tps":"4","rtime":"120"}"""),
+            _ => ("application/json", """{"total":1}"""),
+        });
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("Whatap", whatapUrl: whatap.Url, whatapProjectCode: "all;4711")));
+        try
+        {
+            // DataPreloadService reads the WhaTap project list once, when the program starts.
+            await using TestApp restarted = new();
+            HttpClient second = restarted.CreateClient();
+            JsonElement info = await TestApp.Json(await second.GetAsync($"{Sys}/whatap-project-info"));
+            Assert.Equal("shop", info.GetProperty("data")[0].GetProperty("projectName").GetString());
+
+            TaskCompletionSource<string> console = new(TaskCreationOptions.RunContinuationsAsynchronously);
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(restarted.Server.BaseAddress, "anormaly-detection-console?username=tester"), o =>
+                {
+                    o.HttpMessageHandlerFactory = _ => restarted.Server.CreateHandler();
+                    o.Transports = HttpTransportType.LongPolling;
+                })
+                .Build();
+            hub.On<string>("AbnormalyDetection", text => console.TrySetResult(text));
+            await hub.StartAsync();
+            // The service computes and pushes once a minute.
+            Assert.Same(console.Task, await Task.WhenAny(console.Task, Task.Delay(TimeSpan.FromSeconds(75))));
+            string pushed = await console.Task;
+            Assert.Contains("[APM][shop(4711)]", pushed);
+            Assert.Contains("데이터 학습중", pushed);
+        }
+        finally
+        {
+            await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH"));
+        }
+    }
+
+    [Fact]
     public async Task S13_defect_alert_is_listed_summarised_and_marked_read()
     {
         HttpClient client = app.CreateClient();
@@ -481,6 +525,41 @@ public class SystemTests(TestApp app)
         Assert.True(Directory.Exists($"/sys/class/net/{nic}"), nic);
         Assert.Equal(2, (await Get($"network-usage?deviceName={nic}")).Split(';').Count(v => float.TryParse(v, out _)));
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/v1/agent/network-usage?deviceName=eth0;reboot")).StatusCode);
+    }
+
+    [Fact]
+    public async Task A2_agent_reads_nodes_and_deployments_through_kubectl()
+    {
+        // A stand-in Kubernetes API server: the discovery kubectl asks for, one node and one deployment.
+        using StandIn cluster = new((request, _) => (request.Url!.AbsolutePath, request.Headers["Accept"]!.Contains("as=Table")) switch
+        {
+            ("/api", _) => ("application/json", """{"kind":"APIVersions","versions":["v1"],"serverAddressByClientCIDRs":[{"clientCIDR":"0.0.0.0/0","serverAddress":"127.0.0.1"}]}"""),
+            ("/apis", _) => ("application/json", """{"kind":"APIGroupList","apiVersion":"v1","groups":[{"name":"apps","versions":[{"groupVersion":"apps/v1","version":"v1"}],"preferredVersion":{"groupVersion":"apps/v1","version":"v1"}}]}"""),
+            ("/api/v1", _) => ("application/json", """{"kind":"APIResourceList","groupVersion":"v1","resources":[{"name":"nodes","singularName":"node","namespaced":false,"kind":"Node","verbs":["list"]}]}"""),
+            ("/apis/apps/v1", _) => ("application/json", """{"kind":"APIResourceList","groupVersion":"apps/v1","resources":[{"name":"deployments","singularName":"deployment","namespaced":true,"kind":"Deployment","verbs":["list"],"shortNames":["deploy"]}]}"""),
+            ("/api/v1/nodes", true) => ("application/json", """{"kind":"Table","apiVersion":"meta.k8s.io/v1","metadata":{},"columnDefinitions":[{"name":"Name","type":"string","format":"name"},{"name":"Status","type":"string"},{"name":"Roles","type":"string"},{"name":"Age","type":"string"}],"rows":[{"cells":["node1","Ready","control-plane","5d"],"object":{"kind":"PartialObjectMetadata","apiVersion":"meta.k8s.io/v1","metadata":{"name":"node1"}}}]}"""),
+            ("/api/v1/nodes", false) => ("application/json", """{"kind":"NodeList","apiVersion":"v1","metadata":{},"items":[{"kind":"Node","apiVersion":"v1","metadata":{"name":"node1"},"status":{"capacity":{"cpu":"4","memory":"16Gi"},"nodeInfo":{"operatingSystem":"linux"}}}]}"""),
+            (string path, _) when path.EndsWith("/deployments") => ("application/json", """{"kind":"Table","apiVersion":"meta.k8s.io/v1","metadata":{},"columnDefinitions":[{"name":"Name","type":"string","format":"name"},{"name":"Ready","type":"string"},{"name":"Up-to-date","type":"integer"},{"name":"Available","type":"integer"},{"name":"Age","type":"string"}],"rows":[{"cells":["web","2/2",2,1,"3d"],"object":{"kind":"PartialObjectMetadata","apiVersion":"meta.k8s.io/v1","metadata":{"name":"web","namespace":"shop"}}}]}"""),
+            _ => ("application/json", """{"major":"1","minor":"32"}"""),
+        });
+        string kubeconfig = Path.Combine(Path.GetTempPath(), TestApp.NewName("kubeconfig"));
+        File.WriteAllText(kubeconfig, $"apiVersion: v1\nkind: Config\nclusters: [{{name: c, cluster: {{server: \"{cluster.Url}\"}}}}]\n" +
+            "contexts: [{name: c, context: {cluster: c, user: u}}]\nusers: [{name: u, user: {}}]\ncurrent-context: c\n");
+        Environment.SetEnvironmentVariable("KUBECONFIG", kubeconfig);
+        HttpClient client = app.CreateClient();
+
+        JsonElement specs = await TestApp.Json(await client.GetAsync("api/v1/agent/k8snode-spec-info"));
+        Assert.Equal(("node1", "4", "16Gi", "linux"), (specs[0].GetProperty("name").GetString(), specs[0].GetProperty("cpuCapacity").GetString(),
+            specs[0].GetProperty("memoryCapacity").GetString(), specs[0].GetProperty("osVersion").GetString()));
+        JsonElement detail = await TestApp.Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "api/v1/agent/k8snode-detail")
+        {
+            Content = JsonContent.Create(specs),
+        }));
+        Assert.Equal(("Ready", "control-plane", "16Gi"), (detail[0].GetProperty("status").GetString(), detail[0].GetProperty("roles").GetString(),
+            detail[0].GetProperty("memoryCapacity").GetString()));
+        JsonElement deployment = (await TestApp.Json(await client.GetAsync("api/v1/agent/k8sdeployment-info")))[0];
+        Assert.Equal(("shop", "web", "2/2", "1"), (deployment.GetProperty("nameSpace").GetString(), deployment.GetProperty("name").GetString(),
+            deployment.GetProperty("ready").GetString(), deployment.GetProperty("available").GetString()));
     }
 
     [Fact]
