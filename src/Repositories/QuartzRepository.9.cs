@@ -365,6 +365,10 @@ namespace Backend.Repositories
                                         sbPgSqlReportData.Append(";");
                                         sbPgSqlReportData.Append(lMetric.DeadLockCreationRate);
                                         sbPgSqlReportData.Append(";");
+                                        sbPgSqlReportData.Append(lMetric.SessionLogicalRead);
+                                        sbPgSqlReportData.Append(";");
+                                        sbPgSqlReportData.Append(lMetric.Iops);
+                                        sbPgSqlReportData.Append(";");
 
                                         pgSqlStatus = sbPgSqlReportData.ToString().TrimEnd(';');
 
@@ -1175,6 +1179,10 @@ namespace Backend.Repositories
                                     sbPgSqlReportData.Append(";");
                                     sbPgSqlReportData.Append(lMetric.DeadLockCreationRate);
                                     sbPgSqlReportData.Append(";");
+                                    sbPgSqlReportData.Append(lMetric.SessionLogicalRead);
+                                    sbPgSqlReportData.Append(";");
+                                    sbPgSqlReportData.Append(lMetric.Iops);
+                                    sbPgSqlReportData.Append(";");
 
                                     pgSqlStatus = sbPgSqlReportData.ToString().TrimEnd(';');
 
@@ -1568,6 +1576,10 @@ namespace Backend.Repositories
                         sbPgSqlReportData.Append(lDbMetric.Throughput);
                         sbPgSqlReportData.Append(";");
                         sbPgSqlReportData.Append(lDbMetric.DeadLockCreationRate);
+                        sbPgSqlReportData.Append(";");
+                        sbPgSqlReportData.Append(lDbMetric.SessionLogicalRead);
+                        sbPgSqlReportData.Append(";");
+                        sbPgSqlReportData.Append(lDbMetric.Iops);
                         sbPgSqlReportData.Append(";");
 
                         pgSqlStatus = sbPgSqlReportData.ToString().TrimEnd(';');

@@ -667,6 +667,47 @@ public class SystemTests(TestApp app)
     }
 
     /// <summary>This machine as a monitored Linux host: the sshd of .ci/sshd.sh on 127.0.0.1:22, user tmssh / tmssh.</summary>
+    [Fact]
+    public async Task S7_S11_db_usage_summary_and_chart_of_a_monitored_postgresql()
+    {
+        // The PostgreSQL that .ci/postgres.sh starts: login tm / tm, database tm.
+        using var pg = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Username=tm;Password=tm;Database=tm");
+        await pg.OpenAsync();
+        int maxConnections = int.Parse((string)(await new Npgsql.NpgsqlCommand("SHOW max_connections", pg).ExecuteScalarAsync())!);
+        HttpClient client = app.CreateClient();
+        string project = await NewProject(client);
+        await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("SSH")));
+        JsonElement host = await TestApp.Json(await client.PostAsync(
+            $"{Sys}/connect?projectName={project}&hostType=RDS%20for%20PostgreSQL&ipAddr=127.0.0.1&port=5432&userName=tm&password=tm&dbName=tm", null));
+        Assert.StartsWith("PostgreSQL", host.GetProperty("osVersion").GetString());
+        await TestApp.Json(await client.PostAsJsonAsync($"{Sys}/host?projectName={project}&monitoring=RDS", host));
+        string start = DateTime.Now.AddMinutes(-20).ToString("yyyy-MM-dd HH:mm:ss");
+        JsonElement summary = default;
+        try
+        {
+            await TestApp.Json(await client.PutAsync($"{Sys}/start-monitoring?projectName={project}", null));
+            for (int i = 0; i < 40 && (summary.ValueKind != JsonValueKind.Array || summary.GetArrayLength() == 0); i++)
+            {
+                await Task.Delay(1000);
+                string end = DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss");
+                summary = await TestApp.Json(await client.GetAsync($"{Sys}/db-usage-summary?projectName={project}&startDate={start}&endDate={end}"));
+            }
+        }
+        finally
+        {
+            await client.PutAsync($"{Sys}/stop-monitoring?projectName={project}", null);
+        }
+        JsonElement db = summary[0];
+        Assert.Equal(("RDS for PostgreSQL", maxConnections), (db.GetProperty("type").GetString(), db.GetProperty("maxConnection").GetInt32()));
+        Assert.InRange(db.GetProperty("activeConnection").GetInt32(), 1, maxConnections);
+        Assert.InRange(db.GetProperty("cacheHitRatio").GetDouble(), 0, 100);
+        Assert.True(db.GetProperty("sessionLogicalRead").GetDouble() >= 0 && db.GetProperty("iops").GetDouble() >= 0);
+
+        string to = DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss");
+        JsonElement chart = (await TestApp.Json(await client.GetAsync($"{Sys}/host-usage-chart?projectName={project}&startDate={start}&endDate={to}&hostName=127.0.0.1&alias=")))[0];
+        Assert.Equal(maxConnections, chart.GetProperty("dbUsageSummary").GetProperty("maxConnection").GetInt32());
+    }
+
     private async Task<JsonElement> RegisterSshHost(HttpClient client, string project)
     {
         JsonElement host = await TestApp.Json(await client.PostAsync(

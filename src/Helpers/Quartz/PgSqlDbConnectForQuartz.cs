@@ -127,9 +127,10 @@ namespace Backend.Helpers.Quartz
 
         /// <summary>
         /// Get PostgreSQL metrics. Connections is the number of backends connected to a database,
-        /// the hit ratios are percentages (100 while nothing has been read), and Throughput
-        /// (transactions) and DeadLockCreationRate (deadlocks) are counts per second over a
-        /// one-second interval.
+        /// the hit ratios are percentages (100 while nothing has been read; the cache hit ratio as
+        /// whole-number text, as the usage summaries parse it), and Throughput (transactions),
+        /// DeadLockCreationRate (deadlocks), SessionLogicalRead (blocks found in the buffer cache)
+        /// and Iops (blocks read from disk) are counts per second over a one-second interval.
         /// </summary>
         public async Task<PgSqlMetric> GetPgSqlMetricAsync()
         {
@@ -142,19 +143,20 @@ namespace Backend.Helpers.Quartz
             {
                 var statement = "SELECT SUM(numbackends) AS connections," +
                                 " SUM(xact_commit + xact_rollback) AS xacts," +
-                                " SUM(deadlocks) AS deadlocks," +
-                                " COALESCE(ROUND(100.0 * SUM(blks_hit) / NULLIF(SUM(blks_hit) + SUM(blks_read), 0), 2), 100) AS cache_hit_ratio" +
+                                " SUM(deadlocks) AS deadlocks, SUM(blks_hit) AS hits, SUM(blks_read) AS reads," +
+                                " COALESCE(ROUND(100.0 * SUM(blks_hit) / NULLIF(SUM(blks_hit) + SUM(blks_read), 0)), 100) AS cache_hit_ratio" +
                                 " FROM pg_stat_database";
                 _logger.Debug("GetPgSqlMetricAsync statement :" + statement);
 
-                long xacts;
-                long deadlocks;
+                long xacts, deadlocks, hits, reads;
                 using (var dt = await Dt(statement))
                 {
                     pgSqlMetric.Connections = Convert.ToInt64(dt.Rows[0]["connections"]).ToString();
                     pgSqlMetric.CacheHitRatio = dt.Rows[0]["cache_hit_ratio"].ToString();
                     xacts = Convert.ToInt64(dt.Rows[0]["xacts"]);
                     deadlocks = Convert.ToInt64(dt.Rows[0]["deadlocks"]);
+                    hits = Convert.ToInt64(dt.Rows[0]["hits"]);
+                    reads = Convert.ToInt64(dt.Rows[0]["reads"]);
                 }
 
                 statement = "SELECT setting FROM pg_settings WHERE name = 'max_connections'";
@@ -175,12 +177,14 @@ namespace Backend.Helpers.Quartz
                 // The cumulative counters are read again one second later; the differences are
                 // the per-second figures.
                 await Task.Delay(1000);
-                statement = "SELECT SUM(xact_commit + xact_rollback) AS xacts, SUM(deadlocks) AS deadlocks FROM pg_stat_database";
+                statement = "SELECT SUM(xact_commit + xact_rollback) AS xacts, SUM(deadlocks) AS deadlocks, SUM(blks_hit) AS hits, SUM(blks_read) AS reads FROM pg_stat_database";
                 _logger.Debug("GetPgSqlMetricAsync statement :" + statement);
                 using (var dt = await Dt(statement))
                 {
                     pgSqlMetric.Throughput = (Convert.ToInt64(dt.Rows[0]["xacts"]) - xacts).ToString();
                     pgSqlMetric.DeadLockCreationRate = (Convert.ToInt64(dt.Rows[0]["deadlocks"]) - deadlocks).ToString();
+                    pgSqlMetric.SessionLogicalRead = (Convert.ToInt64(dt.Rows[0]["hits"]) - hits).ToString();
+                    pgSqlMetric.Iops = (Convert.ToInt64(dt.Rows[0]["reads"]) - reads).ToString();
                 }
 
                 _logger.Debug("GetPgSqlMetricAsync : Ended");
