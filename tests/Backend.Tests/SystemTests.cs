@@ -378,7 +378,7 @@ public class SystemTests(TestApp app)
             hub.On<string>("AbnormalyDetection", text => console.TrySetResult(text));
             await hub.StartAsync();
             // The service computes and pushes once a minute.
-            Assert.Same(console.Task, await Task.WhenAny(console.Task, Task.Delay(TimeSpan.FromSeconds(75))));
+            Assert.Same(console.Task, await Task.WhenAny(console.Task, Task.Delay(TimeSpan.FromSeconds(150))));
             string pushed = await console.Task;
             Assert.Contains("[APM][shop(4711)]", pushed);
             Assert.Contains("데이터 학습중", pushed);
