@@ -356,7 +356,7 @@ public class SystemTests(TestApp app)
         {
             "/open/api/json/projects" => ("application/json", """{"data":[{"projectCode":4711,"projectName":"shop","productType":"APM","apiToken":"shop-token"}]}"""),
             "/open/api/json/spot" => ("application/json", """{"act_agent":"2","host":"3","cpu":"12.5","user":"7","tps":"4","rtime":"120"}"""),
-            _ => ("application/json", """{"total":1}"""),
+            _ => ("application/json", """{"total":3,"records":[]}"""),
         });
         await TestApp.Json(await client.PutAsJsonAsync($"{Sys}/test-tool?projectName={project}", Tools("Whatap", whatapUrl: whatap.Url, whatapProjectCode: "all;4711")));
         try
@@ -366,6 +366,10 @@ public class SystemTests(TestApp app)
             HttpClient second = restarted.CreateClient();
             JsonElement info = await TestApp.Json(await second.GetAsync($"{Sys}/whatap-project-info"));
             Assert.Equal("shop", info.GetProperty("data")[0].GetProperty("projectName").GetString());
+            string from = DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"), to = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            JsonElement exceptions = await TestApp.Json(await second.GetAsync($"{Sys}/whatap-exception-list?projectName={project}&projectCode=4711&startDate={from}&endDate={to}"));
+            Assert.Equal(("shop", 3), (exceptions[0].GetProperty("projectName").GetString(), exceptions[0].GetProperty("total").GetInt32()));
+            Assert.Contains(whatap.Requests, r => r.StartsWith("GET /open/api/json/exception/"));
 
             TaskCompletionSource<string> console = new(TaskCreationOptions.RunContinuationsAsynchronously);
             await using var hub = new HubConnectionBuilder()
