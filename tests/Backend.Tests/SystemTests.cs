@@ -534,15 +534,17 @@ public class SystemTests(TestApp app)
     [Fact]
     public async Task A2_agent_reads_nodes_and_deployments_through_kubectl()
     {
-        // A stand-in Kubernetes API server: the discovery kubectl asks for, one node and one deployment.
+        // A stand-in Kubernetes API server: the discovery kubectl asks for, one node, one deployment and one pod with its usage.
         using StandIn cluster = new((request, _) => (request.Url!.AbsolutePath, request.Headers["Accept"]!.Contains("as=Table")) switch
         {
             ("/api", _) => ("application/json", """{"kind":"APIVersions","versions":["v1"],"serverAddressByClientCIDRs":[{"clientCIDR":"0.0.0.0/0","serverAddress":"127.0.0.1"}]}"""),
-            ("/apis", _) => ("application/json", """{"kind":"APIGroupList","apiVersion":"v1","groups":[{"name":"apps","versions":[{"groupVersion":"apps/v1","version":"v1"}],"preferredVersion":{"groupVersion":"apps/v1","version":"v1"}}]}"""),
-            ("/api/v1", _) => ("application/json", """{"kind":"APIResourceList","groupVersion":"v1","resources":[{"name":"nodes","singularName":"node","namespaced":false,"kind":"Node","verbs":["list"]}]}"""),
+            ("/apis", _) => ("application/json", """{"kind":"APIGroupList","apiVersion":"v1","groups":[{"name":"apps","versions":[{"groupVersion":"apps/v1","version":"v1"}],"preferredVersion":{"groupVersion":"apps/v1","version":"v1"}},{"name":"metrics.k8s.io","versions":[{"groupVersion":"metrics.k8s.io/v1beta1","version":"v1beta1"}],"preferredVersion":{"groupVersion":"metrics.k8s.io/v1beta1","version":"v1beta1"}}]}"""),
+            ("/api/v1", _) => ("application/json", """{"kind":"APIResourceList","groupVersion":"v1","resources":[{"name":"nodes","singularName":"node","namespaced":false,"kind":"Node","verbs":["list"]},{"name":"pods","singularName":"pod","namespaced":true,"kind":"Pod","verbs":["list"]}]}"""),
             ("/apis/apps/v1", _) => ("application/json", """{"kind":"APIResourceList","groupVersion":"apps/v1","resources":[{"name":"deployments","singularName":"deployment","namespaced":true,"kind":"Deployment","verbs":["list"],"shortNames":["deploy"]}]}"""),
             ("/api/v1/nodes", true) => ("application/json", """{"kind":"Table","apiVersion":"meta.k8s.io/v1","metadata":{},"columnDefinitions":[{"name":"Name","type":"string","format":"name"},{"name":"Status","type":"string"},{"name":"Roles","type":"string"},{"name":"Age","type":"string"}],"rows":[{"cells":["node1","Ready","control-plane","5d"],"object":{"kind":"PartialObjectMetadata","apiVersion":"meta.k8s.io/v1","metadata":{"name":"node1"}}}]}"""),
             ("/api/v1/nodes", false) => ("application/json", """{"kind":"NodeList","apiVersion":"v1","metadata":{},"items":[{"kind":"Node","apiVersion":"v1","metadata":{"name":"node1"},"status":{"capacity":{"cpu":"4","memory":"16Gi"},"nodeInfo":{"operatingSystem":"linux"}}}]}"""),
+            ("/apis/metrics.k8s.io/v1beta1/pods", _) => ("application/json", """{"kind":"PodMetricsList","apiVersion":"metrics.k8s.io/v1beta1","metadata":{},"items":[{"metadata":{"name":"web-1","namespace":"shop"},"timestamp":"2026-12-13T00:00:00Z","window":"10s","containers":[{"name":"web","usage":{"cpu":"5m","memory":"20Mi"}}]}]}"""),
+            ("/api/v1/namespaces/default/pods", _) => ("application/json", """{"kind":"PodList","apiVersion":"v1","metadata":{},"items":[{"kind":"Pod","apiVersion":"v1","metadata":{"name":"web-1","namespace":"shop"},"spec":{"nodeName":"node1","containers":[{"name":"web","image":"nginx:1.27","resources":{"requests":{"cpu":"250m","memory":"64Mi"},"limits":{"cpu":"500m","memory":"128Mi"}}}]},"status":{"phase":"Running"}}]}"""),
             (string path, _) when path.EndsWith("/deployments") => ("application/json", """{"kind":"Table","apiVersion":"meta.k8s.io/v1","metadata":{},"columnDefinitions":[{"name":"Name","type":"string","format":"name"},{"name":"Ready","type":"string"},{"name":"Up-to-date","type":"integer"},{"name":"Available","type":"integer"},{"name":"Age","type":"string"}],"rows":[{"cells":["web","2/2",2,1,"3d"],"object":{"kind":"PartialObjectMetadata","apiVersion":"meta.k8s.io/v1","metadata":{"name":"web","namespace":"shop"}}}]}"""),
             _ => ("application/json", """{"major":"1","minor":"32"}"""),
         });
@@ -564,6 +566,16 @@ public class SystemTests(TestApp app)
         JsonElement deployment = (await TestApp.Json(await client.GetAsync("api/v1/agent/k8sdeployment-info")))[0];
         Assert.Equal(("shop", "web", "2/2", "1"), (deployment.GetProperty("nameSpace").GetString(), deployment.GetProperty("name").GetString(),
             deployment.GetProperty("ready").GetString(), deployment.GetProperty("available").GetString()));
+
+        JsonElement pods = await TestApp.Json(await client.GetAsync("api/v1/agent/k8spod-info"));
+        Assert.Equal(("web-1", "nginx:1.27", "Running", "500m", "node1"), (pods[0].GetProperty("name").GetString(), pods[0].GetProperty("image").GetString(),
+            pods[0].GetProperty("status").GetString(), pods[0].GetProperty("cpuLimit").GetString(), pods[0].GetProperty("node").GetString()));
+        JsonElement usage = (await TestApp.Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "api/v1/agent/k8stoppod-info")
+        {
+            Content = JsonContent.Create(pods),
+        })))[0];
+        Assert.Equal(("shop", "5m", "20Mi", "128Mi"), (usage.GetProperty("nameSpace").GetString(), usage.GetProperty("cpuUsage").GetString(),
+            usage.GetProperty("memoryUsage").GetString(), usage.GetProperty("memoryLimit").GetString()));
     }
 
     [Fact]
