@@ -36,7 +36,9 @@ public sealed class TestApp : WebApplicationFactory<Program>
     }
 
     /// <summary>A project name that no earlier run used.</summary>
-    public static string NewName(string prefix) => $"{prefix}{DateTime.Now:MMddHHmmss}{Random.Shared.Next(100, 999)}";
+    public static string NewName(string prefix) => $"{prefix}{DateTime.Now:MMddHHmmss}{Interlocked.Increment(ref _names) % 1000:D3}";
+
+    private static int _names;
 
     public static async Task<JsonElement> Json(HttpResponseMessage response)
     {
