@@ -11,10 +11,16 @@ namespace Backend
             try
             {
                 using IHost host = CreateHostBuilder(args).Build();
-                await host.StartAsync();
-                await host.WaitForShutdownAsync();
-                // Quartz's dispatch thread is a foreground thread: the process ends once the scheduler is shut down.
-                await host.Services.GetRequiredService<Quartz.IScheduler>().Shutdown();
+                try
+                {
+                    await host.StartAsync();
+                    await host.WaitForShutdownAsync();
+                }
+                finally
+                {
+                    // Quartz's dispatch thread is a foreground thread: the process ends once the scheduler is shut down.
+                    await host.Services.GetRequiredService<Quartz.IScheduler>().Shutdown();
+                }
             }
             catch (Exception ex)
             {
